@@ -1,0 +1,258 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Net;
+
+namespace LEIO {
+    public class Directory {
+        public static void Copy(string _from, string _to) /*Standard Method*/ {
+            System.IO.Directory.CreateDirectory(_to);
+            foreach (string s in System.IO.Directory.GetFiles(_from)) {
+                // Relative name is found by deleting every occurrence of _from from the full path,
+                // so the separator stays on; _to must not end in a slash. Example: "C:\a" +
+                // "C:\a\x.lua" gives "\x.lua", copied to _to + "\x.lua".
+                string f = s.Replace(_from, "");
+                System.IO.File.Copy(s, _to + f, true);
+            }
+        }
+        public static void Copy(string _from, string _to, string _contains)  /*File should contain this string, like .lua for configs*/ {
+            System.IO.Directory.CreateDirectory(_to);
+            foreach (string s in System.IO.Directory.GetFiles(_from)) {
+                string f = s.Replace(_from, "");
+                // Match is a case-insensitive substring test on the name, not an extension check;
+                // ".lua" also matches "a.lua.bak".
+                if (f.ToLowerInvariant().Contains(_contains.ToLowerInvariant())) {
+                    System.IO.File.Copy(s, _to + f, true);
+                }
+            }
+        }
+
+        public static void Open(string _directory) {
+            ExistOrCreate(_directory);
+            System.Diagnostics.Process.Start(_directory);
+        }
+
+        public static void ExistOrCreate(string _directory) {
+            if (!(System.IO.Directory.Exists(_directory))) {
+                System.IO.Directory.CreateDirectory(_directory);
+            }
+        }
+
+        public static string[] GetAllFilesSafe(string _path, string _fileExstinsion) {
+            string[] stringarray = System.IO.Directory.GetFiles(_path);
+            for (int i = 0; i < stringarray.Length; i++) {
+                // Case-sensitive substring test, so "lua" also accepts "vlua" names. Non-matching
+                // slots become null rather than being removed, so the array keeps the directory's
+                // file count and callers must skip nulls.
+                if (stringarray[i].Contains(_fileExstinsion)) {
+                    // Strips the directory and every backslash, leaving the bare file name when
+                    // _path has no trailing slash.
+                    stringarray[i] = stringarray[i].Replace(_path, "").Replace("\\", "");
+                } else {
+                    stringarray[i] = null;
+                }
+            }
+            return stringarray;
+        }
+
+        /// <summary>
+        /// Files are copied before recursing so each level's folder exists; subfolder names keep
+        /// their leading separator from the Replace, as in Copy.
+        /// </summary>
+        public static void CopyWithSubs(string _from, string _to) {
+            System.IO.Directory.CreateDirectory(_to);
+            foreach (string s in System.IO.Directory.GetFiles(_from)) {
+                string file = s.Replace(_from, "");
+                System.IO.File.Copy(s, _to + file, true);
+            }
+            foreach (string s in System.IO.Directory.GetDirectories(_from)) {
+                string file = s.Replace(_from, "");
+                CopyWithSubs(s, _to + file);
+            }
+
+        }
+    }
+
+    public class Files {
+        public static bool FileNamePureMatch(string _path, string _filename) {
+            // Null slots never equal a non-null _filename. The "lua" pass already includes "vlua"
+            // files, since the match is by substring.
+            foreach (string alf in Directory.GetAllFilesSafe(_path, "vlua")) {
+                if (alf == _filename) {
+                    return true;
+                }
+            }
+            foreach (string alf in Directory.GetAllFilesSafe(_path, "lua")) {
+                if (alf == _filename) {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Returns "" on any failure, including timeout, bad URL or non-success status, so an empty
+        /// result cannot be told apart from an empty file. _timeout is in milliseconds.
+        /// </summary>
+        public static string WebFileToString(string _encoding, string _url, int _timeout) {
+            try {
+                StringBuilder stringBuilder = new StringBuilder();
+                byte[] array = new byte[8192];
+                System.Net.HttpWebRequest httpWebRequest = (HttpWebRequest)System.Net.WebRequest.Create(_url);
+                httpWebRequest.Timeout = _timeout;
+                System.Net.HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+                Stream stream = httpWebResponse.GetResponseStream();
+                string _str = null;
+                int num;
+                do {
+                    // Each 8192-byte block is decoded on its own, so a multi-byte character split
+                    // across two reads decodes as replacement characters at the seam.
+                    num = stream.Read(array, 0, array.Length);
+                    // On a zero read, continue jumps to the while test, which ends the loop.
+                    if (num == 0) continue;
+                    switch (_encoding.ToLower()) {
+                        case "utf8":
+                            _str = Encoding.UTF8.GetString(array, 0, num);
+                            break;
+                        case "utf7":
+                            _str = Encoding.UTF7.GetString(array, 0, num);
+                            break;
+                        case "bigendianunicode":
+                            _str = Encoding.BigEndianUnicode.GetString(array, 0, num);
+                            break;
+                        case "unicode":
+                            _str = Encoding.Unicode.GetString(array, 0, num);
+                            break;
+                        case "utf32":
+                            _str = Encoding.UTF32.GetString(array, 0, num);
+                            break;
+                        case "ascii":
+                        // Any unrecognised encoding name falls back to ASCII, where bytes above
+                        // 127 become '?'.
+                        default:
+                            _str = Encoding.ASCII.GetString(array, 0, num);
+                            break;
+                        case "text":
+                            // Removes runs of three '?' produced from non-ASCII bytes, such as a
+                            // UTF-8 byte-order mark.
+                            _str = Encoding.ASCII.GetString(array, 0, num).Replace("???", "");
+                            break;
+                    }
+
+                    stringBuilder.Append(_str);
+                } while (num > 0);
+                string text = stringBuilder.ToString();
+                return text;
+            } catch 
+            { 
+                return ""; 
+            }
+        }
+    }
+
+
+    public class FileProject
+{
+    public string Version = "0.1.0.0";
+    public string[] _sptVal0;
+    public string _valPlayer;
+    public bool _hasItems;
+    public string[] ___items;
+    public bool _hasNpcs;
+    public string[] NpcLines;
+    public bool _hasEvents;
+    public string[] ___events;
+    public bool _hasSpells;
+    public string[] ___spells;
+    public bool _hasASpells;
+    public string[] ___aSpells;
+
+    public bool Read(string _file)
+    {
+        var reader = new System.IO.StreamReader(_file);
+        // The first line is skipped; the second and third lines must exist or ReadLine returns
+        // null and Split throws.
+        reader.ReadLine();
+        _sptVal0 = reader.ReadLine().Split('|');
+        _valPlayer = reader.ReadLine();
+
+        var _strbuf = "  ";
+        _strbuf = reader.ReadLine();
+        if (_strbuf != null)
+        {
+            _hasItems = true;
+        }
+        else
+        {
+            // A missing line still yields a non-empty array, so the _has flags, not the array
+            // length, tell whether a section was present.
+            _strbuf = "   ";
+        }
+        ___items = _strbuf.Split('┴');
+
+        var s = "  ";
+        s = reader.ReadLine();
+        if (s != null)
+        {
+            _hasNpcs = true;
+        }
+        else
+        {
+            s = "   ";
+        }
+        NpcLines = s.Split(' ');
+
+        var e = "  ";
+        e = reader.ReadLine();
+        if (e != null)
+        {
+            _hasEvents = true;
+        }
+        else
+        {
+            e = "   ";
+        }
+        ___events = e.Split(']');
+
+        var sp = "  ";
+        sp = reader.ReadLine();
+        if (sp != null)
+        {
+            _hasSpells = true;
+        }
+        else
+        {
+            // Unlike the sections above, a missing spell line splits "" into a single empty entry.
+            sp = "";
+        }
+        ___spells = sp.Split('┴');
+
+        var ase = "  ";
+        ase = reader.ReadLine();
+        if (ase != null)
+        {
+            _hasASpells = true;
+        }
+        else
+        {
+            ase = "";
+        }
+        ___aSpells = ase.Split('┴');
+        // Version keeps its default unless a line follows the spell sections.
+        if (!reader.EndOfStream)
+        {
+            Version = reader.ReadLine();
+        }
+
+        reader.Close();
+
+        return true;
+    }
+
+    public bool Write()
+    {
+        return true;
+    }
+}
+
+}
