@@ -24,9 +24,8 @@ namespace Language
 			int selected=0;
 			foreach (string file in files)
 			{
-				// Strips the directory prefix and separators, leaving only the file name, e.g.
-				// "de-DE.xml".
-				string temp = file.Replace(d, "").Replace("\\", "");
+				// Only the file name, e.g. "de-DE.xml".
+				string temp = Path.GetFileName(file);
 				// The match is case-insensitive, but the ".xml" removal on the next line is not,
 				// so "fr.XML" keeps its extension and fails as a culture name.
 				if (temp != null && temp.Length > 0 && temp.ToLowerInvariant().Contains(".xml"))

@@ -76,16 +76,17 @@ namespace Language
 				// The file name is the language code plus ".xml", matching the names listed by
 				// Fill.ComboBox.
 				using (XmlReader reader = XmlReader.Create(Path.Combine(_path, _lang + ".xml"))) {
-					bool x = true;
+					bool x = reader.Read();
 					while (x) {
-						x = reader.Read();
-						if (x && reader.Name == "L") {
+						if (reader.NodeType == XmlNodeType.Element && reader.Name == "L") {
 							StringList l = new StringList();
 							l.name = reader["name"];
-							// ReadElementString moves past the element, so the next Read starts
-							// after it and no entry is read twice.
+							// ReadElementString moves past the element onto the next node, which
+							// may be the next entry, so no Read follows it.
 							l.value = reader.ReadElementString().Trim();
 							Words.Add(l);
+						} else {
+							x = reader.Read();
 						}
 					}
 					reader.Close();

@@ -45,9 +45,8 @@ namespace LEIO {
                 // slots become null rather than being removed, so the array keeps the directory's
                 // file count and callers must skip nulls.
                 if (stringarray[i].Contains(_fileExstinsion)) {
-                    // Strips the directory and every backslash, leaving the bare file name when
-                    // _path has no trailing slash.
-                    stringarray[i] = stringarray[i].Replace(_path, "").Replace("\\", "");
+                    // The bare file name.
+                    stringarray[i] = Path.GetFileName(stringarray[i]);
                 } else {
                     stringarray[i] = null;
                 }

@@ -4,7 +4,7 @@ using System.Text;
 namespace GlobalizedPropertyGrid
 {
     [AttributeUsage(AttributeTargets.Property, AllowMultiple = false, Inherited = true)]
-    internal class GlobalizedCategoryAttribute : System.ComponentModel.CategoryAttribute
+    public class GlobalizedCategoryAttribute : System.ComponentModel.CategoryAttribute
     {
         private string table = "";
 

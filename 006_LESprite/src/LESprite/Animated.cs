@@ -263,9 +263,8 @@ namespace LESprite
             set
             {
                 // validate
-                if (value > numFrames)
+                if (value >= numFrames || value < 0)
                 {
-                    // Rejects only values greater than numFrames.
                     throw new IndexOutOfRangeException("Specified frame was outside the range of frames for this animation.");
                 }
 
@@ -309,9 +308,10 @@ namespace LESprite
         public string ToStringAlt()
         {
             // Field order must match the indexes FromSting reads. Only the bare file name is
-            // written, so the reader supplies the media path.
+            // written, so the reader supplies the media path. The rate is written in frames per
+            // second, as FromSting reads it.
             return FileNameNoPath + "ƒ" + TransparentKey + "ƒ" + Width + "ƒ" + Height + "ƒ" + numRows + "ƒ" + numColumns + "ƒ"
-                + numFrames + "ƒ" + startCell + "ƒ" + FPS + "ƒ" + animated.ToString();
+                + numFrames + "ƒ" + startCell + "ƒ" + toAdvance + "ƒ" + animated.ToString();
         }
 
 

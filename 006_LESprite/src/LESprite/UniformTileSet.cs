@@ -38,10 +38,11 @@ namespace LESprite {
             tileTex.RemoveAt(tileTex.Count-1);
         }
         public void RemoveTileset(int _id) {
-            int lost = tileTex[_id].tiles.Length;
+            // The removed range and the unused index after it.
+            int lost = tileTex[_id].tiles.Length + 1;
             tileTex.RemoveAt(_id);
-            // Every later set shifts down by the removed tile count so the global ranges stay
-            // packed. Existing TileInstance indices are not renumbered.
+            // Every later set shifts down by the removed range so the global ranges stay packed
+            // as AddUniformTileSet packs them. Existing TileInstance indices are not renumbered.
             for (int i = _id; i < tileTex.Count; i++) {
                 tileTex[i].startPoition -= lost;
                 tileTex[i].endPostinion -= lost;
