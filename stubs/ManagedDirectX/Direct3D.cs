@@ -33,7 +33,7 @@ namespace Microsoft.DirectX.Direct3D
     }
 
     /// <summary>What the stand-in device can do: a plain hardware device without a pure mode.</summary>
-    public class Caps
+    public partial class Caps
     {
         public int AdapterOrdinal;
         public DeviceType DeviceType = DeviceType.Hardware;
@@ -42,7 +42,7 @@ namespace Microsoft.DirectX.Direct3D
         public Version VertexShaderVersion = new Version(2, 0);
     }
 
-    public class PresentParameters
+    public partial class PresentParameters
     {
         public bool Windowed = true;
         public SwapEffect SwapEffect = SwapEffect.Discard;
@@ -62,7 +62,7 @@ namespace Microsoft.DirectX.Direct3D
         public Matrix World = Matrix.Identity, View = Matrix.Identity, Projection = Matrix.Identity;
     }
 
-    public class Device : IDisposable
+    public partial class Device : IDisposable
     {
         readonly SamplerStateManager[] samplers = { new SamplerStateManager(), new SamplerStateManager(), new SamplerStateManager(), new SamplerStateManager() };
 
@@ -96,7 +96,7 @@ namespace Microsoft.DirectX.Direct3D
         public AdapterInformation Default { get; } = new AdapterInformation();
     }
 
-    public static class Manager
+    public static partial class Manager
     {
         public static AdapterListCollection Adapters { get; } = new AdapterListCollection();
 
@@ -119,7 +119,7 @@ namespace Microsoft.DirectX.Direct3D
     }
 
     /// <summary>A texture: its size and its ARGB pixels, row by row.</summary>
-    public class Texture : IDisposable
+    public partial class Texture : IDisposable
     {
         internal readonly int[] Pixels;
 
@@ -161,7 +161,7 @@ namespace Microsoft.DirectX.Direct3D
         internal CubeTexture(Device device, Bitmap image, int size, int colorKey) : base(device, image, size, size, colorKey) { }
     }
 
-    public class Surface : IDisposable
+    public partial class Surface : IDisposable
     {
         readonly Texture owner;
         internal Surface(Texture owner) { this.owner = owner; }
@@ -179,7 +179,7 @@ namespace Microsoft.DirectX.Direct3D
         public void Dispose() { }
     }
 
-    public static class TextureLoader
+    public static partial class TextureLoader
     {
         static Bitmap Read(Stream stream)
         {
@@ -232,7 +232,7 @@ namespace Microsoft.DirectX.Direct3D
     }
 
     /// <summary>Batches sprite draws; keeps its transform, draws nothing.</summary>
-    public class Sprite : IDisposable
+    public partial class Sprite : IDisposable
     {
         public Sprite(Device device) { Device = device; }
 
