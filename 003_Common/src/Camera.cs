@@ -3,8 +3,6 @@ using System.IO;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
-using LuaInterface;
-using Engine;
 using Microsoft.DirectX.Direct3D;
 
 namespace Common
@@ -169,7 +167,8 @@ namespace Common
 
         //スクリーンショットを撮る
         public void Screenshot() {
-            string path = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures) + @"\";
+            string path = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(path);
             string name = Setting.ProjectSettings.Form.Text + "_Screenshot";
             path += name + ".bmp";
 

@@ -1,6 +1,7 @@
 using GlobalizedPropertyGrid;
 using System;
 using System.Drawing;
+using System.Globalization;
 namespace Common
 {
     #region Associated Event
@@ -11,14 +12,14 @@ namespace Common
     public class Event : Class.ObjectBaseResize
     {
         int layerChange;
-        private string message;
-        private string messageCaptionText;
-        private string chainEvent;
+        private string message = "";
+        private string messageCaptionText = "";
+        private string chainEvent = "";
         private bool occursOnce;
-        private string sound;
+        private string sound = "";
         private bool enableZoning;
         private Point zoneToIndex;
-        private string mapName;
+        private string mapName = "";
         private bool saveMap;
         private bool tileAnimation;
         private int frames;
@@ -33,10 +34,23 @@ namespace Common
         {
             // One event per record: fields are joined with '|' and the record ends with ']'.
             // FromString reads the fields back by position, so the order here is the file format
-            // and must not change.
-            return Name + "|" + LayerChange + "|" + Location + "|" + Size + "|" + Layer + "|" + Message + "|" + ChainEvent + "|" + OccursOnce.ToString() + "|" +
-                Sound + "|" + EnableZoning.ToString() + "|" + MapName + "|" + ZoneToIndex.X + "|" + ZoneToIndex.Y + "|" + SaveMap.ToString() + "|" +
-                TileAnimation.ToString() + "|" + Frames + "|" + Timer + "|" + State.ToString() + "|" + Color.ToArgb() + "|" + MessageCaptionText + "|" + Script + "|" + Group + "|" + SkipFrames + "]";
+            // and must not change. Text fields go through escape.
+            return escape(Name) + "|" + LayerChange + "|" + Location + "|" + Size + "|" + Layer + "|" + escape(Message) + "|" + escape(ChainEvent) + "|" + OccursOnce.ToString() + "|" +
+                escape(Sound) + "|" + EnableZoning.ToString() + "|" + escape(MapName) + "|" + ZoneToIndex.X + "|" + ZoneToIndex.Y + "|" + SaveMap.ToString() + "|" +
+                TileAnimation.ToString() + "|" + Frames + "|" + Timer + "|" + escape(State) + "|" + Color.ToArgb() + "|" + escape(MessageCaptionText) + "|" + escape(Script) + "|" + escape(Group) + "|" + SkipFrames + "]";
+        }
+        /// <summary>
+        /// Writes the record separators ('|', ']') and line breaks of a text field as character
+        /// references, so user text (a script with "t[1]") cannot split a record and a record
+        /// stays on one line. '&amp;' is written "&amp;amp;".
+        /// </summary>
+        static string escape(string _text)
+        {
+            return (_text ?? "").Replace("&", "&amp;").Replace("|", "&#124;").Replace("]", "&#93;").Replace("\r", "&#13;").Replace("\n", "&#10;");
+        }
+        static string unescape(string _text)
+        {
+            return _text.Replace("&#10;", "\n").Replace("&#13;", "\r").Replace("&#93;", "]").Replace("&#124;", "|").Replace("&amp;", "&");
         }
         /// <summary>
         /// Build an Event object from a string
@@ -47,14 +61,14 @@ namespace Common
             // Fields are read by position. Indices 0 to 20 must be present. Indices 21 (Group) and
             // 22 (SkipFrames) are optional, so shorter records still load.
             string[] args = _val.Split('|');
-            this.Name = args[0];
+            this.Name = unescape(args[0]);
 
             this.LayerChange = Convert.ToInt32(args[1]);
 
-            // Strips the labels from the point text so only the numbers remain, e.g. "{X=64,Y=32}"
-            // gives "64" and "32".
+            // Strips the labels from the point text so only the numbers remain, e.g.
+            // "{X=64, Y=32.5}" gives "64" and "32.5" (a zoomed location may be fractional).
             string[] xyloc = args[2].Replace("{X=", "").Replace("Y=", "").Replace("}", "").Split(',');
-            this.Location = new Point(Convert.ToInt32(xyloc[0]), Convert.ToInt32(xyloc[1]));
+            this.Location = new PointF(float.Parse(xyloc[0], NumberStyles.Float, CultureInfo.InvariantCulture), float.Parse(xyloc[1], NumberStyles.Float, CultureInfo.InvariantCulture));
 
             string[] xysize = args[3].Replace("{Width=", "").Replace("Height=", "").Replace("}", "").Split(',');
             this.Size = new Size(Convert.ToInt32(xysize[0]), Convert.ToInt32(xysize[1]));
@@ -69,17 +83,18 @@ namespace Common
             {
             }
 
-            this.Message = args[5];
-            this.ChainEvent = args[6];
+            this.Message = unescape(args[5]);
+            this.ChainEvent = unescape(args[6]);
             this.OccursOnce = Convert.ToBoolean(args[7]);
-            this.Sound = args[8];
+            this.Sound = unescape(args[8]);
             this.EnableZoning = Convert.ToBoolean(args[9]);
-            this.MapName = args[10];
+            this.MapName = unescape(args[10]);
             this.ZoneToIndex = new Point(Convert.ToInt32(args[11]), Convert.ToInt32(args[12]));
             this.SaveMap = Convert.ToBoolean(args[13]);
             this.TileAnimation = Convert.ToBoolean(args[14]);
             this.Frames = Convert.ToInt32(args[15]);
             this.Timer = Convert.ToInt32(args[16]);
+            this.State = unescape(args[17]);
 
             // If the colour field is not an integer, Color keeps its default; the initial -1 is
             // overwritten by TryParse either way.
@@ -88,10 +103,10 @@ namespace Common
             {
                 this.Color = Color.FromArgb(iColor);
             }
-            this.MessageCaptionText = args[19];
-            this.Script = args[20];
+            this.MessageCaptionText = unescape(args[19]);
+            this.Script = unescape(args[20]);
             // Records with fewer fields leave Group and SkipFrames at their defaults.
-            if (args.Length > 21) this.Group = args[21];
+            if (args.Length > 21) this.Group = unescape(args[21]);
             if (args.Length > 22) this.SkipFrames = Convert.ToInt32(args[22]);
         }
         /// <summary>
@@ -105,10 +120,16 @@ namespace Common
             {
                 return this.size;
             }
-            // Every assignment re-marks the tile grid. UpdateMarkers does nothing for an event not
-            // yet in the list, so setting this during loading leaves the grid alone.
+            // Every assignment re-marks the tile grid: the markers at the old size go first.
+            // UpdateMarkers does nothing for an event not yet in the list, so setting this during
+            // loading leaves the grid alone.
             set
             {
+                int id = Engine.GameBoard.Events.Event.IndexOf(this);
+                if (id != -1)
+                {
+                    Engine.GameBoard.Events.removeEventBoardMarkers(id);
+                }
                 this.size = value;
                 Engine.GameBoard.Events.UpdateMarkers(this);
             }
@@ -127,6 +148,11 @@ namespace Common
             // list.
             set
             {
+                int id = Engine.GameBoard.Events.Event.IndexOf(this);
+                if (id != -1)
+                {
+                    Engine.GameBoard.Events.removeEventBoardMarkers(id);
+                }
                 this.location = value;
                 Engine.GameBoard.Events.UpdateMarkers(this);
             }
@@ -241,7 +267,7 @@ namespace Common
         /// </summary>
         [GlobalizedCategory("Events")]
         [System.ComponentModel.DisplayName("CollisionEvent")]
-        public string Script { get; set; }
+        public string Script { get; set; } = "";
         /// <summary>
         /// The Message Box Caption to show for Message
         /// </summary>
@@ -318,8 +344,8 @@ namespace Common
             {
                 // In the editor the lookup runs on every read. At runtime the index is cached
                 // after the first match. A name with no match stays -1 and is searched again on
-                // each read.
-                if (Common.Setting.App.ISEDITOR || stateID == -1)
+                // each read. Without the game's data (no Data.dat) no state is known.
+                if (Common.Setting.ProjectSettings.Data != null && (Common.Setting.App.ISEDITOR || stateID == -1))
                 {
                     for (int i = 0; i < Common.Setting.ProjectSettings.Data.States.Count; i++)
                     {

@@ -91,16 +91,12 @@ namespace Common
         /// <param name="_id"></param>
         public void removeEventBoardMarkers(int _id)
         {
-            // Tile span is rounded, and the loops cover one extra tile. With TileSize 32, a Width
-            // of 48 rounds to 2, so columns 0 to 2 are cleared.
-            int width = (int)Math.Round((double)((float)Event[_id].Size.Width / (float)Engine.GameBoard.TileSize));
-            int height = (int)Math.Round((double)((float)Event[_id].Size.Height / (float)Engine.GameBoard.TileSize));
-            for (int x = 0; x < (width + 1); x++)
+            int xTile, yTile, width, height;
+            markerSpan(Event[_id], out xTile, out yTile, out width, out height);
+            for (int x = 0; x < width; x++)
             {
-                for (int y = 0; y < (height + 1); y++)
+                for (int y = 0; y < height; y++)
                 {
-                    int xTile = (int)Event[_id].Location.X / Engine.GameBoard.TileSize;
-                    int yTile = (int)Event[_id].Location.Y / Engine.GameBoard.TileSize;
                     // Tiles off the board are skipped.
                     if (Engine.GameBoard.Size.Width > (xTile + x) && xTile + x > -1 && yTile + y > -1 && Engine.GameBoard.Size.Height > (yTile + y))
                     {
@@ -183,14 +179,12 @@ namespace Common
         /// <param name="_id"></param>
         public void AddEventMarkers(int _id)
         {
-            int width = (int)Math.Round((double)((float)Event[_id].Size.Width / (float)Engine.GameBoard.TileSize));
-            int height = (int)Math.Round((double)((float)Event[_id].Size.Height / (float)Engine.GameBoard.TileSize));
-            for (int x = 0; x < (width + 1); x++)
+            int xTile, yTile, width, height;
+            markerSpan(Event[_id], out xTile, out yTile, out width, out height);
+            for (int x = 0; x < width; x++)
             {
-                for (int y = 0; y < (height + 1); y++)
+                for (int y = 0; y < height; y++)
                 {
-                    int xTile = (int)Event[_id].Location.X / Engine.GameBoard.TileSize;
-                    int yTile = (int)Event[_id].Location.Y / Engine.GameBoard.TileSize;
                     if (xTile + x > -1 && yTile + y > -1 && Engine.GameBoard.Size.Width > (xTile + x) && Engine.GameBoard.Size.Height > (yTile + y))
                     {
                         // Each ID is listed at most once per tile.
@@ -201,6 +195,19 @@ namespace Common
                     }
                 }
             }
+        }
+        /// <summary>
+        /// The tiles an event's rectangle covers: the first column and row, and how many of each
+        /// (at least one). With TileSize 32, Width 32 at X 64 covers column 2 only; at X 70 it
+        /// covers columns 2 and 3. Adding, removing and loading all mark this span.
+        /// </summary>
+        void markerSpan(Event _e, out int _xTile, out int _yTile, out int _width, out int _height)
+        {
+            int tileSize = Engine.GameBoard.TileSize;
+            _xTile = (int)Math.Floor(_e.Location.X / tileSize);
+            _yTile = (int)Math.Floor(_e.Location.Y / tileSize);
+            _width = Math.Max(1, (int)Math.Ceiling((_e.Location.X + _e.Size.Width) / tileSize) - _xTile);
+            _height = Math.Max(1, (int)Math.Ceiling((_e.Location.Y + _e.Size.Height) / tileSize) - _yTile);
         }
         /// <summary>
         /// Check if the player or npc hit a collision event
@@ -264,6 +271,13 @@ namespace Common
             return false;
         }
         /// <summary>
+        /// Text for a single-quoted Lua string: backslashes, quotes and line breaks escaped.
+        /// </summary>
+        static string luaText(string _text)
+        {
+            return (_text ?? "").Replace("\\", "\\\\").Replace("'", "\\'").Replace("\n", "\\n").Replace("\r", "\\r");
+        }
+        /// <summary>
         /// Execute the Event
         /// </summary>
         /// <param name="_id">Event ID</param>
@@ -322,9 +336,9 @@ namespace Common
                         {
                             if (!_isNpc)
                             {
-                                // Single quotes are escaped so the text stays inside the Lua
-                                // string literals. A null caption becomes empty.
-                                Engine.Scripting.DoString("MessageBox.Show('" + Event[_id].Message.Replace("'", "\\'") + "', '" + (Event[_id].MessageCaptionText ?? "").Replace("'", "\\'") + "')");
+                                // The texts are escaped to stay inside the Lua string literals. A
+                                // null caption becomes empty.
+                                Engine.Scripting.DoString("MessageBox.Show('" + luaText(Event[_id].Message) + "', '" + luaText(Event[_id].MessageCaptionText) + "')");
                             }
                         }
                         else
@@ -337,7 +351,7 @@ namespace Common
                                 {
                                     if (Event[n] != null && Event[n].Name == Event[_id].ChainEvent)
                                     {
-                                        Engine.Scripting.DoString("MessageBox.Show('" + Event[_id].Message.Replace("'", "\\'") + "', '" + (Event[_id].MessageCaptionText ?? "").Replace("'", "\\'") + "')");
+                                        Engine.Scripting.DoString("MessageBox.Show('" + luaText(Event[_id].Message) + "', '" + luaText(Event[_id].MessageCaptionText) + "')");
                                         break;
                                     }
                                 }
@@ -350,32 +364,37 @@ namespace Common
                         {
                             if (Event[_id].MapName.Length > 0)
                             {
+                                Event zone = Event[_id];
+                                // An event that occurs once goes before the map is saved, so the
+                                // saved copy does not hold it.
+                                if (zone.OccursOnce)
+                                {
+                                    Remove(_id);
+                                }
                                 // A copy in the temp folder, left by an earlier save, is preferred
                                 // over the project copy. The last LoadMap argument says which one
                                 // was used.
-                                string zonePathTemp = System.IO.Path.Combine((string)Setting.FileLocations.TempFolder, Event[_id].MapName);
-                                string zonePathOrg = System.IO.Path.Combine((string)Setting.FileLocations.ProjectPath, Event[_id].MapName);
+                                string zonePathTemp = System.IO.Path.Combine((string)Setting.FileLocations.TempFolder, zone.MapName);
+                                string zonePathOrg = System.IO.Path.Combine((string)Setting.FileLocations.ProjectPath, zone.MapName);
                                 // Saves before MapName is changed, so the current map is stored
-                                // under its own name. Removing "\Temp" gives the parent folder,
-                                // e.g. "C:\Game\Temp" becomes "C:\Game".
-                                if (Event[_id].SaveMap)
+                                // under its own name in the temp folder, where zonePathTemp looks.
+                                if (zone.SaveMap)
                                 {
                                     using (Common.Saver saver = new Saver())
                                     {
-                                        saver.saveLevel(Setting.FileLocations.TempFolder.Replace(@"\Temp", ""), "Temp", Engine.MapName);
+                                        saver.saveLevel(System.IO.Path.GetDirectoryName(Setting.FileLocations.TempFolder), System.IO.Path.GetFileName(Setting.FileLocations.TempFolder), Engine.MapName);
                                     }
                                 }
-                                Engine.MapName = Event[_id].MapName;
+                                Engine.MapName = zone.MapName;
                                 if (System.IO.File.Exists(zonePathTemp))
                                 {
-                                    ThreadController.LoadMap(zonePathTemp, Event[_id].ZoneToIndex.X, Event[_id].ZoneToIndex.Y, Engine.GameBoard.Player.Layer, true);
+                                    ThreadController.LoadMap(zonePathTemp, zone.ZoneToIndex.X, zone.ZoneToIndex.Y, Engine.GameBoard.Player.Layer, true);
                                 }
                                 else
                                 {
-                                    ThreadController.LoadMap(zonePathOrg, Event[_id].ZoneToIndex.X, Event[_id].ZoneToIndex.Y, Engine.GameBoard.Player.Layer, false);
+                                    ThreadController.LoadMap(zonePathOrg, zone.ZoneToIndex.X, zone.ZoneToIndex.Y, Engine.GameBoard.Player.Layer, false);
                                 }
-                                // Returns as soon as the load starts, so the OccursOnce removal
-                                // below is not reached on this path.
+                                // Returns as soon as the load starts.
                                 return true;
                             }
                             else
@@ -403,13 +422,12 @@ namespace Common
             return false;
         }
         /// <summary>
-        /// An original value of 0 means not yet captured, so the first call stores the tile's base
-        /// value. A base tile of 0 is captured again on every call. The tile then shows base +
-        /// OnFrame.
+        /// An original value of BoardTile.NotCaptured means not yet captured, so the first call
+        /// stores the tile's base value. The tile then shows base + OnFrame.
         /// </summary>
         public void AnimaterByLayerXAxis(int _layer, int _xTile, int _yTile, int _eventID)
         {
-            if (Engine.GameBoard.Tile[_xTile, _yTile].OrginalLayer[_layer] == 0)
+            if (Engine.GameBoard.Tile[_xTile, _yTile].OrginalLayer[_layer] == BoardTile.NotCaptured)
             {
                 Engine.GameBoard.Tile[_xTile, _yTile].OrginalLayer[_layer] = Engine.GameBoard.Tile[_xTile, _yTile].Layer[_layer];
             }
@@ -486,35 +504,9 @@ namespace Common
                         Event tmp = new Event();
                         tmp.FromString(lines[i]);
 
-                        //Calculate the index position based on current location
-                        int xIndex = (int)tmp.Location.X / Engine.GameBoard.TileSize;
-                        int yIndex = (int)tmp.Location.Y / Engine.GameBoard.TileSize;
-
-                        //Assuming the event is aligned to the Tile Grid correctly, what would the offset be?
-                        int xOffset = (int)tmp.Location.X - (xIndex * Engine.GameBoard.TileSize);
-                        int yOffset = (int)tmp.Location.Y - (yIndex * Engine.GameBoard.TileSize);
-
-                        // Events smaller than a tile still mark one tile. A misaligned event gets
-                        // one more tile on that axis, so Width 32 at X 70 marks columns 2 and 3.
-                        int width = (int)Math.Round((double)((float)tmp.Size.Width / (float)Engine.GameBoard.TileSize));
-                        int height = (int)Math.Round((double)((float)tmp.Size.Height / (float)Engine.GameBoard.TileSize));
-                        if (width < 1)
-                        {
-                            width = 1;
-                        }
-                        if (height < 1)
-                        {
-                            height = 1;
-                        }
-                        //Account for misaligned tiles by increasing the axis
-                        if (xOffset > 0)
-                        {
-                            width += 1;
-                        }
-                        if (yOffset > 0)
-                        {
-                            height += 1;
-                        }
+                        // The tiles the event covers, as markerSpan gives them.
+                        int xIndex, yIndex, width, height;
+                        markerSpan(tmp, out xIndex, out yIndex, out width, out height);
 
                         for (int x = 0; x < width; x++)
                         {
@@ -523,8 +515,8 @@ namespace Common
                                 //Safety Bounds Check
                                 if ((xIndex + x) < Engine.GameBoard.Tile.GetLength(0) && (yIndex + y) < Engine.GameBoard.Tile.GetLength(1) && (xIndex + x) > -1 && (yIndex + y) > -1)
                                 {
-                                    // The marker ID is the record's position in the text.
-                                    Engine.GameBoard.Tile[xIndex + x, yIndex + y].EventIDs.Add(i);
+                                    // The marker ID is the event's position in the list.
+                                    Engine.GameBoard.Tile[xIndex + x, yIndex + y].EventIDs.Add(Event.Count);
                                 }
                             }
                         }

@@ -4,6 +4,7 @@ namespace Common
     using Common.Scripted._3D;
     using Common.Scripted.UI;
     using Common.Scripted.UI.Containers;
+    using DRALETEC.Class;
     using System;
     using System.Drawing;
     using System.IO;
@@ -245,7 +246,7 @@ namespace Common
                 // other, and the method then returns null.
                 return Lua.RegisterFunction(_scriptFunctionName, _object, _object.GetType().GetMethod(_objectFunctionName));
             }
-            catch (LuaInterface.LuaException ex)
+            catch (NLua.Exceptions.LuaException ex)
             {
                 this.Error("Lua script error. Failed to register function (" + _scriptFunctionName + "). " + ex.Message, ex);
             }
@@ -313,7 +314,7 @@ namespace Common
         /// </summary>
         private void registerUI()
         {
-            this.wrap(new UIInterface(), "UI");
+            this.wrap(Engine.Interface, "UI");
             this.wrap(new UIInput(), "UI.Input");
             this.wrap(new UIEquipment(), "UI.Equipment");
             this.wrap(new UISpellBooks(), "UI.Spellbook");
@@ -454,7 +455,7 @@ namespace Common
             {
                 Lua.DoFile(_file);
             }
-            catch (LuaInterface.LuaException ex)
+            catch (NLua.Exceptions.LuaException ex)
             {
                 Error("Lua script error in (" + _file + "). " + ex.Message, ex);
             }
@@ -484,7 +485,7 @@ namespace Common
                     DoFile(_fileName);
                 }
             }
-            catch (LuaInterface.LuaException ex)
+            catch (NLua.Exceptions.LuaException ex)
             {
                 Error("Lua script error in (" + _fileName + "). " + ex.Message, ex);
             }
@@ -517,7 +518,7 @@ namespace Common
             {
                 Lua.DoString(_str);
             }
-            catch (LuaInterface.LuaException ex)
+            catch (NLua.Exceptions.LuaException ex)
             {
                 // Messages are suppressed for commands containing "Window_Resize", and for a
                 // message equal to the last one recorded by DoStringSimple.
@@ -551,7 +552,7 @@ namespace Common
             {
                 Lua.DoString(_str);
             }
-            catch (LuaInterface.LuaException ex)
+            catch (NLua.Exceptions.LuaException ex)
             {
                 Error("Lua script error in (" + filename + "). " + ex.Message, ex);
             }
@@ -581,7 +582,7 @@ namespace Common
             {
                 Lua.DoString(_str);
             }
-            catch (LuaInterface.LuaException)
+            catch (NLua.Exceptions.LuaException)
             {
                 Thread.Sleep(500);
             }
@@ -607,7 +608,7 @@ namespace Common
             {
                 Lua.DoString(_str);
             }
-            catch (LuaInterface.LuaException ex)
+            catch (NLua.Exceptions.LuaException ex)
             {
                 this.lastMSG = ex.Message;
                 throw new ArgumentException("Script Error: " + lastMSG);

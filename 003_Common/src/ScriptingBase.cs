@@ -53,7 +53,7 @@ namespace Common
         public void ThrowError(string error)
         {
             // Always throws a LuaException carrying the given text.
-            throw new LuaInterface.LuaException(error);
+            throw new NLua.Exceptions.LuaException(error);
         }
         /// <summary>
         /// Meldet eine Scriptklasse vom Scriptsystem ab.

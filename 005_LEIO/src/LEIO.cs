@@ -165,6 +165,13 @@ namespace LEIO {
     public string[] ___spells;
     public bool _hasASpells;
     public string[] ___aSpells;
+    public bool ForceUpdate;
+    public string UpdateMessage = "";
+    public string UpdatePath = "";
+    public string VersionScript = "";
+    public string UpdateMessageTitle = "";
+    public int FPS = 30;
+    public bool RunMinimized;
 
     public bool Read(string _file)
     {
@@ -242,6 +249,16 @@ namespace LEIO {
         {
             Version = reader.ReadLine();
         }
+        // The engine's settings follow, one a line in the order of their fields; a file that ends
+        // sooner keeps the defaults of the rest.
+        string line = reader.ReadLine();
+        if (line != null) { ForceUpdate = Convert.ToBoolean(line); line = reader.ReadLine(); }
+        if (line != null) { UpdateMessage = line; line = reader.ReadLine(); }
+        if (line != null) { UpdatePath = line; line = reader.ReadLine(); }
+        if (line != null) { VersionScript = line; line = reader.ReadLine(); }
+        if (line != null) { UpdateMessageTitle = line; line = reader.ReadLine(); }
+        if (line != null) { FPS = Convert.ToInt32(line); line = reader.ReadLine(); }
+        if (line != null) { RunMinimized = Convert.ToBoolean(line); }
 
         reader.Close();
 

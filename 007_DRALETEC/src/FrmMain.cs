@@ -14,7 +14,9 @@ using Common.Setting;
 using LEError;
 
 using Language;
+#if EDITOR
 using LEEditor;
+#endif
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 
@@ -89,7 +91,7 @@ namespace DRALETEC
             return 0;
         }
 
-        private static int engineLoad(Framework _framework, string[] args)
+        public static int engineLoad(Framework _framework, string[] args)
         {
             string step = "start engine at all";
             try
@@ -109,7 +111,7 @@ namespace DRALETEC
                 App.Timing = -1f;
 
                 step = "load sound system";
-                Sound.Init();
+                Engine.Sound.Init();
 
                 step = "set render target";
                 Engine.Framework.ApplicationWindow = _engine;
@@ -166,9 +168,9 @@ namespace DRALETEC
                 }
 
                 Engine.Interface.Load(ProjectSettings.Script.StartScript, true);
-                Common.Offset.Left = 0;
-                Common.Offset.Top = 0;
-                Common.Offset.Width = Engine.Framework.WindowForm.Width;
+                global::Common.Offset.Left = 0;
+                global::Common.Offset.Top = 0;
+                global::Common.Offset.Width = Engine.Framework.WindowForm.Width;
 
                 step = "set last event";
                 _framework.HandlePossibleSizeChange();
@@ -225,6 +227,7 @@ namespace DRALETEC
             return _framework.ExitCode;
         }
 
+#if EDITOR
         private static int editorMode(Framework _framework, string[] args)
         {
             if (editorLoad(_framework, args) == -1)
@@ -245,6 +248,7 @@ namespace DRALETEC
             return _framework.ExitCode;
         }
 
+#endif
         private static void setDevice(IFrameworkCallback _callback, Framework _framework, FrmMain _engine)
         {
             _framework.Disposing += new EventHandler(_engine.OnDestroyDevice);
@@ -254,6 +258,7 @@ namespace DRALETEC
             _framework.CreateDevice(0, true, 640, 480, _engine);
         }
 
+#if EDITOR
         private static int editorLoad(Framework _framework, string[] args)
         {
             try
@@ -379,6 +384,7 @@ namespace DRALETEC
             }
             return 1;
         }
+#endif
 
         public static void MainLoop(Framework fw)
         {
@@ -479,8 +485,8 @@ namespace DRALETEC
                     PlayScreen.UpdateVisible();
 
                     step = 3;
-                    if (Common.BoardGrid.Display)
-                        Common.BoardGrid.Init(Engine.Framework);
+                    if (global::Common.BoardGrid.Display)
+                        global::Common.BoardGrid.Init(Engine.Framework);
 
                     step = 4;
                     if (Engine.GameBoard.Background != null)
@@ -745,12 +751,9 @@ namespace DRALETEC
             engineFramework.SetCursorSettings(true, true);
             engineFramework.Initialize(true);
 
-            using (ProjectSettings skSet = new ProjectSettings())
-            {
-                skSet.Load(Application.StartupPath);
-                skSet.LoadGameData();		
-                skSet.SetWindow(engineFramework);
-            }
+            ProjectSettings.Load(Application.StartupPath);
+            ProjectSettings.LoadGameData();
+            ProjectSettings.SetWindow(engineFramework, ProjectSettings.Form.Icon);
         }
 
     }

@@ -13,10 +13,15 @@ namespace Microsoft.DirectX.Direct3D
     [Flags]
     public enum CreateFlags { SoftwareVertexProcessing = 0x20, HardwareVertexProcessing = 0x40, MixedVertexProcessing = 0x80, PureDevice = 0x10 }
     public enum SwapEffect { Discard = 1, Flip = 2, Copy = 3 }
-    public enum Usage { None = 0, RenderTarget = 1, QueryPostPixelShaderBlending = 0x80000 }
+    public enum Usage { None = 0, RenderTarget = 1, DepthStencil = 2, QueryPostPixelShaderBlending = 0x80000 }
     public enum Pool { Default = 0, Managed = 1, SystemMemory = 2, Scratch = 3 }
     public enum Filter { None = 1, Point = 2, Linear = 3 }
-    public enum Format { Unknown = 0, R8G8B8 = 20, A8R8G8B8 = 21, X8R8G8B8 = 22, R5G6B5 = 23, X1R5G5B5 = 24, A1R5G5B5 = 25, A2R10G10B10 = 35 }
+    public enum Format
+    {
+        Unknown = 0, R8G8B8 = 20, A8R8G8B8 = 21, X8R8G8B8 = 22, R5G6B5 = 23, X1R5G5B5 = 24, A1R5G5B5 = 25, A2R10G10B10 = 35,
+        // The depth-stencil formats, with the numbers of DepthFormat, so one value reads the same as either type.
+        D32 = 71, D15S1 = 73, D24S8 = 75, D24X8 = 77, D24X4S4 = 79, D16 = 80
+    }
     public enum TextureFilter { None = 0, Point = 1, Linear = 2, Anisotropic = 3 }
     public enum LockFlags { None = 0, ReadOnly = 16 }
 
@@ -86,12 +91,12 @@ namespace Microsoft.DirectX.Direct3D
         public void Dispose() { Disposed = true; }
     }
 
-    public class AdapterInformation
+    public partial class AdapterInformation
     {
         public int Adapter { get; internal set; }
     }
 
-    public class AdapterListCollection
+    public partial class AdapterListCollection
     {
         public AdapterInformation Default { get; } = new AdapterInformation();
     }

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 namespace Common.Class
 {
-    public class Connection
+    public class Connection : ScriptedClass
     {
         Socket socket;
         public string Address

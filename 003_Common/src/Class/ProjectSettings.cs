@@ -3,11 +3,11 @@ using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 
 using System.Windows.Forms;
-using LEControls;
+using LEIO;
 using System.Drawing;
 using Common.Class.EditorClasses;
 
-namespace Common.Class
+namespace Common.Setting
 {
     public class ProjectSettings
     {
@@ -74,7 +74,7 @@ namespace Common.Class
                 }
             }
         }
-        public static void SetWindow(LoveEditor.Game.Framework.Framework engineFramework,Icon icon)
+        public static void SetWindow(Framework engineFramework,Icon icon)
         {
             engineFramework.CreateWindow(icon, null, 0, 0, Form.StartPosition);
             engineFramework.WindowForm.Text = Form.Text;
@@ -97,7 +97,7 @@ namespace Common.Class
         public static void LoadGameData()
         {
             FileProject fileproject = new FileProject();
-            fileproject.Read(Application.StartupPath + "\\Game.dat", false);
+            fileproject.Read(Application.StartupPath + "\\Game.dat");
             Engine.ProjectVersion=fileproject.Version;
             Engine.ForceUpdate=fileproject.ForceUpdate;
             Engine.UpdateMessage=fileproject.UpdateMessage;

@@ -4,8 +4,6 @@ using Common.Class.EditorClasses;
 using System.Drawing;
 using Common.Class;
 using G=System.Globalization;
-using Common.DataTypes;
-using Common.Interfaces;
 using Common.Setting;
 
 namespace Common.Class

@@ -22,7 +22,7 @@ namespace Common.UI
     /// state is static and shared by every dialog, so per-dialog code checks controlFocus.Parent ==
     /// this before acting on it.
     /// </summary>
-    public class Dialog : Common.UI.ControlA
+    public partial class Dialog : Common.UI.ControlA
     {
         #region Constants
 
@@ -199,8 +199,21 @@ namespace Common.UI
             }
         }
 
+        int captionHeight;
+
         [GlobalizedCategory("Caption")]
-        public int CaptionHeight { get; set; }
+        public int CaptionHeight
+        {
+            get
+            {
+                return captionHeight;
+            }
+            set
+            {
+                captionHeight = value;
+                UpdateVertices();
+            }
+        }
 
         [GlobalizedCategory("Caption")]
         public string CaptionText { get; set; }
@@ -778,8 +791,8 @@ namespace Common.UI
         /// <returns></returns>
         public Common.UI.ControlA GetControlAtPoint(Point pt)
         {
-            // The focused control has priority.
-            if (controlFocus != null && controlFocus.ContainsPoint(pt))
+            // The focused control has priority, when it is one of this dialog's.
+            if (controlFocus != null && controlFocus.Parent == this && controlFocus.ContainsPoint(pt))
                 return controlFocus;
 
             // Now allow a normal search for the rest
@@ -812,6 +825,8 @@ namespace Common.UI
         public void BringToFront(int id)
         {
             object temp = GetControl(id);
+            if (temp == null)
+                return;
             controlList.Remove(temp);
             controlList.Add(temp);
         }
@@ -819,6 +834,8 @@ namespace Common.UI
         public void SendToBack(int id)
         {
             object temp = GetControl(id);
+            if (temp == null)
+                return;
             controlList.Remove(temp);
             controlList.Insert(0, temp);
         }
@@ -916,8 +933,9 @@ namespace Common.UI
 
             b.ID = id;
             b.HotKey = hotkey;
-            b.LuaHotKeyDown = _btnDown;
-            b.LuaHotKeyUp = _btnUp;
+            // UIScripted's Click and ButtonUp handlers run these, as for an action controller.
+            b.LuaMouseDown = _btnDown;
+            b.LuaMouseUp = _btnUp;
 
             return b;
         }
@@ -967,7 +985,6 @@ namespace Common.UI
             };
 
             // Header quad spans Bounds.Y to Bounds.Y + CaptionHeight in one flat headerColor.
-            // Changing CaptionHeight alone does not rebuild it.
             headerVertices = new Microsoft.DirectX.Direct3D.CustomVertex.TransformedColoredTextured[]
             {
                 new Microsoft.DirectX.Direct3D.CustomVertex.TransformedColoredTextured(Bounds.X, Bounds.Y, 0.5f, 1.0f, headerColor.ToArgb(), 0.0f, 0.5f),
@@ -1545,7 +1562,7 @@ namespace Common.UI
             if (!IsUsingMouse)
                 return false;
 
-            if (controlFocus != null)
+            if (controlFocus != null && controlFocus.Parent == this)
             {
                 controlFocus.OnMouseWheel(new MouseEventArgs(e.Button, e.Clicks,e.X - controlFocus.Location.X,e.Y - controlFocus.Location.Y,e.Delta));
                 return true;
@@ -1561,8 +1578,7 @@ namespace Common.UI
 
             if (LuaMouseWheelEvent != null)
             {
-                Args.Mouse(this, e);
-                Engine.Scripting.Lua.DoString(LuaMouseWheelEvent);
+                Engine.Scripting.DoString(Args.Mouse(this, e) + LuaMouseWheelEvent);
             }
 
             return false;
@@ -1699,21 +1715,21 @@ namespace Common.UI
             if (c != null && c.Enabled)
             {
                 if (controlMouseOver != null && c != controlMouseOver)
-                    controlMouseDown.OnMouseLeave(e);
+                    controlMouseOver.OnMouseLeave(e);
 
-                if (controlMouseDown != c)
+                if (controlMouseOver != c)
                 {
                     controlMouseOver = c;
                     controlMouseDown = c;
-                    controlMouseDown.OnMouseEnter(e);
+                    controlMouseOver.OnMouseEnter(e);
                 }
 
-                controlMouseDown.OnMouseMove(new MouseEventArgs(e.Button, e.Clicks, e.X - c.Location.X, e.Y - c.Location.Y, e.Delta));
+                controlMouseOver.OnMouseMove(new MouseEventArgs(e.Button, e.Clicks, e.X - c.Location.X, e.Y - c.Location.Y, e.Delta));
 
                 return true;
             }
             else if (controlMouseOver != null)
-                controlMouseDown.OnMouseLeave(e);
+                controlMouseOver.OnMouseLeave(e);
             
             // Nothing enabled is under the pointer, so both shared trackers are cleared and the
             // caller falls through to the script handler.
@@ -1967,7 +1983,7 @@ namespace Common.UI
         {
             if (LuaKeyDown != null)
             {
-                Engine.Scripting.Lua.DoString(Args.Key(this, e) + LuaKeyDown);
+                Engine.Scripting.DoString(Args.Key(this, e) + LuaKeyDown);
                 return true;
             }
             return false;
@@ -1977,7 +1993,7 @@ namespace Common.UI
         {
             if (LuaKeyUp != null)
             {
-                Engine.Scripting.Lua.DoString(Args.Key(this, e) + LuaKeyUp);
+                Engine.Scripting.DoString(Args.Key(this, e) + LuaKeyUp);
                 return true;
             }
             return false;
@@ -1987,7 +2003,7 @@ namespace Common.UI
         {
             if (LuaKeyPress != null)
             {
-                Engine.Scripting.Lua.DoString(Args.KeyPress(this, e) + LuaKeyPress);
+                Engine.Scripting.DoString(Args.KeyPress(this, e) + LuaKeyPress);
                 return true;
             }
             return false;

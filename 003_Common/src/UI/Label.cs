@@ -28,9 +28,8 @@ namespace Common.UI
             parentDialog = parent;
             textData = string.Empty;
             NavigationStop = true;
-            // Render, AlignText and FontHAlign all read the element at index TextElement, so one
-            // must be present before any of them run.
-            elementList.Clear();
+            // Render, AlignText and FontHAlign all read the element at index TextElement; the
+            // dialog gives it from its style's default Label element when it adds the label.
         }
 
         public override void Render(Device device, float elapsedTime)

@@ -25,10 +25,10 @@ namespace Common.UI
 
         protected virtual void SetCheckedInternal(bool ischecked, bool clearGroup, bool fromInput)
         {
-            isBoxChecked = ischecked;
+            if (ischecked && clearGroup)
+                parentDialog.ClearRadioButtonGroup(ButtonGroup, this);
 
-
-            LuaChangedEvent();
+            SetCheckedInternal(ischecked, fromInput);
         }
 
 
@@ -44,18 +44,15 @@ namespace Common.UI
             Button.isPressed = null;
             Parent.Framework.Window.Capture = false;
 
-            // The group is cleared before this button toggles, so the clear cannot undo its new
-            // state.
-            parentDialog.ClearRadioButtonGroup(ButtonGroup);
-            isBoxChecked = !isBoxChecked;
-
-            LuaChangedEvent();
+            // Checks this button and clears the rest of its group; the change script runs once
+            // for this button, and only if it was not checked yet.
+            SetCheckedInternal(true, true, true);
 
             // Content lua call back
             if (this.LuaHotKeyUp != null)
             {
                 // The script runs with this control's arguments prepended.
-                Engine.Scripting.Lua.DoString(Args.Basic(this) + LuaHotKeyUp);
+                Engine.Scripting.DoString(Args.Basic(this) + LuaHotKeyUp);
             }
         }
 
@@ -65,10 +62,7 @@ namespace Common.UI
             if (Button.isPressed == this && e.KeyCode == this.EventKeyboardKey)
             {
                 Button.isPressed = null;
-                parentDialog.ClearRadioButtonGroup(ButtonGroup);
-                isBoxChecked = !isBoxChecked;
-
-                LuaChangedEvent();
+                SetCheckedInternal(true, true, true);
                 return true;
             }
 
@@ -104,9 +98,7 @@ namespace Common.UI
                     Button.isPressed = null;
                     Parent.Framework.Window.Capture = false;
 
-                    parentDialog.ClearRadioButtonGroup(ButtonGroup);
-                    isBoxChecked =! isBoxChecked;
-                    LuaChangedEvent();
+                    SetCheckedInternal(true, true, true);
                     handled = true;
                 }
 

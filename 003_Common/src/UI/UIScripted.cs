@@ -8,17 +8,14 @@ using Microsoft.DirectX.Direct3D;
 using LESprite;
 using LEError;
 using Common.EditorClasses;
-using Engine.ExEvents;
-using Engine.Classes;
 using LEIO;
 using System.Windows.Forms;
 using Microsoft.DirectX;
 using Common.Class;
-using LELua;
 
 namespace Common.UI
 {
-    public class UIScripted : ScriptedClass
+    public partial class UIScripted : ScriptedClass
     {
         List<Dialog> d = new List<Dialog>();
         string key = "keyD";
@@ -178,7 +175,7 @@ namespace Common.UI
         }
         public string GetText(int _dialogID, int _id)
         {
-            return Dialog[this.DialogIndexFromID(_dialogID)].GetStaticText(_id).ToString();
+            return Dialog[this.DialogIndexFromID(_dialogID)].GetStaticText(_id).Text;
         }
 
 
@@ -336,7 +333,7 @@ namespace Common.UI
             }
 
             // The font size is in points, the System.Drawing default unit.
-            A.CaptionFont = new Font(_fontFamily, _fontSize, F);
+            A.CaptionFont = new System.Drawing.Font(_fontFamily, _fontSize, F);
             A.SetBackgroundColors(ColorValue.FromArgb(topLeft), ColorValue.FromArgb(topRight), ColorValue.FromArgb(bottomLeft), ColorValue.FromArgb(bottomRight));
             // Appending puts the new dialog on top for drawing and first in line for messages.
             this.Dialog.Add(A);
@@ -847,10 +844,9 @@ namespace Common.UI
                 rightLastVal = _value;
                 if (_value > 0f)
                 {
-                    // The value goes into the script as Lua source, e.g. "TriggerRight = 0.5". The
-                    // float is formatted with the current culture, so a comma decimal separator
-                    // gives a different statement.
-                    Engine.Scripting.DoString("TriggerRight = " + _value);
+                    // The value goes into the script as Lua source, e.g. "TriggerRight = 0.5", with
+                    // the invariant culture's decimal point.
+                    Engine.Scripting.DoString("TriggerRight = " + _value.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     LastControllerButtonPressed = _name;
                     LastControllerButtonID = _id;
                     XButtonIsDown = true;
@@ -859,7 +855,7 @@ namespace Common.UI
                 }
                 else
                 {
-                    Engine.Scripting.DoString("TriggerRight = " + _value);
+                    Engine.Scripting.DoString("TriggerRight = " + _value.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     pressed[_id] = false;
                     LastControllerButtonID = _id;
                     XButtonIsDown = false;
@@ -879,7 +875,7 @@ namespace Common.UI
                 leftLastVal = _value;
                 if (_value > 0f)
                 {
-                    Engine.Scripting.DoString("TriggerLeft = " + _value);
+                    Engine.Scripting.DoString("TriggerLeft = " + _value.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     LastControllerButtonPressed = _name;
                     LastControllerButtonID = _id;
                     XButtonIsDown = true;
@@ -888,7 +884,7 @@ namespace Common.UI
                 }
                 else
                 {
-                    Engine.Scripting.DoString("TriggerLeft = " + _value);
+                    Engine.Scripting.DoString("TriggerLeft = " + _value.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     pressed[_id] = false;
                     LastControllerButtonID = _id;
                     XButtonIsDown = false;
@@ -916,7 +912,7 @@ namespace Common.UI
             {
                 if (_value.Length() != leftLastVal)
                 {
-                    Engine.Scripting.DoString("StickLeft = " + _value.Length());
+                    Engine.Scripting.DoString("StickLeft = " + _value.Length().ToString(System.Globalization.CultureInfo.InvariantCulture));
                     pressed[_id] = false;
                     LastControllerButtonID = _id;
                     XButtonIsDown = false;
@@ -1260,7 +1256,7 @@ namespace Common.UI
                 if (_italic) F = FontStyle.Italic;
                 else F = FontStyle.Regular;
             }
-            _control.Font = new Font( _fontFamily, _fontSize, F);
+            _control.Font = new System.Drawing.Font( _fontFamily, _fontSize, F);
         }
         void setVisualControl(ControlA _control, string _name, int _x, int _y, int vAlign, int hAlign)
         {
@@ -1899,7 +1895,7 @@ namespace Common.UI
 
             // The texture rectangle, frame count, start cell and advance time set up animation;
             // the colour key is a packed ARGB int.
-            Animated A1 = new Animated(Engine.Framework.Device, PathFinal, _colorKey, _xTex, _yTex, _wTex, _hTex, _frameCount, _startCell, _advTime, _animated,false);
+            Animated A1 = new Animated(Engine.Framework.Device, PathFinal, _colorKey, _wTex, _hTex, _xTex, _yTex, _frameCount, _startCell, _advTime, _animated,false);
 
             Picture A = Dialog[this.DialogIndexFromID(_dialogID)].AddPictureArea(id, _x, _y, _width, _height, new Rectangle(_xTex, _yTex, _wTex, _hTex), A1);
             A.Color = Color.FromArgb(_color);
@@ -1998,15 +1994,14 @@ namespace Common.UI
         }
         public void SetButtonClickEvent(int _dialogID, int _id, string _luaClickEvent)
         {
-            // The click script goes into LuaMouseDown but is hooked to MouseUp, and OnMouseUp runs
-            // LuaMouseUp; both scripts stay separate.
-            Dialog[this.DialogIndexFromID(_dialogID)].GetButton(_id).LuaMouseDown = _luaClickEvent;
+            // The click script goes into LuaMouseUp, which the hooked OnMouseUp runs.
+            Dialog[this.DialogIndexFromID(_dialogID)].GetButton(_id).LuaMouseUp = _luaClickEvent;
             Dialog[this.DialogIndexFromID(_dialogID)].GetButton(_id).MouseUp += new EventHandler(this.OnMouseUp);
         }
         public void SetButtonMouseEnterEvent(int _dialogID, int _id, string _luaMouseEnterEvent)
         {
-            Dialog[this.DialogIndexFromID(_dialogID)].GetButton(_id).LuaMouseMove = _luaMouseEnterEvent;
-            Dialog[this.DialogIndexFromID(_dialogID)].GetButton(_id).MouseMove += new EventHandler(this.OnMouseEnterLua);
+            // The button runs its enter script itself when the pointer comes onto it.
+            Dialog[this.DialogIndexFromID(_dialogID)].GetButton(_id).LuaMouseEnter = _luaMouseEnterEvent;
         }
 
 
@@ -2017,12 +2012,12 @@ namespace Common.UI
         }
         public void SetComboBoxClickEvent(int _dialogID, int _id, string _luaClickEvent)
         {
-            Dialog[this.DialogIndexFromID(_dialogID)].GetComboBox(_id).LuaMouseDown = _luaClickEvent;
+            Dialog[this.DialogIndexFromID(_dialogID)].GetComboBox(_id).LuaMouseUp = _luaClickEvent;
             Dialog[this.DialogIndexFromID(_dialogID)].GetComboBox(_id).MouseUp += new EventHandler(this.OnMouseUp);
         }
         public void SetCheckBoxClickEvent(int _dialogID, int _id, string _luaClickEvent)
         {
-            Dialog[this.DialogIndexFromID(_dialogID)].GetCheckbox(_id).LuaMouseDown = _luaClickEvent;
+            Dialog[this.DialogIndexFromID(_dialogID)].GetCheckbox(_id).LuaMouseUp = _luaClickEvent;
             Dialog[this.DialogIndexFromID(_dialogID)].GetCheckbox(_id).MouseUp += new EventHandler(this.OnMouseUp);
         }
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using Microsoft.DirectX.Direct3D;
-using ValleRo.DirectX.UtilityToolkit;
+using LEError;
 using Common;
 using Common.Class;
 using Common.UI;

@@ -68,6 +68,7 @@ namespace Common.Scripted._3D
                     {
                         obj.Texture[mat]=new TextureMesh(Engine.Framework.Device, texture, 0, Common.Setting.App.ISEDITOR);
                     }
+                    return true;
                 }
             }
             return false;
@@ -116,6 +117,7 @@ namespace Common.Scripted._3D
             if (obj != null)
             {
                 obj.location.X = val;
+                return true;
             }
             return false;
         }
@@ -136,6 +138,7 @@ namespace Common.Scripted._3D
             if (obj != null)
             {
                 obj.location.Y = val;
+                return true;
             }
             return false;
         }
@@ -156,6 +159,7 @@ namespace Common.Scripted._3D
             if (obj != null)
             {
                 obj.location.Z = val;
+                return true;
             }
             return false;
         }
@@ -198,6 +202,7 @@ namespace Common.Scripted._3D
             if (obj != null)
             {
                 obj.rotation.X = val;
+                return true;
             }
             return false;
         }
@@ -218,6 +223,7 @@ namespace Common.Scripted._3D
             if (obj != null)
             {
                 obj.rotation.Y = val;
+                return true;
             }
             return false;
         }
@@ -238,6 +244,7 @@ namespace Common.Scripted._3D
             if (obj != null)
             {
                 obj.rotation.Z = val;
+                return true;
             }
             return false;
         }
@@ -281,6 +288,7 @@ namespace Common.Scripted._3D
             if (obj != null)
             {
                 obj.scale.X = val;
+                return true;
             }
             return false;
         }
@@ -301,6 +309,7 @@ namespace Common.Scripted._3D
             if (obj != null)
             {
                 obj.scale.Y = val;
+                return true;
             }
             return false;
         }
@@ -321,6 +330,7 @@ namespace Common.Scripted._3D
             if (obj != null)
             {
                 obj.scale.Z = val;
+                return true;
             }
             return false;
         }
@@ -380,6 +390,7 @@ namespace Common.Scripted._3D
                 if (id < 0 || id >= sys.Object.Count)
                 {
                     MessageBox.Show("Object org id out of range. org=" + id);
+                    return false;
                 }
                 Object3D obj = GetChildHatch(sys.Object[id], childName);
                 if (obj != null)
@@ -642,7 +653,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName, bool val")]
         public bool SetCollision(int id, string childName,bool val)
         {
-            Object3D obj = sys.Object[id];
+            Object3D obj = string.IsNullOrEmpty(childName) ? sys.Object[id] : GetChildHatch(sys.Object[id], childName);
             if (obj != null)
             {
                 obj.Collision = val;
@@ -654,7 +665,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName")]
         public bool GetCollision(int id, string childName)
         {
-            Object3D obj = sys.Object[id];
+            Object3D obj = string.IsNullOrEmpty(childName) ? sys.Object[id] : GetChildHatch(sys.Object[id], childName);
             if (obj != null)
             {
                 return obj.Collision;
