@@ -66,7 +66,7 @@ namespace Tests
         {
             using (TestFolder dir = new TestFolder())
             {
-                string file = dir.File("Game.dat", "Game\nHero|3|4\nplayer\nsword┴shield\nnpc1 npc2\nev1]ev2\nfire\n\n1.0.2.0\n");
+                string file = dir.File("Game.dat", "Game\nHero|3|4\nplayer\nsword┴shield\nnpc1 npc2\nev1]ev2\nfire\n\n1.0.2.0\nTrue\nNew [version]\nhttp://127.0.0.1/up.exe\nhttp://127.0.0.1/v.txt\nUpdate\n60\nFalse\n");
                 FileProject project = new FileProject();
                 Assert.True(project.Read(file));
                 Assert.Equal(new[] { "Hero", "3", "4" }, project._sptVal0);
@@ -76,11 +76,16 @@ namespace Tests
                 Assert.Equal(new[] { "ev1", "ev2" }, project.___events);
                 Assert.True(project._hasSpells && project._hasASpells);
                 Assert.Equal("1.0.2.0", project.Version);
+                Assert.True(project.ForceUpdate);
+                Assert.Equal("http://127.0.0.1/v.txt", project.VersionScript);
+                Assert.Equal(60, project.FPS);
 
                 FileProject shortFile = new FileProject();
                 shortFile.Read(dir.File("Short.dat", "Game\n0\n"));
                 Assert.False(shortFile._hasItems || shortFile._hasEvents || shortFile._hasSpells);
                 Assert.Equal("0.1.0.0", shortFile.Version);
+                Assert.Equal("", shortFile.VersionScript);
+                Assert.Equal(30, shortFile.FPS);
             }
         }
     }

@@ -172,16 +172,19 @@ namespace Microsoft.DirectX.Direct3D
         internal Surface(Texture owner) { this.owner = owner; }
 
         public SurfaceDescription Description { get { return owner.Description; } }
+        public bool Locked { get; private set; }
+        public bool Disposed { get; private set; }
 
         /// <summary>The texture's pixels as ints; the pitch is width * 4 bytes.</summary>
         public Array LockRectangle(Type typeLock, LockFlags flags, out int pitch, params int[] ranks)
         {
             pitch = owner.Description.Width * 4;
+            Locked = true;
             return owner.Pixels;
         }
 
-        public void UnlockRectangle() { }
-        public void Dispose() { }
+        public void UnlockRectangle() { Locked = false; }
+        public void Dispose() { Disposed = true; }
     }
 
     public static partial class TextureLoader
