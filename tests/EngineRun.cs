@@ -33,17 +33,18 @@ namespace Tests
         }
 
         /// <summary>
-        /// Starts the engine; once the window shows and done() holds (or after the timeout), the
-        /// window is closed the way the player closes it. Returns the program's exit code.
+        /// Starts the engine (FrmMain.Main, or the entry point given); once the window shows and
+        /// done() holds (or after the timeout), the window is closed the way the player closes it.
+        /// Returns the program's exit code.
         /// </summary>
-        public static int Start(Func<bool> done, int timeoutMs = 30000)
+        public static int Start(Func<bool> done, int timeoutMs = 30000, MethodInfo main = null)
         {
             // A thread of its own: the engine ends its message loop for the thread it ran on.
             int code = 0;
             Exception failure = null;
             Thread thread = new Thread(() =>
             {
-                try { code = run(done, timeoutMs); }
+                try { code = run(done, timeoutMs, main ?? typeof(FrmMain).GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic)); }
                 catch (Exception ex) { failure = ex; }
             });
             thread.SetApartmentState(ApartmentState.STA);
@@ -53,7 +54,7 @@ namespace Tests
             return code;
         }
 
-        static int run(Func<bool> done, int timeoutMs)
+        static int run(Func<bool> done, int timeoutMs, MethodInfo main)
         {
             Messages.Clear();
             DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
@@ -75,7 +76,7 @@ namespace Tests
                         window.Close();
                 };
                 watch.Start();
-                return (int)typeof(FrmMain).GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { new string[0] });
+                return (int)main.Invoke(null, new object[] { new string[0] });
             }
         }
 
