@@ -48,9 +48,10 @@ namespace Common.Class
         /// </summary>
         public static string[] SupportedLanguages = null;
         /// <summary>
-        /// Stores all the terms of the user selected language.
+        /// Stores all the terms of the user selected language: the one table the property grids
+        /// read (LESprite.ApplicationSettings.Lang).
         /// </summary>
-        public static Lang Lang = new Lang();
+        public static Lang Lang { get { return LESprite.ApplicationSettings.Lang; } set { LESprite.ApplicationSettings.Lang = value; } }
 
         public const bool ISEDITOR = false;
         public const string SERVER = "http://vrs-portal.example";
@@ -200,10 +201,7 @@ namespace Common.Class
                     buffer.WriteLine(Style.ScriptEditorCommandsFontColor.ToArgb());
                     buffer.WriteLine(Style.ScriptEditorClassFontColor.ToArgb());
                     buffer.WriteLine(Style.ScriptEditorCommentsFontColor.ToArgb());
-                    // Written with the current culture's float format, but Read parses it with
-                    // Convert.ToInt32. A fractional value, or a culture that uses another decimal
-                    // mark, will make the read fail.
-                    buffer.WriteLine(FPS.ToString());
+                    buffer.WriteLine(FPS.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     buffer.WriteLine(Style.GroupBoxTitleBGColor.ToArgb());
                     buffer.WriteLine(Style.GroupBoxTitleFontColor.ToArgb());
                     buffer.WriteLine(UserEmail);
@@ -263,7 +261,8 @@ namespace Common.Class
                             // Each Peek check after a value lets an older, shorter file stop early
                             // and keep defaults for the settings it lacks. The first three
                             // colours, and the lines just before PropertyGridSplitterColor, have
-                            // no such check, so a file cut short there ends in an exception.
+                            // no such check: a file cut short there reads the missing lines as
+                            // transparent black and false.
                             while (reader.Peek() != -1)
                             {
                                 // Skips the blank leading line that Write puts first.
@@ -356,9 +355,8 @@ namespace Common.Class
                                 Style.ScriptEditorCommentsFontColor = Color.FromArgb(Convert.ToInt32(reader.ReadLine()));
                                 if (reader.Peek() == -1)
                                     break;
-                                // Convert.ToInt32 fails on a fractional or culture-formatted float
-                                // written by Write, which sends the whole read to the catch block.
-                                FPS = Convert.ToInt32(reader.ReadLine());
+                                FPS = Convert.ToSingle(reader.ReadLine(), System.Globalization.CultureInfo.InvariantCulture);
+                                Timing = -1;
                                 if (reader.Peek() == -1)
                                     break;
                                 Style.GroupBoxTitleBGColor = Color.FromArgb(Convert.ToInt32(reader.ReadLine()));
@@ -408,6 +406,7 @@ namespace Common.Class
                             reader.Close();
                         }
                     }
+                    return true;
                 }
                 catch (Exception ex)
                 {

@@ -52,6 +52,9 @@ namespace Common.Class
             {
                 Byte[] receiveData = new byte[100];
                 int bytes = Socket.Receive(receiveData);
+                // No bytes: the peer closed the connection.
+                if (bytes == 0)
+                    Disconnect();
                 for (int i = 0; i < bytes; i++)
                 {
                     Data += Convert.ToChar(receiveData[i]);

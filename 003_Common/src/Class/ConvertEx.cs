@@ -20,15 +20,22 @@ namespace Common.Class
         {
             return (float)double.Parse(v, System.Globalization.NumberStyles.AllowLeadingSign |
                             System.Globalization.NumberStyles.AllowDecimalPoint |
-                            System.Globalization.NumberStyles.AllowParentheses ,
+                            System.Globalization.NumberStyles.AllowParentheses |
+                            System.Globalization.NumberStyles.AllowExponent,
                             System.Globalization.CultureInfo.InvariantCulture);
         }
         public static G.Vector3 ToVector3Random(Random random, G.Vector3 v)
         {
-            v.X = random.Next((int)(v.X * 100)) / 100.0f;
-            v.Y = random.Next((int)(v.Y * 100)) / 100.0f;
-            v.Z = random.Next((int)(v.Z * 100)) / 100.0f;
+            v.X = toward(random, v.X);
+            v.Y = toward(random, v.Y);
+            v.Z = toward(random, v.Z);
             return v;
+        }
+        /// <summary>A random value from 0 towards the bound, of either sign, in hundredths.</summary>
+        static float toward(Random random, float bound)
+        {
+            int hundredths = (int)(bound * 100);
+            return random.Next(Math.Min(0, hundredths), Math.Max(0, hundredths)) / 100.0f;
         }
     }
 }
