@@ -99,12 +99,12 @@ namespace DRALETEC.Class
         //--------------------------------------------------
         private ComboBox getComboBox(int _dialogID, int _comboBoxID)
         {
-            return Engine.UI.Dialog[_dialogID].GetComboBox(_comboBoxID);
+            return Engine.UI.Dialog[Engine.UI.DialogIndexFromID(_dialogID)].GetComboBox(_comboBoxID);
         }
         //--------------------------------------------------
         private RadioButton getRadioButton(int _dialogID, int _radioButtonID)
         {
-            return Engine.UI.Dialog[_dialogID].GetRadioButton(_radioButtonID);
+            return Engine.UI.Dialog[Engine.UI.DialogIndexFromID(_dialogID)].GetRadioButton(_radioButtonID);
         }        
         //--------------------------------------------------
         public int GetResolutionWidth()
@@ -250,6 +250,7 @@ namespace DRALETEC.Class
         public bool FillBackBuffer(int _dialogID, int _ID, bool isWindowed)
         {
             ComboBox combo = getComboBox(_dialogID, _ID);
+            combo.Clear();
 
             EnumDeviceInformation deviceInfo = GetCurrentDeviceInfo();
             bool found = false;
@@ -275,7 +276,7 @@ namespace DRALETEC.Class
             combo.SetSelectedByData(GlobalSettings.presentParams.BackBufferFormat);
 
             // The return value is false when the device has no settings combo for this mode and
-            // adapter format, and then the combo gets nothing new.
+            // adapter format, and then the combo is left empty.
             return found;
         }
         //--------------------------------------------------
