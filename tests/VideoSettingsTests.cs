@@ -37,12 +37,10 @@ namespace Tests
 
             Rectangle screen = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
             Assert.Equal("640 x 480,800 x 600,1024 x 768," + screen.Width + " x " + screen.Height +
-                "|X8R8G8B8|A8R8G8B8,X8R8G8B8|None,FourSamples|(not used)|Hardware|stand-in display adapter", result());
+                "|X8R8G8B8|A8R8G8B8,X8R8G8B8|None,FourSamples|D16,D24S8,D32|Hardware|stand-in display adapter", result());
 
-            // With a depth buffer: its formats go with the back buffer, and D32 cannot be multisampled.
+            // The depth formats go with the back buffer, and D32 cannot be multisampled.
             VideoSettings video = new VideoSettings();
-            video.GlobalSettings.presentParams.EnableAutoDepthStencil = true;
-            Assert.Equal("D16,D24S8,D32", video.GetDepthStencils());
             video.SetBackBuffer("R5G6B5");
             Assert.Equal("D16", video.GetDepthStencils());
             video.SetBackBuffer("X8R8G8B8");

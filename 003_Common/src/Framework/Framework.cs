@@ -102,6 +102,8 @@ namespace Common
             settings.presentParams.Windowed = windowed;
             settings.presentParams.SwapEffect = SwapEffect.Discard;
             settings.presentParams.BackBufferFormat = settings.AdapterFormat;
+            settings.presentParams.EnableAutoDepthStencil = true;
+            settings.presentParams.AutoDepthStencilFormat = Format.D16;
             settings.presentParams.BackBufferWidth = windowed && Window != null ? Window.ClientSize.Width : suggestedWidth;
             settings.presentParams.BackBufferHeight = windowed && Window != null ? Window.ClientSize.Height : suggestedHeight;
 
