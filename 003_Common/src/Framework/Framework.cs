@@ -109,6 +109,7 @@ namespace Common
 
             if (deviceCreation != null)
             {
+                Enumeration.Enumerate(deviceCreation.IsDeviceAcceptable);
                 Caps caps = Manager.GetDeviceCaps((int)adapterOrdinal, settings.DeviceType);
                 if (!deviceCreation.IsDeviceAcceptable(caps, settings.AdapterFormat, settings.presentParams.BackBufferFormat, windowed))
                 {

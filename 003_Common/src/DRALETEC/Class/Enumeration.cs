@@ -114,12 +114,6 @@ namespace Common
             }
         }
 
-        /// <summary>(Re)builds the lists, keeping every combination the Manager accepts.</summary>
-        public static void Enumerate()
-        {
-            Enumerate(null);
-        }
-
         /// <summary>
         /// (Re)builds the lists. isDeviceAcceptable(caps, adapterFormat, backBufferFormat, windowed),
         /// when given, can turn down a combination the Manager accepts.
