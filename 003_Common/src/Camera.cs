@@ -114,7 +114,7 @@ namespace Common
 
         //プレイヤー付近に移動する
         public void GotoPlayer() {
-            this.Goto(GameBoard.Player.Location.X, GameBoard.Player.Location.Y);
+            this.Goto(GameBoard.Player.Location.X / PlayScreen.Zoom, GameBoard.Player.Location.Y / PlayScreen.Zoom);
         }
 
         //オブジェクト付近にスムーズに移動する

@@ -344,8 +344,8 @@ namespace Common
             {
                 // In the editor the lookup runs on every read. At runtime the index is cached
                 // after the first match. A name with no match stays -1 and is searched again on
-                // each read. Without the game's data (no Data.dat) no state is known.
-                if (Common.Setting.ProjectSettings.Data != null && (Common.Setting.App.ISEDITOR || stateID == -1))
+                // each read.
+                if (Common.Setting.App.ISEDITOR || stateID == -1)
                 {
                     for (int i = 0; i < Common.Setting.ProjectSettings.Data.States.Count; i++)
                     {

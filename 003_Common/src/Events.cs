@@ -199,11 +199,12 @@ namespace Common
         /// <summary>
         /// The tiles an event's rectangle covers: the first column and row, and how many of each
         /// (at least one). With TileSize 32, Width 32 at X 64 covers column 2 only; at X 70 it
-        /// covers columns 2 and 3. Adding, removing and loading all mark this span.
+        /// covers columns 2 and 3. Adding, removing and loading all mark this span. Locations are
+        /// zoomed, so the tile is too.
         /// </summary>
         void markerSpan(Event _e, out int _xTile, out int _yTile, out int _width, out int _height)
         {
-            int tileSize = Engine.GameBoard.TileSize;
+            float tileSize = Engine.GameBoard.TileSize * PlayScreen.Zoom;
             _xTile = (int)Math.Floor(_e.Location.X / tileSize);
             _yTile = (int)Math.Floor(_e.Location.Y / tileSize);
             _width = Math.Max(1, (int)Math.Ceiling((_e.Location.X + _e.Size.Width) / tileSize) - _xTile);
@@ -400,8 +401,8 @@ namespace Common
                             else
                             {
                                 // ZoneToIndex is in tiles. With TileSize 32, (3,5) becomes pixel
-                                // (96,160).
-                                Engine.GameBoard.Player.SetLocation(Event[_id].ZoneToIndex.X * Engine.GameBoard.TileSize, Event[_id].ZoneToIndex.Y * Engine.GameBoard.TileSize);
+                                // (96,160), times the zoom like every location on the board.
+                                Engine.GameBoard.Player.SetLocation((int)(Event[_id].ZoneToIndex.X * Engine.GameBoard.TileSize * PlayScreen.Zoom), (int)(Event[_id].ZoneToIndex.Y * Engine.GameBoard.TileSize * PlayScreen.Zoom));
                                 if (Engine.MapProperties.MoveMode != Class.EditorClasses.MapProperties.CameraMoveModes.Fixed)
                                 {
                                     PlayScreen.Camera.GotoPlayer();
@@ -515,8 +516,8 @@ namespace Common
                                 //Safety Bounds Check
                                 if ((xIndex + x) < Engine.GameBoard.Tile.GetLength(0) && (yIndex + y) < Engine.GameBoard.Tile.GetLength(1) && (xIndex + x) > -1 && (yIndex + y) > -1)
                                 {
-                                    // The marker ID is the event's position in the list.
-                                    Engine.GameBoard.Tile[xIndex + x, yIndex + y].EventIDs.Add(Event.Count);
+                                    // The marker ID is the record's position in the text.
+                                    Engine.GameBoard.Tile[xIndex + x, yIndex + y].EventIDs.Add(i);
                                 }
                             }
                         }

@@ -11,7 +11,7 @@ using Common.Class.EditorClasses;
 
 namespace GameMaker
 {
-    public static class Program
+    public static partial class Program
     {
         /// <summary>The sample's start script: a dialog with a label and a button.</summary>
         const string StartScript =
@@ -26,11 +26,14 @@ f:write(""started\n"")
 f:close()
 ";
 
-        /// <summary>Writes the sample game into the folder given (default: the current folder).</summary>
+        /// <summary>
+        /// Writes the sample game into the folder given (default: the current folder); with a second
+        /// argument "board", its start script is the board sample's.
+        /// </summary>
         static int Main(string[] args)
         {
             string folder = Path.GetFullPath(args.Length > 0 ? args[0] : ".");
-            Write(folder, "Start.vlua", StartScript);
+            Write(folder, "Start.vlua", args.Length > 1 && args[1] == "board" ? BoardScript : StartScript);
             Console.WriteLine("Sample game written to " + folder);
             return 0;
         }
@@ -56,7 +59,7 @@ f:close()
 
             // The editor marks a game built without a licence as a trial.
             ApplicationSettings.UserEmail = "Trial";
-            Save(Path.Combine(folder, "Data.dat"), new DataSettings());
+            Save(Path.Combine(folder, "Data.dat"), SampleData());
 
             // Name, board line, player, items, NPCs, events, spells, a-spells, version, then the
             // engine's settings (no update check).
@@ -65,6 +68,7 @@ f:close()
 
             foreach (string pack in new[] { "Scripts", "Maps", "Sound", "Meshes", "Textures", "Media", "Temp" })
                 Directory.CreateDirectory(Path.Combine(folder, pack));
+            WriteBoard(folder);
             File.WriteAllText(Path.Combine(folder, "Scripts", startScriptName), CryptorEngine.Encrypt(startScript, true));
         }
     }

@@ -201,6 +201,9 @@ namespace Common
                 GameBoard board = Engine.GameBoard;
                 lock (board.BoardKey)
                 {
+                    // Map files hold unzoomed pixels.
+                    PlayScreen.Zoom = 1;
+                    PlayScreen.ZoomPass = 1;
                     board.TileSize = tileSize;
                     board.Size = new Size(size.X, size.Y);
                     board.LayerCount = layerCount;
@@ -212,9 +215,6 @@ namespace Common
                     Engine.MapProperties.MoveMode = moveMode;
                     Engine.MapProperties.BackgroundColor = backgroundColor;
 
-                    // Map files hold unzoomed pixels.
-                    PlayScreen.Zoom = 1;
-                    PlayScreen.ZoomPass = 1;
                     int tileX = zoneInIndexX < 0 ? start.X : zoneInIndexX;
                     int tileY = zoneInIndexY < 0 ? start.Y : zoneInIndexY;
                     board.Player.SetLocation(tileX * tileSize, tileY * tileSize);

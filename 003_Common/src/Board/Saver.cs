@@ -53,9 +53,10 @@ namespace Common
             _out.WriteLine("MoveMode=" + Engine.MapProperties.MoveMode);
             _out.WriteLine("BackgroundColor=" + text(Engine.MapProperties.BackgroundColor.ToArgb()));
 
-            // The player's tile, the way event markers find tiles.
+            // The player's tile, the way event markers find tiles (locations are zoomed).
+            float side = _board.TileSize * PlayScreen.Zoom;
             _out.WriteLine("[Start]");
-            _out.WriteLine("Tile=" + text((int)Math.Floor(_board.Player.Location.X / _board.TileSize)) + "," + text((int)Math.Floor(_board.Player.Location.Y / _board.TileSize)));
+            _out.WriteLine("Tile=" + text((int)Math.Floor(_board.Player.Location.X / side)) + "," + text((int)Math.Floor(_board.Player.Location.Y / side)));
             _out.WriteLine("Layer=" + text(_board.Player.Layer));
 
             _out.WriteLine("[TileSets]");
@@ -84,8 +85,12 @@ namespace Common
                 }
             }
 
+            // Map files hold unzoomed pixels: the events are written at zoom 1, then zoomed back.
+            float zoom = PlayScreen.Zoom;
+            _board.Events.Refresh(zoom, 1);
             _out.WriteLine("[Events]");
             _out.WriteLine("Events=" + _board.Events.ToString());
+            _board.Events.Refresh(1, zoom);
         }
     }
 }

@@ -157,9 +157,10 @@ namespace Common.UI
             // With _clear set, every dialog, timer and player container is dropped before the new
             // script runs.
             if (_clear) Clear();
-            Engine.Scripting.LoadFromFile(_scriptFileName);
-            // The state becomes GUI after the script has loaded.
+            // The state becomes GUI before the script runs, so a map the script starts loading
+            // (Gameboard.LoadMap) puts the engine in play however soon it is loaded.
             Engine.CurrentState = Engine.State.GUI;
+            Engine.Scripting.LoadFromFile(_scriptFileName);
             // Only a file name containing ".vlua" in any letter case leaves the framework running;
             // every other script pauses it.
             if (!_scriptFileName.ToLowerInvariant().Contains(".vlua"))
