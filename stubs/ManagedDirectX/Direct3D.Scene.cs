@@ -1,7 +1,8 @@
 // Stand-in for the 3D-scene part of Managed DirectX 9's Direct3D (namespace Microsoft.DirectX.Direct3D):
 // meshes loaded from a file, materials, lights, render-target textures and the device state a mesh is
-// drawn with. Only the members the 3D scene calls. Nothing is drawn: the device keeps its material and
-// lights and counts the mesh subsets drawn. A mesh file is a placeholder (see Mesh).
+// drawn with. Only the members the 3D scene calls. Nothing is drawn: the device keeps its material,
+// lights and render target and counts the mesh subsets drawn (inside a scene only, as the device
+// requires). A mesh file is a placeholder (see Mesh).
 using System;
 using System.Drawing;
 using System.Globalization;
@@ -56,8 +57,21 @@ namespace Microsoft.DirectX.Direct3D
     public partial class Device
     {
         readonly LightsCollection lights = new LightsCollection();
+        Surface renderTarget;
 
         public LightsCollection Lights { get { return lights; } }
+
+        /// <summary>The surface draws go to: the back buffer until SetRenderTarget names another.</summary>
+        public Surface GetRenderTarget(int renderTargetIndex)
+        {
+            return renderTarget ?? (renderTarget = GetBackBuffer(0, 0, BackBufferType.Mono));
+        }
+
+        public void SetRenderTarget(int renderTargetIndex, Surface newRenderTarget)
+        {
+            renderTarget = newRenderTarget;
+        }
+
         /// <summary>The material the next draws use.</summary>
         public Material Material { get; set; }
         /// <summary>How many mesh subsets were drawn on this device.</summary>
@@ -141,9 +155,11 @@ namespace Microsoft.DirectX.Direct3D
         public int NumberAttributes { get; private set; }
         public bool Disposed { get; private set; }
 
-        /// <summary>Counts the draw of an existing subset on the device; draws nothing.</summary>
+        /// <summary>Counts the draw of an existing subset on the device; draws nothing. Only inside a scene.</summary>
         public void DrawSubset(int attributeID)
         {
+            if (Device != null && !Device.InScene)
+                throw new InvalidCallException("DrawSubset was called outside a scene.");
             if (!Disposed && attributeID >= 0 && attributeID < NumberAttributes && Device != null)
                 Device.SubsetsDrawn++;
         }

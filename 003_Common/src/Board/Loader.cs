@@ -33,7 +33,10 @@ namespace Common
     /// 1,0=0 1 1 -1 ...            layer (from 1),row = the global tile index of each column; -1 = none
     /// [Events]
     /// Events=...                  Events.ToString(), one line
+    /// [Objects3D]
+    /// Object=0|cube|cube.x|0,0,0|0,0,0|1,1,1|False   one line of Objects.ToString() each, in order
     /// </code>
+    /// A map with 3D objects plays as a 3D game (GameType.GameBegin): the scene is updated and drawn.
     /// </remarks>
     public class Loader
     {
@@ -209,6 +212,13 @@ namespace Common
                     board.Background = background;
                     board.BackgroundFile = backgroundFile;
                     board.Events.FromString(events);
+                    List<KeyValuePair<string, string>> objects;
+                    List<string> objectLines = new List<string>();
+                    if (map.TryGetValue("Objects3D", out objects))
+                        foreach (KeyValuePair<string, string> line in objects)
+                            if (line.Key == "Object")
+                                objectLines.Add(line.Value);
+                    Engine.Sence.Objects.FromString(string.Join("\n", objectLines.ToArray()));
                     Engine.MapProperties.MoveMode = moveMode;
                     Engine.MapProperties.BackgroundColor = backgroundColor;
 
@@ -231,7 +241,7 @@ namespace Common
                 Engine.PauseInput = false;
                 if (!IsEditor)
                 {
-                    Engine.CurrentGameType = Engine.GameType.World;
+                    Engine.CurrentGameType = Engine.Sence.Objects.Object.Count > 0 ? Engine.GameType.GameBegin : Engine.GameType.World;
                     Engine.CurrentState = Engine.State.Inplay;
                 }
             }

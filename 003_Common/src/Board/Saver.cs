@@ -86,6 +86,12 @@ namespace Common
 
             _out.WriteLine("[Events]");
             _out.WriteLine("Events=" + _board.Events.ToString());
+
+            _out.WriteLine("[Objects3D]");
+            foreach (string line in Engine.Sence.Objects.ToString().Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                _out.WriteLine("Object=" + line);
+            }
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Microsoft.DirectX.Direct3D;
 using Matrix = Microsoft.DirectX.Matrix;
 using Vector3 = Microsoft.Xna.Framework.Vector3;
@@ -62,7 +61,7 @@ namespace Common.Class._3D
         /// <summary>Whether the object blocks movement.</summary>
         public bool Collision { get; set; }
 
-        /// <summary>The mesh file, relative to the game's media folder (or a full path).</summary>
+        /// <summary>The mesh file: a file of the game's model pack (Meshes), looked up by bare name; in the editor, relative to the media folder.</summary>
         public string MeshFile
         {
             get { return meshFile; }
@@ -134,7 +133,8 @@ namespace Common.Class._3D
             ReleaseMesh();
             if (meshFile.Length > 0)
             {
-                string path = Path.IsPathRooted(meshFile) ? meshFile : (Engine.ProjectPathMediaSafe ?? "") + meshFile;
+                // The game's models come from its model pack, as its images come from the texture pack.
+                string path = Common.Setting.App.ISEDITOR ? Engine.ProjectPathMediaSafe + meshFile : MeshResources.Pack.PathOf(meshFile);
                 try
                 {
                     ExtendedMaterial[] materials;
@@ -186,10 +186,21 @@ namespace Common.Class._3D
                 child.Update(world);
         }
 
+        /// <summary>Draws the dialogs shown in the materials of this object and its children into their textures.</summary>
+        internal void RenderDialogs(Device device)
+        {
+            foreach (TextureMesh t in texture)
+                t.RenderDialog(device);
+            foreach (Object3D child in children)
+                child.RenderDialogs(device);
+        }
+
         /// <summary>Draws the mesh, one subset per material, then the children.</summary>
         internal void Draw(Device device)
         {
-            if (mesh != null)
+            // A map loading on its own thread may release the mesh meanwhile.
+            Mesh drawn = mesh;
+            if (drawn != null)
             {
                 device.Transform.World = world;
                 for (int i = 0; i < texture.Count; i++)
@@ -197,7 +208,7 @@ namespace Common.Class._3D
                     device.Material = texture[i].Colors;
                     Microsoft.DirectX.Direct3D.Texture image = texture[i].Texture;
                     device.SetTexture(0, image);
-                    mesh.DrawSubset(i);
+                    drawn.DrawSubset(i);
                 }
             }
             foreach (Object3D child in children)

@@ -132,8 +132,8 @@ namespace Common.Class._3D
 
         /// <summary>
         /// Replaces the scene's objects with those of a 3D section written by ToString (ids start
-        /// again from 0). A line that cannot be read, or a child without a parent line, is reported
-        /// and left out.
+        /// again from 0), loaded on the device if there is one. A line that cannot be read, or a
+        /// child without a parent line, is reported and left out.
         /// </summary>
         public void FromString(string section)
         {
@@ -173,13 +173,19 @@ namespace Common.Class._3D
                     LEError.Catch.Error("Map: the 3D object line \"" + line + "\" could not be read and is left out.", ex, false);
                 }
             }
+            // Like the map's images, the meshes and textures load now when there is a device.
+            Device device = Engine.Framework != null ? Engine.Framework.Device : null;
+            foreach (Object3D obj in list)
+            {
+                if (device != null)
+                    obj.Refresh(device);
+                obj.Update(Matrix.Identity);
+            }
             List<Object3D> old = Object;
             Object = list;
             foreach (Object3D obj in old)
                 if (obj != null)
                     obj.OnLostDevice();
-            foreach (Object3D obj in list)
-                obj.Update(Matrix.Identity);
         }
 
         static Vector3 Parse(string text)

@@ -72,12 +72,15 @@ namespace Common.Class._3D
                     list[i].Update(Matrix.Identity);
         }
 
-        /// <summary>Draws every object: camera and light, then per object its world transform and, per material, its texture and subset.</summary>
+        /// <summary>
+        /// Begins the frame's scene on the map's background colour and draws every object: camera
+        /// and light, then per object its world transform and, per material, its texture and subset.
+        /// Dialogs shown in materials are drawn into their textures first.
+        /// </summary>
         public void Draw(Device device)
         {
             if (this.device != device)
                 Fit(device);
-            lights.Apply(device);
             List<Object3D> list = objects.Object;
             for (int i = 0; i < list.Count; i++)
             {
@@ -90,8 +93,13 @@ namespace Common.Class._3D
                     obj.Refresh(device);
                     obj.Update(Matrix.Identity);
                 }
-                obj.Draw(device);
+                obj.RenderDialogs(device);
             }
+            Engine.BeginScene(Engine.MapProperties.BackgroundColor);
+            lights.Apply(device);
+            for (int i = 0; i < list.Count; i++)
+                if (list[i] != null)
+                    list[i].Draw(device);
         }
 
         /// <summary>

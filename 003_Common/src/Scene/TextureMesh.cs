@@ -92,6 +92,40 @@ namespace Common.Class._3D
         }
 
         /// <summary>
+        /// Draws the dialog shown in this material into its texture, in a scene of its own, the way
+        /// a dialog is drawn off the main screen (scripts hide it there with SetDialogCanRender).
+        /// A dialog that is gone leaves the texture as it was.
+        /// </summary>
+        internal void RenderDialog(Device device)
+        {
+            int index = dialogTexture != null ? Engine.Interface.DialogIndexFromID(dialogID) : -1;
+            if (index < 0)
+                return;
+            Surface screen = device.GetRenderTarget(0);
+            using (Surface surface = dialogTexture.GetSurfaceLevel(0))
+            {
+                device.SetRenderTarget(0, surface);
+                try
+                {
+                    device.Clear(ClearFlags.Target, Color.Transparent, 1.0f, 0);
+                    device.BeginScene();
+                    try
+                    {
+                        Engine.Interface.Dialogs[index].OnRender(0, false, device);
+                    }
+                    finally
+                    {
+                        device.EndScene();
+                    }
+                }
+                finally
+                {
+                    device.SetRenderTarget(0, screen);
+                }
+            }
+        }
+
+        /// <summary>
         /// Releases what does not outlive the device (the dialog's render target). Images stay in
         /// the shared texture list, which reloads them itself.
         /// </summary>

@@ -73,8 +73,8 @@ namespace Common.Scripted._3D
             }
             return false;
         }
-        [Public("int id, int mat, Color color")]
-        public bool SetTextureColorEmissive(int id, int mat, System.Drawing.Color color)
+        [Public("int id, int mat, int color")]
+        public bool SetTextureColorEmissive(int id, int mat, int color)
         {
             if (Engine.Framework.Device != null)
             {
@@ -82,7 +82,7 @@ namespace Common.Scripted._3D
                 if (obj != null)
                     if (mat < obj.Texture.Count)
                     {
-                        obj.Texture[mat].Colors.Emissive = color;
+                        obj.Texture[mat].Colors.Emissive = System.Drawing.Color.FromArgb(color);
                         return true;
                     }
             }
@@ -195,7 +195,7 @@ namespace Common.Scripted._3D
             }
             return null;
         }
-        [Public("int id, float va")]
+        [Public("int id, float val")]
         public bool SetRotationX(int id, float val)
         {
             Object3D obj = sys.Object[id];
@@ -216,7 +216,7 @@ namespace Common.Scripted._3D
             }
             return -1;
         }
-        [Public("int id, float va")]
+        [Public("int id, float val")]
         public bool SetRotationY(int id, float val)
         {
             Object3D obj = sys.Object[id];
@@ -237,7 +237,7 @@ namespace Common.Scripted._3D
             }
             return -1;
         }
-        [Public("int id, float va")]
+        [Public("int id, float val")]
         public bool SetRotationZ(int id, float val)
         {
             Object3D obj = sys.Object[id];
