@@ -91,6 +91,12 @@ namespace Common
             _out.WriteLine("[Events]");
             _out.WriteLine("Events=" + _board.Events.ToString());
             _board.Events.Refresh(1, zoom);
+
+            _out.WriteLine("[Objects3D]");
+            foreach (string line in Engine.Sence.Objects.ToString().Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                _out.WriteLine("Object=" + line);
+            }
         }
     }
 }
