@@ -140,6 +140,7 @@ namespace LEIO {
 
                     stringBuilder.Append(_str);
                 } while (num > 0);
+                httpWebResponse.Close();
                 string text = stringBuilder.ToString();
                 return text;
             } catch 
@@ -172,6 +173,10 @@ namespace LEIO {
     public string UpdateMessageTitle = "";
     public int FPS = 30;
     public bool RunMinimized;
+    public string UpdateNotesPath = "";
+    public string UpdateRunArguments = "";
+    public bool UpdateRestart;
+    public bool UpdateNotesShowAfterInstall;
 
     public bool Read(string _file)
     {
@@ -258,7 +263,11 @@ namespace LEIO {
         if (line != null) { VersionScript = line; line = reader.ReadLine(); }
         if (line != null) { UpdateMessageTitle = line; line = reader.ReadLine(); }
         if (line != null) { FPS = Convert.ToInt32(line); line = reader.ReadLine(); }
-        if (line != null) { RunMinimized = Convert.ToBoolean(line); }
+        if (line != null) { RunMinimized = Convert.ToBoolean(line); line = reader.ReadLine(); }
+        if (line != null) { UpdateNotesPath = line; line = reader.ReadLine(); }
+        if (line != null) { UpdateRunArguments = line; line = reader.ReadLine(); }
+        if (line != null) { UpdateRestart = Convert.ToBoolean(line); line = reader.ReadLine(); }
+        if (line != null) { UpdateNotesShowAfterInstall = Convert.ToBoolean(line); }
 
         reader.Close();
 

@@ -106,6 +106,10 @@ namespace Common.Setting
             Engine.UpdateMessageTitle=fileproject.UpdateMessageTitle;
             Engine.FPS=fileproject.FPS;
             Engine.RunMinimized=fileproject.RunMinimized;
+            Engine.UpdateNotesPath=fileproject.UpdateNotesPath;
+            Engine.UpdateRunArguments=fileproject.UpdateRunArguments;
+            Engine.UpdateRestart=fileproject.UpdateRestart;
+            Engine.UpdateNotesShowAfterInstall=fileproject.UpdateNotesShowAfterInstall;
             fileproject = null;
         }
     }

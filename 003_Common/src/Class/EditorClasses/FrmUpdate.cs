@@ -15,6 +15,7 @@ namespace Common.Class.EditorClasses {
         bool restart;
         bool ShowNotesAfterInstall;
         Icon icon;
+        Size orginalSize;
         private IContainer components;
         ProgressBar progressBar1;
         Label lblLine1;
@@ -45,6 +46,7 @@ namespace Common.Class.EditorClasses {
 
         public FrmUpdate(string file, string _appName, Icon _icon, string _args, bool _restart, string _updateNotes, bool updateNotesOpen, bool showNotesAfterInstall) {
             this.InitializeComponent();
+            orginalSize = this.Size;
             this.Text = _appName + " Updating";
             this.Icon = _icon;
             icon = _icon;
@@ -52,6 +54,7 @@ namespace Common.Class.EditorClasses {
             args = _args;
             updateNotes = _updateNotes != null ? _updateNotes.Replace("\n", "\r\n") : null;
             appName = _appName;
+            ShowNotesAfterInstall = showNotesAfterInstall;
 
             this.setFonts();
 
@@ -64,8 +67,6 @@ namespace Common.Class.EditorClasses {
             } else {
                 ShowNotesAfterInstall = UpdateNotesVisable = false;
             }
-
-            ShowNotesAfterInstall = showNotesAfterInstall;
 
             // Start download
             startDownload(file);
@@ -96,7 +97,7 @@ namespace Common.Class.EditorClasses {
                 string fileName = file.Substring(indexOfFileName + 1, (file.Length - indexOfFileName) - 1);
 
                 // Download
-                tempFile = Path.Combine(Environment.GetEnvironmentVariable("temp"), fileName);
+                tempFile = Path.Combine(Path.GetTempPath(), fileName);
 
                 using (WebClient client = new WebClient()) {
                     client.DownloadProgressChanged += new DownloadProgressChangedEventHandler(client_DownloadProgressChanged);
@@ -194,7 +195,7 @@ namespace Common.Class.EditorClasses {
         /// Show update notes
         /// </summary>
         private void linkShowNotes_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e) {
-            this.Size = UpdateNotesOpen ? new Size(406, 202) : new Size(406, 416);
+            this.Size = UpdateNotesOpen ? orginalSize : new Size(orginalSize.Width, 416);
             linkShowNotes.Text = UpdateNotesOpen ? "Hide Update Notes" : "Show Update Notes";
         }
 
@@ -207,7 +208,7 @@ namespace Common.Class.EditorClasses {
         }
 
         public bool UpdateNotesOpen {
-            get { return Size.Height != 202; }
+            get { return Size.Height != orginalSize.Height; }
         }
 
         private void btnOKNotes_Click(object sender, EventArgs e) {
