@@ -630,7 +630,12 @@ namespace DRALETEC
                             {
                                 if (_currentState.ThumbSticks.Left.Y < 0 || goDown)
                                 {
-                                    if (_ourDialog.SelectedID < Engine.Interface.Dialogs[Engine.Interface.DialogIndexFromID(Engine.Interface.DialogOnId)].controlList.Count)
+                                    // Never past the last control that navigation stops at.
+                                    uint last = 0;
+                                    foreach (ControlA control in _ourDialog.controlList)
+                                        if (control != null && !control.NavigationStop && control.NavigationIndex > last)
+                                            last = control.NavigationIndex;
+                                    if (_ourDialog.SelectedID < last)
                                         ++_ourDialog.SelectedID;
                                     pushed = true;
                                 }
@@ -648,7 +653,7 @@ namespace DRALETEC
                         }
                         else
                         {
-                            if (_currentState.ThumbSticks.Left.Y == 0)
+                            if (_currentState.ThumbSticks.Left.Y == 0 && !goDown && !goUp)
                                 pushed = false;
                         }
                         if (pushed == true)

@@ -1857,6 +1857,8 @@ namespace Common.UI
                             {
                                 ptr.OnHotKeyUp();
                                 ptr.OnButtonDown();
+                                // Taken once: the messages until the next poll do not repeat it.
+                                Engine.Interface.XButtonIsDown = false;
                                 return true;
                             }
                         }
@@ -1888,11 +1890,14 @@ namespace Common.UI
                 }
             }
 
-            // Keyboard messages reach the focused control only while a controller button is down.
+            // A controller button that went down reaches the focused control once.
             if (Engine.Interface.XButtonIsDown)
             {
                 if (controlFocus != null && controlFocus.HandleKeyboard(msg, wParam, lParam))
+                {
+                    Engine.Interface.XButtonIsDown = false;
                     return true;
+                }
             }
             return false;
         }

@@ -847,6 +847,8 @@ namespace Common.UI
                     // The value goes into the script as Lua source, e.g. "TriggerRight = 0.5", with
                     // the invariant culture's decimal point.
                     Engine.Scripting.DoString("TriggerRight = " + _value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    // Held until the value goes back to 0, so a controller sees no release before.
+                    pressed[_id] = true;
                     LastControllerButtonPressed = _name;
                     LastControllerButtonID = _id;
                     XButtonIsDown = true;
@@ -876,6 +878,7 @@ namespace Common.UI
                 if (_value > 0f)
                 {
                     Engine.Scripting.DoString("TriggerLeft = " + _value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    pressed[_id] = true;
                     LastControllerButtonPressed = _name;
                     LastControllerButtonID = _id;
                     XButtonIsDown = true;
@@ -1333,9 +1336,8 @@ namespace Common.UI
             // left without a picture.
             this.Dialog[this.DialogIndexFromID(_dialogID)].GetButton(_id).DisposeImage();
 
-            // The path is built from the editor project path, the project name and the Media
-            // folder; _filename is relative to that folder.
-            string PathFinal = EditorClass.ProjectPath + Engine.ProjectName + "\\Media\\" + _filename;
+            // _filename is relative to the game's Media folder.
+            string PathFinal = Engine.ProjectPathMediaSafe + _filename;
 
             ImageInformation info;
             info = new ImageInformation();
@@ -1375,14 +1377,14 @@ namespace Common.UI
         public void SetActionControllerButtonUpEvent(int _dialogID, int _id, string _event)
         {
             ActionController A = this.Dialog[this.DialogIndexFromID(_dialogID)].GetActionController(_id);
+            // AddActionController hooked the handler that runs it.
             A.LuaMouseUp = _event;
-            A.ButtonUp += new EventHandler(this._actionKey_ButtonUp);
         }
         public void SetActionControllerButtonDownEvent(int _dialogID, int _id, string _event)
         {
             ActionController A = this.Dialog[this.DialogIndexFromID(_dialogID)].GetActionController(_id);
+            // AddActionController hooked the handler that runs it (on Click).
             A.LuaMouseDown = _event;
-            A.ButtonDown += new EventHandler(this._actionKey_ButtonDown);
         }
         /// <summary>
         /// Pressed is set before the script runs, so a script that raises the same key again does
@@ -1408,11 +1410,6 @@ namespace Common.UI
         {
             ControlA AK = (ControlA)sender;
             Engine.Scripting.DoString(AK.LuaMouseUp);
-        }
-        void _actionKey_ButtonDown(object sender, EventArgs e)
-        {
-            ControlA AK = (ControlA)sender;
-            Engine.Scripting.DoString(AK.LuaMouseDown);
         }
         public int AddLabel(
             string _name,
