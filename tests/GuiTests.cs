@@ -9,6 +9,7 @@ using Common;
 using Common.UI;
 using Microsoft.Xna.Framework.Input;
 using ButtonState = Microsoft.Xna.Framework.Input.ButtonState;
+using WM = Common.NativeMethods.WindowMessage;
 using Xunit;
 
 namespace Tests
@@ -20,47 +21,52 @@ namespace Tests
     public class GuiTests
     {
         /// <summary>
-        /// Starts the engine with the Lua as start script, after UI, rec(value) (writes a line to
-        /// result.txt) and the global dialog d (at 10,20 with a 20-pixel caption, so its content
-        /// starts at 10,40); step then acts on the running engine once per 50 ms tick until it
-        /// returns true. Gives back the lines written. The game's Media folder holds pic.png.
+        /// Runs the engine with the Lua as start script, after rec(value) (a line to result.txt),
+        /// F() (font arguments) and dialog d (content at 10,40); step then acts on the running
+        /// engine each 50 ms until it returns true. Gives back the lines written.
         /// </summary>
         static string[] Run(string lua, Func<int, bool> step = null)
         {
             EngineRun.MakeGame("Scripting_RegisterClass('UI')\n" +
                 "function rec(s) local f = io.open('result.txt', 'a') f:write(tostring(s) .. '\\n') f:close() end\n" +
+                "function F() return 'Arial', 12, false, false, -1 end\n" +
                 "d = UI.AddDialog('menu', 10, 20, 400, 300, false, -1, -1, -1, -1, 20, -16777216, 'Menu', -1, false, true, true, true, true, 'Arial', 12, false, false)\n" +
                 lua + "\nlocal f = io.open('started.txt', 'w') f:close()\n");
             using (Bitmap picture = new Bitmap(16, 16))
                 picture.Save(Path.Combine(EngineRun.Folder, "Media", "pic.png"));
             int tick = 0;
-            int code = EngineRun.Start(() => File.Exists(Path.Combine(EngineRun.Folder, "started.txt")) && (step == null || step(tick++)));
+            bool done = false;
+            int code = EngineRun.Start(() => File.Exists(Path.Combine(EngineRun.Folder, "started.txt")) && (done = done || step == null || step(tick++)));
             Assert.Equal("", EngineRun.Errors());
             Assert.Equal(0, code);
             string result = Path.Combine(EngineRun.Folder, "result.txt");
             return File.Exists(result) ? File.ReadAllLines(result) : new string[0];
         }
 
+        static void Lua(string script)
+        {
+            Engine.Scripting.DoString(script);
+        }
+
         static readonly MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
 
-        static void Send(NativeMethods.WindowMessage msg, int wParam, int x = 0, int y = 0)
+        static void Send(WM msg, int wParam, int x = 0, int y = 0)
         {
             Form window = Engine.Framework.WindowForm;
             wndProc.Invoke(window, new object[] { Message.Create(window.Handle, (int)msg, (IntPtr)wParam, (IntPtr)((y << 16) | (x & 0xFFFF))) });
         }
 
-        /// <summary>A left click at a point of d's content.</summary>
         static void Click(int x, int y)
         {
-            Send(NativeMethods.WindowMessage.MouseMove, 0, x + 10, y + 40);
-            Send(NativeMethods.WindowMessage.LeftButtonDown, 1, x + 10, y + 40);
-            Send(NativeMethods.WindowMessage.LeftButtonUp, 0, x + 10, y + 40);
+            Send(WM.MouseMove, 0, x + 10, y + 40);
+            Send(WM.LeftButtonDown, 1, x + 10, y + 40);
+            Send(WM.LeftButtonUp, 0, x + 10, y + 40);
         }
 
         static void Key(Keys key)
         {
-            Send(NativeMethods.WindowMessage.KeyDown, (int)key);
-            Send(NativeMethods.WindowMessage.KeyUp, (int)key);
+            Send(WM.KeyDown, (int)key);
+            Send(WM.KeyUp, (int)key);
         }
 
         static Common.UI.Dialog D { get { return Engine.Interface.Dialogs[0]; } }
@@ -88,7 +94,7 @@ namespace Tests
                 "UI.SetDialogFont(d, 'Courier New', 14)\n" +
                 "UI.DialogBringToFront(d) rec(UI.DialogIndexFromID(d)) UI.DialogSendToBack(d) rec(UI.DialogIndexFromID(d))\n" +
                 "UI.RemoveDialog(f) UI.RemoveDialog(-5)\n" +
-                "UI.SetDialogFocus(e, UI.AddButton('b', e, 'Go', 0, 0, 40, 20, 0, 0, 0, 0, false, 'Arial', 12, false, false, -1))",
+                "UI.SetDialogFocus(e, UI.AddButton('b', e, 'Go', 0, 0, 40, 20, 0, 0, 0, 0, false, F()))",
                 tick =>
                 {
                     window = Engine.Framework.Window.ClientSize;
@@ -116,7 +122,7 @@ namespace Tests
         public void ButtonsKeepWhatIsSetAndRunTheirScripts()
         {
             string[] lines = Run(
-                "b = UI.AddButton('b', d, 'Go', 10, 10, 80, 30, 0, 0, 0, 0, false, 'Arial', 12, false, false, -1)\n" +
+                "b = UI.AddButton('b', d, 'Go', 10, 10, 80, 30, 0, 0, 0, 0, false, F())\n" +
                 "UI.SetButtonLocation(d, b, 20, 30) UI.SetButtonSize(d, b, 90, 40) UI.SetButtonText(d, b, 'Stop')\n" +
                 "rec(UI.GetButtonLocation(d, b) .. ' ' .. UI.GetButtonSize(d, b) .. ' ' .. UI.GetButtonText(d, b))\n" +
                 "UI.SetButtonClickEvent(d, b, \"rec('click')\") UI.SetButtonMouseEnterEvent(d, b, \"rec('enter')\")\n" +
@@ -128,9 +134,9 @@ namespace Tests
                 tick =>
                 {
                     Key(Keys.F1);
-                    Engine.Scripting.DoString("UI.SetControlEnable(d, b, false)");
+                    Lua("UI.SetControlEnable(d, b, false)");
                     Key(Keys.F1);
-                    Engine.Scripting.DoString("UI.RemoveButton(d, b) rec(UI.GetObject('b'))");
+                    Lua("UI.RemoveButton(d, b) rec(UI.GetObject('b'))");
                     return true;
                 });
             Assert.Equal(new[] { "20,30 90,40 Stop", "enter", "down", "click", "leave", "false", "5,6 70,20", "down", "click", "nil" }, lines);
@@ -146,7 +152,7 @@ namespace Tests
                 "UI.SetLabelLocation(d, l, 3, 4) UI.SetLabelSize(d, l, 50, 60) rec(UI.GetLabelLocation(d, l) .. ' ' .. UI.GetLabelSize(d, l))\n" +
                 "UI.SetLabelAlign(d, l, 'center') UI.SetLabelTag(d, l, 'tag') rec(UI.GetLabelAlign(d, l) .. ' ' .. UI.GetLabelTag(d, l))\n" +
                 "UI.SetLabelFontColor(d, l, -65536)\n" +
-                "m = UI.AddLabel('m', d, 'Other', 10, 10, 200, 30, 0, 0, 'Arial', 12, false, false, -1) UI.RemoveLabel(d, m) rec(UI.GetObject('m'))",
+                "m = UI.AddLabel('m', d, 'Other', 10, 10, 200, 30, 0, 0, F()) UI.RemoveLabel(d, m) rec(UI.GetObject('m'))",
                 tick =>
                 {
                     Microsoft.DirectX.Direct3D.Font font = DialogResourceManager.GetGlobalInstance().GetFontNode(D.GetStaticText(0).TextFontNode).Font;
@@ -161,16 +167,16 @@ namespace Tests
         public void CheckBoxesKeepWhatIsSetAndRunTheirScriptsOnAClick()
         {
             string[] lines = Run(
-                "c = UI.AddCheckBox('c', d, 'Check', 10, 10, 100, 20, true, 0, 0, 'Arial', 12, false, false, -1)\n" +
+                "c = UI.AddCheckBox('c', d, 'Check', 10, 10, 100, 20, true, 0, 0, F())\n" +
                 "rec(UI.GetCheckBoxChecked(d, c)) UI.SetCheckBoxCheck(d, c, false) rec(UI.GetCheckBoxChecked(d, c))\n" +
                 "UI.SetCheckBoxChangedEvent(d, c, \"rec('changed')\") UI.SetCheckBoxClickEvent(d, c, \"rec('click')\")\n" +
                 "UI.SetEventsChecked(d, c, '', '', '', '', '', '', \"rec('checked')\", \"rec('unchecked')\")",
                 tick =>
                 {
                     Click(15, 20);
-                    Engine.Scripting.DoString("rec(UI.GetCheckBoxChecked(d, c))");
+                    Lua("rec(UI.GetCheckBoxChecked(d, c))");
                     Click(15, 20);
-                    Engine.Scripting.DoString("UI.RemoveCheckBox(d, c) rec(UI.GetObject('c'))");
+                    Lua("UI.RemoveCheckBox(d, c) rec(UI.GetObject('c'))");
                     return true;
                 });
             Assert.Equal(new[] { "true", "false", "changed", "checked", "click", "true", "changed", "unchecked", "click", "nil" }, lines);
@@ -180,7 +186,7 @@ namespace Tests
         public void ComboBoxesKeepTheirItemsAndSelectionAndRunTheChangeScriptOnAPick()
         {
             string[] lines = Run(
-                "m = UI.AddComboBox('m', d, 10, 10, 100, 20, 0, 0, 'Arial', 12, false, false, -1)\n" +
+                "m = UI.AddComboBox('m', d, 10, 10, 100, 20, 0, 0, F())\n" +
                 "UI.AddComboBoxItem(d, m, 'One', 'first') UI.AddComboBoxItem(d, m, 'Two', 'second')\n" +
                 "rec(UI.ComboBoxItemCount(d, m) .. ' ' .. tostring(UI.ComboBoxContains(d, m, 'Two')) .. ' ' .. UI.GetComboBoxSelectedItem(d, m))\n" +
                 "UI.SetComboBoxSelectedItem(d, m, 1) rec(UI.GetComboBoxSelectedItem(d, m))\n" +
@@ -190,7 +196,7 @@ namespace Tests
                 {
                     Click(50, 20);
                     Click(50, 60);
-                    Engine.Scripting.DoString("UI.ClearComboBox(d, m) rec(UI.ComboBoxItemCount(d, m)) UI.RemoveComboBox(d, m) rec(UI.GetObject('m'))");
+                    Lua("UI.ClearComboBox(d, m) rec(UI.ComboBoxItemCount(d, m)) UI.RemoveComboBox(d, m) rec(UI.GetObject('m'))");
                     return true;
                 });
             Assert.Equal(new[] { "2 true first", "second", "first", "changed second", "0", "nil" }, lines);
@@ -200,7 +206,7 @@ namespace Tests
         public void TextBoxesKeepTheirTextAndRunTheirScriptsOnTyping()
         {
             string[] lines = Run(
-                "t = UI.AddTextBox('t', d, 'abc', 10, 10, 100, 20, 0, 0, 'Arial', 12, false, false, -1)\n" +
+                "t = UI.AddTextBox('t', d, 'abc', 10, 10, 100, 20, 0, 0, F())\n" +
                 "UI.SetTextBoxText(d, t, 'hello world') UI.SetTextboxMaxLength(d, t, 5) UI.SetTextBoxTag(d, t, 'tag')\n" +
                 "rec(UI.GetTextBoxText(d, t) .. ' ' .. UI.GetTextBoxTag(d, t))\n" +
                 "UI.SetTextBoxChangedEvent(d, t, \"rec('changed ' .. UI.GetTextBoxText(d, t))\") UI.SetTextBoxKeyPressedEvent(d, t, \"rec('key')\")",
@@ -208,8 +214,8 @@ namespace Tests
                 {
                     Click(95, 20);
                     foreach (char c in "\bxy")
-                        Send(NativeMethods.WindowMessage.Character, c);
-                    Engine.Scripting.DoString("UI.RemoveTextBox(d, t) rec(UI.GetObject('t'))");
+                        Send(WM.Character, c);
+                    Lua("UI.RemoveTextBox(d, t) rec(UI.GetObject('t'))");
                     return true;
                 });
             Assert.Equal(new[] { "hello tag", "changed hell", "key", "changed hellx", "key", "key", "nil" }, lines);
@@ -221,7 +227,7 @@ namespace Tests
             string[] lines = Run(
                 "r = {}\n" +
                 "for i = 1, 3 do\n" +
-                "  r[i] = UI.AddRadioButton('r' .. i, d, i == 3 and 2 or 1, 'R', 10, 30 * i, 100, 20, i ~= 2, 0, 0, 'Arial', 12, false, false, -1)\n" +
+                "  r[i] = UI.AddRadioButton('r' .. i, d, i == 3 and 2 or 1, 'R', 10, 30 * i, 100, 20, i ~= 2, 0, 0, F())\n" +
                 "  UI.SetRadioButtonChangedEvent(d, r[i], \"rec('changed r\" .. i .. \"')\")\n" +
                 "end\n" +
                 "function states() rec(tostring(UI.GetRadioButtonChecked(d, r[1])) .. ' ' .. tostring(UI.GetRadioButtonChecked(d, r[2])) .. ' ' .. tostring(UI.GetRadioButtonChecked(d, r[3]))) end\n" +
@@ -230,7 +236,7 @@ namespace Tests
                 {
                     Click(15, 40);
                     Click(15, 40);
-                    Engine.Scripting.DoString("states() UI.RemoveRadioButton(d, r[3]) rec(UI.GetObject('r3'))");
+                    Lua("states() UI.RemoveRadioButton(d, r[3]) rec(UI.GetObject('r3'))");
                     return true;
                 });
             Assert.Equal(new[] { "false true true", "changed r1", "true false true", "nil" }, lines);
@@ -246,9 +252,9 @@ namespace Tests
                 tick =>
                 {
                     Click(15, 20);
-                    Send(NativeMethods.WindowMessage.MouseWheel, Dialog.WheelDelta << 16, 25, 60);
+                    Send(WM.MouseWheel, Dialog.WheelDelta << 16, 25, 60);
                     Key(Keys.Right);
-                    Engine.Scripting.DoString("UI.RemoveSlider(d, s) rec(UI.GetObject('s'))");
+                    Lua("UI.RemoveSlider(d, s) rec(UI.GetObject('s'))");
                     return true;
                 });
             Assert.Equal(new[] { "0,50", "10,20 20", "changed 10", "changed 11", "changed 12", "nil" }, lines);
@@ -258,7 +264,7 @@ namespace Tests
         public void ListBoxesKeepTheirItemsAndSelectionAndRunTheirScriptsOnClicks()
         {
             string[] lines = Run(
-                "x = UI.AddListBox('x', d, 10, 10, 100, 80, 0, 0, 'Arial', 12, false, false, -1) rec(UI.GetListBoxSelectedItemID(d, x))\n" +
+                "x = UI.AddListBox('x', d, 10, 10, 100, 80, 0, 0, F()) rec(UI.GetListBoxSelectedItemID(d, x))\n" +
                 "UI.AddListBoxItem(d, x, 'apple', 'a') UI.AddListBoxItem(d, x, 'pear', 'p')\n" +
                 "UI.SetListBoxSelectedItem(d, x, 1) rec(UI.GetListBoxSelectedItem(d, x) .. ' ' .. UI.GetListBoxSelectedItemID(d, x))\n" +
                 "UI.SetEventsChanged(d, x, '', '', '', '', '', \"rec('changed')\")\n" +
@@ -267,7 +273,7 @@ namespace Tests
                 {
                     Click(50, 20);
                     Click(50, 20);
-                    Engine.Scripting.DoString("UI.ListBoxClear(d, x) rec(UI.GetListBoxSelectedItemID(d, x)) UI.RemoveListBox(d, x) rec(UI.GetObject('x'))");
+                    Lua("UI.ListBoxClear(d, x) rec(UI.GetListBoxSelectedItemID(d, x)) UI.RemoveListBox(d, x) rec(UI.GetObject('x'))");
                     return true;
                 });
             Assert.Equal(new[] { "-1", "pear 1", "changed", "double apple", "-1", "nil" }, lines);
@@ -298,27 +304,25 @@ namespace Tests
         public void WindowInputReachesTheTopDialogsControlAndRunsItsScriptOnce()
         {
             string[] lines = Run(
-                "b = UI.AddButton('b', d, 'Go', 10, 10, 100, 30, 0, 0, 0, 0, false, 'Arial', 12, false, false, -1)\n" +
+                "b = UI.AddButton('b', d, 'Go', 10, 10, 100, 30, 0, 0, 0, 0, false, F())\n" +
                 "UI.SetButtonClickEvent(d, b, \"rec('click d')\") UI.SetButtonMouseEnterEvent(d, b, \"rec('enter')\")\n" +
                 "top = UI.AddDialog('top', 200, 20, 100, 100, false, -1, -1, -1, -1, 20, 0, '', -1, false, true, true, true, false, 'Arial', 12, false, false)\n" +
-                "UI.SetButtonClickEvent(top, UI.AddButton('t', top, 'Top', 0, 0, 100, 60, 0, 0, 0, 0, false, 'Arial', 12, false, false, -1), \"rec('click top')\")\n" +
-                "UI.AddActionKey(d, \"rec('F2 down')\", \"rec('F2 up')\", 113, false)",
+                "UI.SetButtonClickEvent(top, UI.AddButton('t', top, 'Top', 0, 0, 100, 60, 0, 0, 0, 0, false, F()), \"rec('click top')\")",
                 tick =>
                 {
-                    Send(NativeMethods.WindowMessage.MouseMove, 0, 30, 50);
+                    Send(WM.MouseMove, 0, 30, 50);
                     Click(50, 20);
                     Click(240, 20);
-                    Engine.Scripting.DoString("UI.SetDialogVisible(top, false)");
+                    Lua("UI.SetDialogVisible(top, false)");
                     Click(240, 20);
                     // Dragging d by its caption.
-                    Send(NativeMethods.WindowMessage.LeftButtonDown, 1, 30, 30);
-                    Send(NativeMethods.WindowMessage.MouseMove, 1, 80, 90);
-                    Send(NativeMethods.WindowMessage.LeftButtonUp, 0, 80, 90);
-                    Engine.Scripting.DoString("rec(UI.GetDialogLocation(d))");
-                    Key(Keys.F2);
+                    Send(WM.LeftButtonDown, 1, 30, 30);
+                    Send(WM.MouseMove, 1, 80, 90);
+                    Send(WM.LeftButtonUp, 0, 80, 90);
+                    Lua("rec(UI.GetDialogLocation(d))");
                     return true;
                 });
-            Assert.Equal(new[] { "enter", "click d", "click top", "60,80", "F2 down", "F2 up" }, lines);
+            Assert.Equal(new[] { "enter", "click d", "click top", "60,80" }, lines);
         }
 
         [Fact]
@@ -331,21 +335,22 @@ namespace Tests
                 {
                     foreach (Keys key in new[] { Keys.F2, Keys.F3 })
                     {
-                        Send(NativeMethods.WindowMessage.KeyDown, (int)key);
-                        Send(NativeMethods.WindowMessage.KeyDown, (int)key);
-                        Send(NativeMethods.WindowMessage.KeyUp, (int)key);
+                        Send(WM.KeyDown, (int)key);
+                        Send(WM.KeyDown, (int)key);
+                        Send(WM.KeyUp, (int)key);
                     }
+                    Lua("rec(UI.GetDialogLastKeyPressedName(d) .. ' ' .. UI.GetDialogLastKeyPressedID(d))");
                     return true;
                 });
-            Assert.Equal(new[] { "F2 down", "F2 up", "F3 down", "F3 down", "F3 up" }, lines);
+            Assert.Equal(new[] { "F2 down", "F2 up", "F3 down", "F3 down", "F3 up", "F3 114" }, lines);
         }
 
-        /// <summary>One poll of a connected pad (as FrmMain.Update makes it), then a window message.</summary>
+        /// <summary>A poll of a connected pad, as FrmMain.Update makes it, then a window message.</summary>
         static void Pad(ButtonState a, ButtonState b, float rightTrigger)
         {
             GamePadButtons buttons = new GamePadButtons { A = a, B = b };
             Engine.Interface.MsgControllerProc(new GamePadState(true, new GamePadThumbSticks(), new GamePadTriggers(0, rightTrigger), buttons, new GamePadDPad()));
-            Send(NativeMethods.WindowMessage.MouseMove, 0, 5, 5);
+            Send(WM.MouseMove, 0, 5, 5);
         }
 
         [Fact]
@@ -356,23 +361,23 @@ namespace Tests
                 "a = UI.AddActionController(d, \"rec('A down')\", \"rec('A up')\", 0)\n" +
                 "UI.SetActionControllerButtonDownEvent(d, a, \"rec('A pressed')\") UI.SetActionControllerButtonUpEvent(d, a, \"rec('A released')\")\n" +
                 "UI.AddActionController(d, \"rec('trigger ' .. TriggerRight)\", \"rec('trigger up')\", 16)\n" +
-                "t = UI.AddTextBox('t', d, '', 10, 10, 100, 20, 0, 0, 'Arial', 12, false, false, -1)\n" +
+                "t = UI.AddTextBox('t', d, '', 10, 10, 100, 20, 0, 0, F())\n" +
                 "UI.SetTextBoxControllerPressedEvent(d, t, \"rec('B on text')\")",
                 tick =>
                 {
                     Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
                     Pad(ButtonState.Pressed, ButtonState.Released, 0);
-                    Send(NativeMethods.WindowMessage.MouseMove, 0, 5, 6);
-                    Engine.Scripting.DoString("rec(UI.GetDialogLastControllerButtonPressedName(d))");
+                    Send(WM.MouseMove, 0, 5, 6);
+                    Lua("rec(UI.GetDialogLastControllerButtonPressedName(d))");
                     Pad(ButtonState.Pressed, ButtonState.Released, 0);
                     Pad(ButtonState.Released, ButtonState.Released, 0);
                     Pad(ButtonState.Released, ButtonState.Released, 0.5f);
                     Pad(ButtonState.Released, ButtonState.Released, 0.5f);
-                    Engine.Scripting.DoString("rec('held')");
+                    Lua("rec('held')");
                     Pad(ButtonState.Released, ButtonState.Released, 0);
                     Click(50, 20);
                     Pad(ButtonState.Released, ButtonState.Pressed, 0);
-                    Send(NativeMethods.WindowMessage.MouseMove, 0, 5, 6);
+                    Send(WM.MouseMove, 0, 5, 6);
                     return true;
                 });
             Assert.Equal(new[] { "false 0.0 0.0 0.0", "A pressed", "A", "A released", "trigger 0.5", "held", "trigger up", "B on text" }, lines);
@@ -383,18 +388,18 @@ namespace Tests
         {
             Keys[] presses = { Keys.Down, Keys.Down, Keys.Down, Keys.Up };
             string[] lines = Run(
-                "UI.AddLabel('l', d, 'Pick', 10, 10, 100, 20, 0, 0, 'Arial', 12, false, false, -1)\n" +
-                "for i = 0, 2 do UI.SetButtonClickEvent(d, UI.AddButton('b' .. i, d, 'B', 10, 40 * i + 40, 100, 30, 0, 0, 0, i, false, 'Arial', 12, false, false, -1), 'rec(' .. i .. ')') end\n" +
+                "UI.AddLabel('l', d, 'Pick', 10, 10, 100, 20, 0, 0, F())\n" +
+                "for i = 0, 2 do UI.SetButtonClickEvent(d, UI.AddButton('b' .. i, d, 'B', 10, 40 * i + 40, 100, 30, 0, 0, 0, i, false, F()), 'rec(' .. i .. ')') end\n" +
                 "UI.SetDialogFocus(d, 1)",
                 tick =>
                 {
-                    // Each arrow is held for 200 ms, several frames, then Space clicks the focused button.
+                    // Each arrow is held for several frames, then Space clicks the focused button.
                     Keys arrow = presses[tick / 5];
                     if (tick % 5 == 0)
-                        Send(NativeMethods.WindowMessage.KeyDown, (int)arrow);
+                        Send(WM.KeyDown, (int)arrow);
                     else if (tick % 5 == 4)
                     {
-                        Send(NativeMethods.WindowMessage.KeyUp, (int)arrow);
+                        Send(WM.KeyUp, (int)arrow);
                         Key(Keys.Space);
                     }
                     return tick == 5 * presses.Length - 1;

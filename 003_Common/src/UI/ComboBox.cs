@@ -38,17 +38,6 @@ namespace Common.UI
             get { return items.Count; }
         }
 
-        public bool IsOpened
-        {
-            get { return opened; }
-        }
-
-        /// <summary>The index of the selected item; -1 with no items.</summary>
-        public int SelectedIndex
-        {
-            get { return selected; }
-        }
-
         /// <summary>Adds an item; the first item becomes the selection.</summary>
         public void AddItem(string text, object data)
         {

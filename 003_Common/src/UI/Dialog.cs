@@ -825,8 +825,6 @@ namespace Common.UI
         public void BringToFront(int id)
         {
             object temp = GetControl(id);
-            if (temp == null)
-                return;
             controlList.Remove(temp);
             controlList.Add(temp);
         }
@@ -834,8 +832,6 @@ namespace Common.UI
         public void SendToBack(int id)
         {
             object temp = GetControl(id);
-            if (temp == null)
-                return;
             controlList.Remove(temp);
             controlList.Insert(0, temp);
         }

@@ -80,16 +80,6 @@ namespace Common.UI
             get { lock (key) { Bind(); return stateBlock; } }
         }
 
-        public int FontCount
-        {
-            get { lock (key) { return fonts.Count; } }
-        }
-
-        public int TextureCount
-        {
-            get { lock (key) { return textures.Count; } }
-        }
-
         /// <summary>The node of that font, added if no node has it yet.</summary>
         public int AddFont(string faceName, uint height, FontWeight weight, bool italic)
         {

@@ -64,12 +64,6 @@ namespace Common.UI
             }
         }
 
-        /// <summary>Where the next character goes.</summary>
-        public int CaretPosition
-        {
-            get { return caret; }
-        }
-
         Rectangle TextRectangle
         {
             get { return new Rectangle(boundingBox.X + Border, boundingBox.Y, Math.Max(0, boundingBox.Width - 2 * Border), boundingBox.Height); }
