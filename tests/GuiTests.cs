@@ -215,10 +215,15 @@ namespace Tests
                     Click(95, 20);
                     foreach (char c in "\bxy")
                         Send(WM.Character, c);
+                    // The window losing focus takes it from the box, and gives it back with its own.
+                    Send(WM.KillFocus, 0);
+                    Send(WM.Character, 'z');
+                    Send(WM.SetFocus, 0);
+                    Send(WM.Character, '\b');
                     Lua("UI.RemoveTextBox(d, t) rec(UI.GetObject('t'))");
                     return true;
                 });
-            Assert.Equal(new[] { "hello tag", "changed hell", "key", "changed hellx", "key", "key", "nil" }, lines);
+            Assert.Equal(new[] { "hello tag", "changed hell", "key", "changed hellx", "key", "key", "changed hell", "key", "nil" }, lines);
         }
 
         [Fact]
