@@ -825,8 +825,6 @@ namespace Common.UI
         public void BringToFront(int id)
         {
             object temp = GetControl(id);
-            if (temp == null)
-                return;
             controlList.Remove(temp);
             controlList.Add(temp);
         }
@@ -834,8 +832,6 @@ namespace Common.UI
         public void SendToBack(int id)
         {
             object temp = GetControl(id);
-            if (temp == null)
-                return;
             controlList.Remove(temp);
             controlList.Insert(0, temp);
         }
@@ -1857,6 +1853,8 @@ namespace Common.UI
                             {
                                 ptr.OnHotKeyUp();
                                 ptr.OnButtonDown();
+                                // Taken once: the messages until the next poll do not repeat it.
+                                Engine.Interface.XButtonIsDown = false;
                                 return true;
                             }
                         }
@@ -1888,11 +1886,14 @@ namespace Common.UI
                 }
             }
 
-            // Keyboard messages reach the focused control only while a controller button is down.
+            // A controller button that went down reaches the focused control once.
             if (Engine.Interface.XButtonIsDown)
             {
                 if (controlFocus != null && controlFocus.HandleKeyboard(msg, wParam, lParam))
+                {
+                    Engine.Interface.XButtonIsDown = false;
                     return true;
+                }
             }
             return false;
         }
