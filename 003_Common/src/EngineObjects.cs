@@ -63,7 +63,7 @@ namespace Common
         public static readonly MouseState Mouse = new MouseState();
 
         /// <summary>While set, mouse presses do not reach the 3D scene.</summary>
-        public bool GameMousePause;
+        public bool GameMousePause { get; set; }
     }
 
     /// <summary>The keyboard as an immediate state of the keys held in the game window.</summary>

@@ -208,6 +208,8 @@ namespace Common
             this.registeredTcpServer = false;
             this.registeredString = false;
             this.registeredLicence = false;
+            this.registeredTcpClient = false;
+            this.registeredFtpClient = false;
         }
 
         private void registerString()
@@ -457,7 +459,7 @@ namespace Common
             }
             catch (NLua.Exceptions.LuaException ex)
             {
-                Error("Lua script error in (" + _file + "). " + ex.Message, ex);
+                Error("Lua script error in (" + _file + "). " + (ex.InnerException ?? ex).Message, ex);
             }
             catch (Exception ex)
             {
@@ -487,7 +489,7 @@ namespace Common
             }
             catch (NLua.Exceptions.LuaException ex)
             {
-                Error("Lua script error in (" + _fileName + "). " + ex.Message, ex);
+                Error("Lua script error in (" + _fileName + "). " + (ex.InnerException ?? ex).Message, ex);
             }
             catch (Exception ex)
             {
@@ -524,7 +526,7 @@ namespace Common
                 // message equal to the last one recorded by DoStringSimple.
                 if (!_str.Contains("Window_Resize") && lastMSG != ex.Message)
                 {
-                    Error("Lua script error. " + ex.Message + "\r\nLastCommand = " + _str, ex);
+                    Error("Lua script error. " + (ex.InnerException ?? ex).Message + "\r\nLastCommand = " + _str, ex);
                 }
             }
             catch (Exception ex)
@@ -554,7 +556,7 @@ namespace Common
             }
             catch (NLua.Exceptions.LuaException ex)
             {
-                Error("Lua script error in (" + filename + "). " + ex.Message, ex);
+                Error("Lua script error in (" + filename + "). " + (ex.InnerException ?? ex).Message, ex);
             }
             catch (System.Exception ex)
             {

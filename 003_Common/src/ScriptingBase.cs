@@ -52,7 +52,9 @@ namespace Common
         [Common.Public("string error")]
         public void ThrowError(string error)
         {
-            // Always throws a LuaException carrying the given text.
+            // Always throws a LuaException carrying the given text. Scripts reach the Lua
+            // function of the same name that the String resource defines instead: NLua hands a
+            // .NET exception to pcall as userdata, not as its text.
             throw new NLua.Exceptions.LuaException(error);
         }
         /// <summary>
@@ -66,8 +68,9 @@ namespace Common
         public void UnregisterClass(string className)
         {
             // Ignores case. Only the listed wrapped classes can be removed, and other names do
-            // nothing. Registration flags are not touched.
+            // nothing. registeredAll is reset, so a later "All" wraps what was removed again.
             string name = className.ToLowerInvariant();
+            registeredAll = false;
 
             switch (name)
             {

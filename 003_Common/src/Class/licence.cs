@@ -69,7 +69,7 @@ namespace Common.Class
         }
         private bool validate(string productCode,bool demandRtn)
         {
-            if (UserEmail.Length < 1 || UserCode.Length < 1) return false;
+            if (string.IsNullOrEmpty(UserEmail) || string.IsNullOrEmpty(UserCode)) return false;
             string data = Engine.Internet.HTTPFileToString("UTF8", "http://licence.example/CheckCode.aspx?email=" + Uri.EscapeDataString(UserEmail) + "&code=" + Uri.EscapeDataString(UserCode) + "&product=" + productCode, 15000);
             if (!demandRtn && data == "") return false;
             if (!data.Contains("Valid"))
