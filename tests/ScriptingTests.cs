@@ -182,8 +182,8 @@ Scripting_ThrowError('boom at end')
         [Fact]
         public void ErrorsAreReportedOnceWithScriptAndMessageAndTheEngineRunsOn()
         {
-            Assert.Single(run.Errors.Split('\n').Where(l => l.Contains("Lua script error in (bad.lua). Index was out of range")));
-            Assert.Single(run.Errors.Split('\n').Where(l => l.Contains("Lua script error in (Start.vlua)") && l.Contains("boom at end")));
+            Assert.Single(run.Errors.Split('\n'), l => l.Contains("Lua script error in (bad.lua). Index was out of range"));
+            Assert.Single(run.Errors.Split('\n'), l => l.Contains("Lua script error in (Start.vlua)") && l.Contains("boom at end"));
             Assert.Equal("yes", run.Result["continued"]);
             Assert.Equal(0, run.Code);
         }
