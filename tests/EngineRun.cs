@@ -30,6 +30,9 @@ namespace Tests
             foreach (string file in new[] { "Errors.log", "started.txt", "result.txt" })
                 File.Delete(Path.Combine(Folder, file));
             GameMaker.Program.Write(Folder, "Start.vlua", startScript);
+            // Each run starts with a fresh Lua state, as a new process would.
+            Engine.Scripting.Clear();
+            Engine.Scripting.Lua = null;
         }
 
         /// <summary>

@@ -72,6 +72,8 @@ Scripting_ThrowError('boom at end')
         public string Errors, TcpReceived, MusicPlaying;
         public Size Client, BackBuffer;
         public bool DialogShown;
+        public readonly Actor Actor = new Actor { Location = new PointF(10, 20) };
+        public readonly BoardObject Item = new BoardObject { Location = new PointF(5, 6) };
 
         public ScriptingRun()
         {
@@ -92,8 +94,8 @@ Scripting_ThrowError('boom at end')
                 File.WriteAllText(Path.Combine(folder, "Language", "de.xml"), "<Language><L name=\"@Hello\">Hallo</L></Language>");
                 Common.Setting.App.Lang.ReadValues(Path.Combine(folder, "Language"), "de");
                 Engine.Sence.Objects.Add(new Object3D("box", ""));
-                Engine.GameBoard.Actors.Actor.Add(new Actor { Location = new PointF(10, 20) });
-                Engine.GameBoard.Items.Item.Add(new BoardObject { Location = new PointF(5, 6) });
+                Engine.GameBoard.Actors.Actor.Add(Actor);
+                Engine.GameBoard.Items.Item.Add(Item);
 
                 TcpListener server = new TcpListener(IPAddress.Loopback, 0);
                 server.Start();
@@ -221,8 +223,8 @@ Scripting_ThrowError('boom at end')
             Assert.Equal(16, Engine.GameBoard.TileSize);
             Assert.Equal("1 Default", run.Result["player"]);
             Assert.Equal(new PointF(64, 96), Engine.GameBoard.Player.location);
-            Assert.Equal(new PointF(20, 40), Engine.GameBoard.Actors.Actor[0].Location);
-            Assert.Equal(new PointF(10, 12), Engine.GameBoard.Items.Item[0].Location);
+            Assert.Equal(new PointF(20, 40), run.Actor.Location);
+            Assert.Equal(new PointF(10, 12), run.Item.Location);
         }
 
         [Fact]
