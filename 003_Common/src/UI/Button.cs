@@ -87,15 +87,10 @@ namespace Common.UI
         /// <summary>The face, the picture, then the text (with the hot key when the dialog shows them).</summary>
         public override void Render(Device device, float elapsedTime)
         {
-            if (parentDialog == null || (!Visible && !App.ISEDITOR))
-                return;
-            Element face = this[FaceElement];
+            ControlState state = CurrentState;
+            Element face = BlendedElement(FaceElement, state, elapsedTime);
             if (face == null)
                 return;
-
-            ControlState state = CurrentState;
-            face.TextureColor.Blend(state, elapsedTime);
-            face.FontColor.Blend(state, elapsedTime);
 
             Rectangle box = boundingBox;
             if (state == ControlState.Pressed)

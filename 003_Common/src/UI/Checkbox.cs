@@ -69,15 +69,10 @@ namespace Common.UI
         /// <summary>The box at the left as a square of the control's height, the check inside it, the text after.</summary>
         public override void Render(Device device, float elapsedTime)
         {
-            if (parentDialog == null || (!Visible && !App.ISEDITOR))
-                return;
-            Element box = this[BoxElement];
+            ControlState state = CurrentState;
+            Element box = BlendedElement(BoxElement, state, elapsedTime);
             if (box == null)
                 return;
-
-            ControlState state = CurrentState;
-            box.TextureColor.Blend(state, elapsedTime);
-            box.FontColor.Blend(state, elapsedTime);
 
             int side = Math.Min(boundingBox.Height, boundingBox.Width);
             Rectangle square = new Rectangle(boundingBox.X, boundingBox.Y + (boundingBox.Height - side) / 2, side, side);

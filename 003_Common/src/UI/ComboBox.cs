@@ -243,15 +243,10 @@ namespace Common.UI
         /// <summary>The box with its button and the selected text; when open, the list below it.</summary>
         public override void Render(Device device, float elapsedTime)
         {
-            if (parentDialog == null || (!Visible && !App.ISEDITOR))
-                return;
-            Element main = this[MainElement];
+            ControlState state = opened ? ControlState.Pressed : CurrentState;
+            Element main = BlendedElement(MainElement, state, elapsedTime);
             if (main == null)
                 return;
-
-            ControlState state = opened ? ControlState.Pressed : CurrentState;
-            main.TextureColor.Blend(state, elapsedTime);
-            main.FontColor.Blend(state, elapsedTime);
             parentDialog.DrawSprite(main, boundingBox);
 
             Rectangle button = ButtonRectangle;

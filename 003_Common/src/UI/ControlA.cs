@@ -217,13 +217,24 @@ namespace Common.UI
         /// </summary>
         public virtual void Render(Device device, float elapsedTime)
         {
-            if (parentDialog == null || (!Visible && !App.ISEDITOR))
-                return;
-            Element element = this[0];
-            if (element == null)
-                return;
-            element.TextureColor.Blend(CurrentState, elapsedTime);
-            parentDialog.DrawSprite(element, boundingBox);
+            Element element = BlendedElement(0, CurrentState, elapsedTime);
+            if (element != null)
+                parentDialog.DrawSprite(element, boundingBox);
+        }
+
+        /// <summary>
+        /// The element of that index with its colours blended towards the state for this frame;
+        /// null when there is nothing to draw (no dialog, hidden outside the editor, no element).
+        /// </summary>
+        protected Element BlendedElement(uint index, ControlState state, float elapsedTime)
+        {
+            Element element = parentDialog == null || (!Visible && !App.ISEDITOR) ? null : this[index];
+            if (element != null)
+            {
+                element.TextureColor.Blend(state, elapsedTime);
+                element.FontColor.Blend(state, elapsedTime);
+            }
+            return element;
         }
 
         /// <summary>Forgets the mouse and shows the current state at once.</summary>

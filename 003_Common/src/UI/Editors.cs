@@ -93,30 +93,11 @@ namespace HelperPropertiesGrid
     /// <summary>
     /// Property-grid editor of a picture's texture: picks an image file and gives a
     /// one-frame LESprite.Animated of the whole image.
+    /// The OfdParams attribute is PathEditor's: its filter ("" for the usual image files), title and
+    /// starting folder (in the project).
     /// </summary>
-    public class AnimatedTileEditor : UITypeEditor
+    public class AnimatedTileEditor : PathEditor
     {
-        /// <summary>The file dialog's filter ("" for the usual image files), title and starting folder (in the project).</summary>
-        [AttributeUsage(AttributeTargets.Property)]
-        public class OfdParamsAttribute : Attribute
-        {
-            public OfdParamsAttribute(string filter, string title, string folder)
-            {
-                Filter = filter;
-                Title = title;
-                Folder = folder;
-            }
-
-            public string Filter { get; private set; }
-            public string Title { get; private set; }
-            public string Folder { get; private set; }
-        }
-
-        public override UITypeEditorEditStyle GetEditStyle(ITypeDescriptorContext context)
-        {
-            return UITypeEditorEditStyle.Modal;
-        }
-
         public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
         {
             OfdParamsAttribute settings = context != null && context.PropertyDescriptor != null

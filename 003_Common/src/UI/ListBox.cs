@@ -163,15 +163,10 @@ namespace Common.UI
         /// <summary>The background, then each item that fits, the selected one on its highlight.</summary>
         public override void Render(Device device, float elapsedTime)
         {
-            if (parentDialog == null || (!Visible && !App.ISEDITOR))
-                return;
-            Element main = this[MainElement];
+            ControlState state = CurrentState;
+            Element main = BlendedElement(MainElement, state, elapsedTime);
             if (main == null)
                 return;
-
-            ControlState state = CurrentState;
-            main.TextureColor.Blend(state, elapsedTime);
-            main.FontColor.Blend(state, elapsedTime);
             parentDialog.DrawSprite(main, boundingBox);
 
             Element selection = this[SelectionElement];

@@ -185,15 +185,10 @@ namespace Common.UI
         /// <summary>The box, the shown part of the text and, with focus, a blinking caret.</summary>
         public override void Render(Device device, float elapsedTime)
         {
-            if (parentDialog == null || (!Visible && !App.ISEDITOR))
-                return;
-            Element main = this[MainElement];
+            ControlState state = CurrentState;
+            Element main = BlendedElement(MainElement, state, elapsedTime);
             if (main == null)
                 return;
-
-            ControlState state = CurrentState;
-            main.TextureColor.Blend(state, elapsedTime);
-            main.FontColor.Blend(state, elapsedTime);
             parentDialog.DrawSprite(main, boundingBox);
 
             ShowCaret();

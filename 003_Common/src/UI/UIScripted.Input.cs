@@ -190,38 +190,26 @@ namespace Common.UI
 
         public void KeyDown(object sender, KeyEventArgs e)
         {
-            try
-            {
-                foreach (Common.UI.Dialog d in KeyTargets())
-                    if (d.OnKeyDown(e))
-                        break;
-            }
-            catch (Exception ex)
-            {
-                Report("keyboard", ex);
-            }
+            toKeyTargets(d => d.OnKeyDown(e));
         }
 
         public void KeyUp(object sender, KeyEventArgs e)
         {
-            try
-            {
-                foreach (Common.UI.Dialog d in KeyTargets())
-                    if (d.OnKeyUp(e))
-                        break;
-            }
-            catch (Exception ex)
-            {
-                Report("keyboard", ex);
-            }
+            toKeyTargets(d => d.OnKeyUp(e));
         }
 
         public void KeyPress(object sender, KeyPressEventArgs e)
         {
+            toKeyTargets(d => d.OnKeyPress(e));
+        }
+
+        /// <summary>Hands a key to the dialogs from the top until one uses it.</summary>
+        void toKeyTargets(Func<Common.UI.Dialog, bool> handle)
+        {
             try
             {
                 foreach (Common.UI.Dialog d in KeyTargets())
-                    if (d.OnKeyPress(e))
+                    if (handle(d))
                         break;
             }
             catch (Exception ex)
