@@ -39,7 +39,7 @@ put('width', Engine.GetWindowWidth()) put('height', Engine.GetWindowHeight())
 put('net', Network.HTTPFileToString('utf8', '$URL', 5000))
 put('netfail', Network.HTTPFileToString('utf8', 'http://127.0.0.1:1/none', 2000))
 Music.Play('beep.wav')
-Sound.Play('beep.wav')
+for i = 1, 4 do Sound.Play('beep.wav') end Sound.Play('nosuch.wav')
 put('licence', tostring(Licence.Check('T5')) .. ' ' .. tostring(Licence.Register('T5', 'someone@example.com', 'code')))
 Gameboard.Create(16, 40, 30, 2)
 Player.SetLocation(64, 96)
@@ -54,6 +54,8 @@ Objects3D.SetLocation(box, 1, 2, 3)
 put('o3d', Objects3D.GetLocation(box))
 put('video', VideoSettings.GetResolutionWidth())
 put('language', Language.GetString('@Hello'))
+local camera = Camera.ToString() Camera.FromString('1┴0┴4┴5┴6┴7') put('camera', Camera.ToString()) Camera.FromString(camera)
+put('door', Language.GetString('@Door')) put('literal', Language.GetString('Jürgen'))
 Input.set_GameMousePause(true)
 UI.AddDialog('scripted', 10, 10, 200, 100, false, -1, -1, -1, -1, 20, -16777216, 'Scripted', -1, false, true, true, true, false, 'Arial', 12, false, false)
 TcpClient.Send('hello') TcpClient.GetData() put('tcp', TcpClient.get_Data())
@@ -77,7 +79,7 @@ Scripting_ThrowError('boom at end')
 
         public ScriptingRun()
         {
-            using (LocalHttp http = new LocalHttp().With("/hello.txt", "hello from 127.0.0.1"))
+            using (LocalHttp http = new LocalHttp().With("/hello.txt", "Grüße aus Köln"))
             {
                 EngineRun.MakeGame(Script.Replace("$URL", http.Url("/hello.txt")));
                 string folder = EngineRun.Folder;
@@ -91,7 +93,7 @@ Scripting_ThrowError('boom at end')
                 // A licence file of one line: no code to check.
                 File.WriteAllText(Licence, CryptorEngine.Encrypt("someone@example.com\r\n", true));
                 Directory.CreateDirectory(Path.Combine(folder, "Language"));
-                File.WriteAllText(Path.Combine(folder, "Language", "de.xml"), "<Language><L name=\"@Hello\">Hallo</L></Language>");
+                File.WriteAllText(Path.Combine(folder, "Language", "de.xml"), "<Language><L name=\"@Hello\">Hallo</L><L name=\"@Door\">Die Tür ist zu</L></Language>");
                 Common.Setting.App.Lang.ReadValues(Path.Combine(folder, "Language"), "de");
                 Engine.Sence.Objects.Add(new Object3D("box", ""));
                 Engine.GameBoard.Actors.Actor.Add(Actor);
@@ -199,7 +201,7 @@ Scripting_ThrowError('boom at end')
         [Fact]
         public void NetworkReadsAWebFileAndGivesEmptyOnFailure()
         {
-            Assert.Equal("hello from 127.0.0.1", run.Result["net"]);
+            Assert.Equal("Grüße aus Köln", run.Result["net"]);
             Assert.Equal("", run.Result["netfail"]);
         }
 
@@ -208,6 +210,21 @@ Scripting_ThrowError('boom at end')
 
         [Fact]
         public void SoundPlaysThroughTheEnginesPlayer() { Assert.Equal("beep.wav", Engine.Sound.LastPlayed); }
+
+        [Fact]
+        public void AMissingSoundQueuedBehindOthersIsReportedAndTheGameRunsOn()
+        {
+            Assert.Contains("The sound [nosuch.wav] cannot be played", run.Errors);
+            Assert.Equal(0, run.Code);
+        }
+
+        [Fact]
+        public void TextBetweenScriptsAndTheEngineKeepsItsCharacters()
+        {
+            Assert.Equal("1┴0┴4┴5┴6┴7", run.Result["camera"]);
+            Assert.Equal("Die Tür ist zu", run.Result["door"]);
+            Assert.Equal("Jürgen", run.Result["literal"]);
+        }
 
         [Fact]
         public void LicenceIsRefusedAndItsFileRemoved()

@@ -109,14 +109,14 @@ namespace Common
     public class SoundPlayer
     {
         readonly Queue<string> queued = new Queue<string>();
-        System.Media.SoundPlayer player;
 
         /// <summary>The file that played last.</summary>
         public string LastPlayed { get; private set; }
 
+        /// <summary>Drops the sounds asked for before the engine started.</summary>
         public void Init()
         {
-            player = new System.Media.SoundPlayer();
+            lock (queued) queued.Clear();
         }
 
         public void PlayFromFile(string file)
@@ -136,7 +136,8 @@ namespace Common
                 }
                 try
                 {
-                    player.SoundLocation = SoundResources.Pack.PathOf(file);
+                    // A player per sound: each loads its own file and plays alongside the others.
+                    System.Media.SoundPlayer player = new System.Media.SoundPlayer(SoundResources.Pack.PathOf(file));
                     player.Load();
                     player.Play();
                     LastPlayed = file;

@@ -35,6 +35,7 @@ namespace Common
         private void Init()
         {
             Lua = new LuaInterface.Lua();
+            Lua.State.Encoding = System.Text.Encoding.UTF8;
             Lua.RegisterFunction("Scripting_RegisterClass", Engine.Scripting, Engine.Scripting.GetType().GetMethod("RegisterClass"));
             Lua.RegisterFunction("Scripting_UnregisterClass", Engine.Scripting, Engine.Scripting.GetType().GetMethod("UnregisterClass"));
             Lua.RegisterFunction("Scripting_ThrowError", Engine.Scripting, Engine.Scripting.GetType().GetMethod("ThrowError"));
