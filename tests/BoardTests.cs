@@ -398,6 +398,7 @@ namespace Tests
             Assert.Equal(new PointF(193 - w, 129 - h), PlayScreen.UpperLeft);
             for (int i = 0; i < 2000; i++) camera.Update();
             Assert.Equal(new PointF(180, 120), PlayScreen.UpperLeft);
+            Assert.Equal(new PointF(192, 128), Board.Player.Location);
             Assert.Equal(new Point(2, 1), PlayScreen.Visible.Location);
 
             camera.Zoom(1);

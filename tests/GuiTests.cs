@@ -78,6 +78,7 @@ namespace Tests
             File.WriteAllText(Path.Combine(EngineRun.Folder, "Media", "style.txt"), "element Button 0 0 0 16 16 FF102030 FF000000\n");
             Size window = Size.Empty;
             int primitives = 0;
+            Microsoft.DirectX.Direct3D.Font caption = null;
             string[] lines = Run(
                 "e = UI.AddDialogWithStyle(0, 0, 50, 50, 'style.txt')\n" +
                 "f = UI.AddDialog('menu', 0, 0, 100, 100, false, -1, -1, -1, -1, 0, 0, '', -1, false, true, true, true, false, 'Arial', 12, false, false)\n" +
@@ -94,11 +95,14 @@ namespace Tests
                 "UI.SetDialogFont(d, 'Courier New', 14)\n" +
                 "UI.DialogBringToFront(d) rec(UI.DialogIndexFromID(d)) UI.DialogSendToBack(d) rec(UI.DialogIndexFromID(d))\n" +
                 "UI.RemoveDialog(f) UI.RemoveDialog(-5)\n" +
-                "UI.SetDialogFocus(e, UI.AddButton('b', e, 'Go', 0, 0, 40, 20, 0, 0, 0, 0, false, F()))",
+                "UI.SetDialogFocus(e, UI.AddButton('b', e, 'Go', 0, 0, 40, 20, 0, 0, 0, 0, false, 'Arial', 11, false, false, -1))",
                 tick =>
                 {
                     window = Engine.Framework.Window.ClientSize;
                     primitives = Engine.Framework.Device.UserPrimitiveCount;
+                    // The font of d's caption (its button's, in e, is another).
+                    DialogResourceManager resources = DialogResourceManager.GetGlobalInstance();
+                    caption = resources.GetFontNode(resources.AddFont(D.CaptionFont.Name, (uint)D.CaptionFont.Size, Microsoft.DirectX.Direct3D.FontWeight.Normal, false)).Font;
                     return tick > 3;
                 });
 
@@ -108,6 +112,9 @@ namespace Tests
             Common.UI.Dialog e = Engine.Interface.Dialogs[1];
             Assert.Equal(2, Engine.Interface.Dialogs.Count);
             Assert.Equal(30, D.CaptionHeight);
+            // The caption text is centred in the caption's 30 pixels.
+            Assert.Equal("Title", caption.LastText);
+            Assert.InRange(caption.LastRectangle.Y + caption.LastRectangle.Height / 2 - D.Location.Y, 14, 16);
             Assert.Equal(Color.Red.ToArgb(), D.CaptionFontColor.ToArgb());
             Assert.Equal(new[] { Color.Red.ToArgb(), Color.Lime.ToArgb(), Color.Blue.ToArgb(), Color.White.ToArgb() },
                 new[] { D.TopLeftColor.ToArgb(), D.TopRightColor.ToArgb(), D.BottomLeftColor.ToArgb(), D.BottomRightColor.ToArgb() });
@@ -209,7 +216,7 @@ namespace Tests
                 "t = UI.AddTextBox('t', d, 'abc', 10, 10, 100, 20, 0, 0, F())\n" +
                 "UI.SetTextBoxText(d, t, 'hello world') UI.SetTextboxMaxLength(d, t, 5) UI.SetTextBoxTag(d, t, 'tag')\n" +
                 "rec(UI.GetTextBoxText(d, t) .. ' ' .. UI.GetTextBoxTag(d, t))\n" +
-                "UI.SetTextBoxChangedEvent(d, t, \"rec('changed ' .. UI.GetTextBoxText(d, t))\") UI.SetTextBoxKeyPressedEvent(d, t, \"rec('key')\")",
+                "UI.SetTextBoxChangedEvent(d, t, 'rec(1)') UI.SetTextBoxChangedEvent(d, t, \"rec('changed ' .. UI.GetTextBoxText(d, t))\") UI.SetTextBoxKeyPressedEvent(d, t, \"rec('key')\")",
                 tick =>
                 {
                     Click(95, 20);
@@ -288,6 +295,7 @@ namespace Tests
         public void PicturesShowTheirRegionOrAnimateAndKeepWhatIsSet()
         {
             double frame = 0;
+            Rectangle added = Rectangle.Empty;
             string[] lines = Run(
                 "p = UI.AddPictureArea('p', d, 10, 10, 32, 32, 2, 3, 8, 9, 'pic.png', 0, 0, 0, 1, 0, 1, false, -1)\n" +
                 "UI.SetPictureAreaLocation(d, p, 7, 8) UI.SetPictureAreaSize(d, p, 40, 41) rec(UI.GetPictureAreaLocation(d, p) .. ' ' .. UI.GetPictureAreaSize(d, p))\n" +
@@ -296,13 +304,24 @@ namespace Tests
                 "q = UI.AddPictureArea('q', d, 60, 10, 32, 32, 0, 4, 4, 4, 'pic.png', 0, 0, 0, 4, 0, 1, true, -1)",
                 tick =>
                 {
+                    if (tick == 0)
+                    {
+                        added = Region(D.GetPictureArea(0).Texture);
+                        Lua("UI.SetPictureImage(d, p, 'pic.png', 0, 6, 7, 1, 4, 1, 0, 1, false)");
+                    }
                     frame = D.GetPictureArea(1).Texture.currentFrame;
                     return frame > 0 || tick > 20;
                 });
             Assert.Equal(new[] { "7,8 40,41", "-65536 1.5 4,5" }, lines);
-            LESprite.Animated region = D.GetPictureArea(0).Texture;
-            Assert.Equal(new Rectangle(2, 3, 8, 9), new Rectangle(region.numRows, region.numColumns, region.Width, region.Height));
+            // x, y, w, h from AddPictureArea; w, h, x, y from SetPictureImage.
+            Assert.Equal(new Rectangle(2, 3, 8, 9), added);
+            Assert.Equal(new Rectangle(1, 4, 6, 7), Region(D.GetPictureArea(0).Texture));
             Assert.True(frame > 0);
+        }
+
+        static Rectangle Region(LESprite.Animated texture)
+        {
+            return new Rectangle(texture.numRows, texture.numColumns, texture.Width, texture.Height);
         }
 
         [Fact]

@@ -23,6 +23,9 @@ namespace Tests
 
         public string Url(string path) { return "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + path; }
 
+        /// <summary>A pause after each kilobyte of a body sent, for a slow download.</summary>
+        public int PauseMs;
+
         public LocalHttp With(string path, string body) { return With(path, Encoding.UTF8.GetBytes(body)); }
         public LocalHttp With(string path, byte[] body) { lock (files) files[path] = body; return this; }
 
@@ -48,7 +51,8 @@ namespace Tests
                         lock (files) files.TryGetValue(line.Length > 1 ? line[1] : "", out body);
                         string head = (body == null ? "HTTP/1.1 404 Not Found" : "HTTP/1.1 200 OK") + "\r\nContent-Length: " + (body == null ? 0 : body.Length) + "\r\nConnection: close\r\n\r\n";
                         stream.Write(Encoding.ASCII.GetBytes(head), 0, head.Length);
-                        if (body != null && line[0] != "HEAD") stream.Write(body, 0, body.Length);
+                        for (int sent = 0; body != null && line[0] != "HEAD" && sent < body.Length; sent += 1024, Thread.Sleep(PauseMs))
+                            stream.Write(body, sent, Math.Min(1024, body.Length - sent));
                     }
                 }
             }

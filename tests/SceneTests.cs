@@ -117,7 +117,7 @@ namespace Tests
             string result = Play(
                 "local d = UI.AddDialog('screen', 0, 0, 64, 64, false, -1, -1, -1, -1, 0, -16777216, '', -1, false, true, true, true, false, 'Arial', 12, false, false)\n" +
                 "UI.SetDialogCanRender(d, false)\n" +
-                "O.SetTextureFromDialog(0, 2, d, 64, 32)\n" +
+                "O.SetTextureFromDialog(0, 1, d, 64, 32)\n" +
                 "w(O.SetTexture(0, 0, 'wood.png'), O.SetTextureColorEmissive(0, 1, -65536), O.SetChildTextureColorEmissive(0, 'lid', 0, -16711936), d)\n",
                 more: () => (primitives = Engine.Framework.Device.UserPrimitiveCount) > 0);
             Assert.StartsWith("true true true ", result);
@@ -125,9 +125,10 @@ namespace Tests
             Assert.Equal(4, cube.Texture[0].Texture.GetLevelDescription(0).Width);
             Assert.Equal(Color.Red.ToArgb(), cube.Texture[1].Colors.Emissive.ToArgb());
             Assert.Equal(Color.Lime.ToArgb(), cube.Children[0].Texture[0].Colors.Emissive.ToArgb());
-            // The hidden dialog is drawn only into material 2, a 64 x 32 texture.
-            Assert.Equal(int.Parse(result.Split(' ', '\n')[3]), cube.Texture[2].DialogID);
-            Assert.Equal(32, cube.Texture[2].Texture.GetLevelDescription(0).Height);
+            // The hidden dialog is drawn only into the mesh's material 1, a 64 x 32 texture.
+            Assert.Equal(2, cube.Texture.Count);
+            Assert.Equal(int.Parse(result.Split(' ', '\n')[3]), cube.Texture[1].DialogID);
+            Assert.Equal(32, cube.Texture[1].Texture.GetLevelDescription(0).Height);
             Assert.True(primitives > 0);
         }
 

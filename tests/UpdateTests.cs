@@ -98,6 +98,8 @@ namespace Tests
             public readonly List<string> Seen = new List<string>();
             readonly HashSet<Form> answered = new HashSet<Form>();
             readonly System.Threading.Timer timer;
+            /// <summary>Set: the player presses Cancel as the download starts.</summary>
+            public bool CancelDownload;
 
             public Player(DialogResult answer)
             {
@@ -115,7 +117,11 @@ namespace Tests
                         continue;
                     Seen.Add(form.GetType().Name + ": " + form.Text + " | " + string.Join(" | ", form.Controls.Cast<Control>().Select(c => c.Text)));
                     if (form is FrmUpdate)
+                    {
+                        if (CancelDownload)
+                            form.BeginInvoke((Action)(() => form.Controls.OfType<Button>().First(b => b.Text == "Cancel").PerformClick()));
                         continue;
+                    }
                     form.BeginInvoke((Action)(() =>
                     {
                         LinkLabel notes = form.Controls.OfType<LinkLabel>().FirstOrDefault();
@@ -194,6 +200,22 @@ namespace Tests
             Assert.Contains("[Trial Version]", EngineRun.Messages[1]);
             Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "missing" + update)));
             Assert.True(Started);
+        }
+
+        [Fact]
+        public void CancelStopsTheDownloadSoTheGameStartsAndTheUpdateNeverRuns()
+        {
+            web.PauseMs = 500;
+            MakeGame("/version.txt", true, "/" + update);
+            System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+            using (Player player = new Player(DialogResult.Yes) { CancelDownload = true })
+            {
+                // Long enough for the whole slow download and the update program to have run.
+                Assert.Equal(0, EngineRun.Start(() => Started && watch.ElapsedMilliseconds > 7000));
+                Assert.Single(player.Seen);
+            }
+            Assert.False(File.Exists(updated));
+            Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), update)));
         }
 
         /// <summary>Updater.Check with the game's settings loaded the engine's way.</summary>

@@ -31,13 +31,13 @@ namespace Tests
             EngineRun.MakeGame(Dialog +
                 "local f = io.open(\"result.txt\", \"w\")\n" +
                 "f:write(VideoSettings.GetResolutions(), \"|\", VideoSettings.GetAdapterFormats(true), \"|\", VideoSettings.GetBackBuffers(false), \"|\",\n" +
-                "  VideoSettings.GetMultiSampleTypes(), \"|\", VideoSettings.GetDepthStencils(), \"|\", VideoSettings.GetDevices(), \"|\", VideoSettings.GetAdapter())\n" +
+                "  VideoSettings.GetMultiSampleTypes(), \"|\", VideoSettings.GetDepthStencils(), \"|\", VideoSettings.GetDevices(), \"|\", VideoSettings.GetAdapter(), \"|\", VideoSettings.GetVertexs())\n" +
                 "f:close()\n");
             Assert.Equal(0, EngineRun.Start(written));
 
             Rectangle screen = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
             Assert.Equal("640 x 480,800 x 600,1024 x 768," + screen.Width + " x " + screen.Height +
-                "|X8R8G8B8|A8R8G8B8,X8R8G8B8|None,FourSamples|D16,D24S8,D32|Hardware|stand-in display adapter", result());
+                "|X8R8G8B8|A8R8G8B8,X8R8G8B8|None,FourSamples|D16,D24S8,D32|Hardware|stand-in display adapter|HardwareVertexProcessing,SoftwareVertexProcessing,MixedVertexProcessing", result());
 
             // The depth formats go with the back buffer, and D32 cannot be multisampled.
             VideoSettings video = new VideoSettings();
@@ -72,10 +72,21 @@ namespace Tests
                 "  VideoSettings.FillAdaptherFormat(d, format, false)\n" +
                 "  VideoSettings.FillMultiSampleType(d, ms)\n" +
                 "end\n" +
-                "local f = io.open(\"result.txt\", \"w\") f:write(d) f:close()\n");
+                "local present = UI.AddComboBox(\"present\", d, 10, 100, 200, 24, 0, 0, \"Arial\", 12, false, false, -1)\n" +
+                "local vertex = UI.AddComboBox(\"vertex\", d, 10, 130, 200, 24, 0, 0, \"Arial\", 12, false, false, -1)\n" +
+                "local depth = UI.AddComboBox(\"depth\", d, 10, 160, 200, 24, 0, 0, \"Arial\", 12, false, false, -1)\n" +
+                "local counts = \"\"\n" +
+                "for i = 1, 2 do\n" +
+                "  VideoSettings.FillPresent(d, present) VideoSettings.FillVertex(d, vertex) VideoSettings.FillDepthStencil(d, depth)\n" +
+                "  counts = counts .. \" \" .. UI.ComboBoxItemCount(d, present) .. UI.ComboBoxItemCount(d, vertex) .. UI.ComboBoxItemCount(d, depth)\n" +
+                "  -- Full screen has no 16-bit back buffer: then no settings match.\n" +
+                "  VideoSettings.OnWindowedFullscreenChanged(false) VideoSettings.SetBackBuffer(\"R5G6B5\")\n" +
+                "end\n" +
+                "local f = io.open(\"result.txt\", \"w\") f:write(d, counts) f:close()\n");
             Assert.Equal(0, EngineRun.Start(written));
 
-            Dialog video = Engine.Interface.DialogFromID(int.Parse(result()));
+            Dialog video = Engine.Interface.DialogFromID(int.Parse(result().Split(' ')[0]));
+            Assert.EndsWith(" 233 000", result());
             Assert.Same(video, Engine.Interface.Dialogs[0]);
             ComboBox back = video.GetComboBox(0), format = video.GetComboBox(1), ms = video.GetComboBox(2);
             // Full screen has no 16-bit back buffer: what the windowed fill listed is gone.

@@ -128,8 +128,8 @@ namespace Common
         }
 
         /// <summary>
-        /// Moves at most one unit per axis per call, so a distance of 5 takes 5 updates, and the
-        /// player location shifts by the opposite amount.
+        /// Moves at most one unit per axis per call, so a distance of 5 takes 5 updates. The player
+        /// stays where it stands on the board.
         /// </summary>
         private void autoMove() {
             float move = 0;
@@ -144,7 +144,6 @@ namespace Common
                 difX++;
             }
             PlayScreen.UpperLeft.X += move;
-            GameBoard.Player.location.X -= (int)move;
 
             move = 0;
             if (difY < 1 && difY > -1) {
@@ -158,7 +157,6 @@ namespace Common
                 difY++;
             }
             PlayScreen.UpperLeft.Y += move;
-            GameBoard.Player.location.Y -= (int)move;
             PlayScreen.UpdateVisible();
 
             //移動が完了したら動作を停止する

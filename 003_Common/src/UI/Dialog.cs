@@ -1112,9 +1112,8 @@ namespace Common.UI
             {
                 // Content drawing adds CaptionHeight to every rectangle. Starting at
                 // -CaptionHeight therefore puts the caption at Bounds.Y. Example: Bounds at
-                // (100,50) with CaptionHeight 18 gives -18+50+18 = y 50. The sprite height is
-                // always 20, whatever CaptionHeight is.
-                Rectangle r = new Rectangle(0, -CaptionHeight, Bounds.Width, 20);
+                // (100,50) with CaptionHeight 18 gives -18+50+18 = y 50.
+                Rectangle r = new Rectangle(0, -CaptionHeight, Bounds.Width, CaptionHeight);
 
                 DrawSprite(Elements.captionElement, r);
                 r.Offset(5, 0);
@@ -1214,7 +1213,7 @@ namespace Common.UI
             //Render our grab bar    
             if (CaptionHeight > 0)
             {
-                Rectangle r = new Rectangle(0, -CaptionHeight, Bounds.Width, 20);
+                Rectangle r = new Rectangle(0, -CaptionHeight, Bounds.Width, CaptionHeight);
 
                 DrawSprite(Elements.captionElement, r);
                 r.Offset(5, 0);

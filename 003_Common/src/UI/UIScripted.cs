@@ -1030,8 +1030,7 @@ namespace Common.UI
 
         /// <summary>
         /// Hooks only the script strings that are non-null and non-empty, so an empty string leaves
-        /// that event unhooked. Each call adds another handler, so setting the same event twice
-        /// runs the script twice.
+        /// that event unhooked. Setting an event again replaces its script; its handler is hooked once.
         /// </summary>
         void setCommonEvents(ControlA _control,
                  string _luaMouseMove,
@@ -1044,6 +1043,7 @@ namespace Common.UI
                 if (_luaMouseUp.Length > 0)
                 {
                     _control.LuaMouseUp = _luaMouseUp;
+                    _control.MouseUp -= new EventHandler(this.OnMouseUp);
                     _control.MouseUp += new EventHandler(this.OnMouseUp);
                 }
             }
@@ -1052,6 +1052,7 @@ namespace Common.UI
                 if (_luaMouseMove.Length > 0)
                 {
                     _control.LuaMouseMove = _luaMouseMove;
+                    _control.MouseMove -= new EventHandler(this.OnMouseEnterLua);
                     _control.MouseMove += new EventHandler(this.OnMouseEnterLua);
                 }
             }
@@ -1061,6 +1062,7 @@ namespace Common.UI
                 if (_luaMouseDown.Length > 0)
                 {
                     _control.LuaMouseDown = _luaMouseDown;
+                    _control.MouseDown -= new EventHandler(this.OnMouseDown);
                     _control.MouseDown += new EventHandler(this.OnMouseDown);
                 }
             }
@@ -1181,12 +1183,14 @@ namespace Common.UI
                 if (_checked.Length > 0)
                 {
                     _control.LuaCheckedEvent = _checked;
+                    _control.CheckedEvent -= OnChecked;
                     _control.CheckedEvent += OnChecked;
                 }
             if (_unchecked != null)
                 if (_unchecked.Length > 0)
                 {
                     _control.LuaUncheckedEvent = _unchecked;
+                    _control.UncheckedEvent -= new EventHandler(this.OnUnchecked);
                     _control.UncheckedEvent += new EventHandler(this.OnUnchecked);
                 }
         }
@@ -1204,6 +1208,7 @@ namespace Common.UI
                 if (_luaMouseUp.Length > 0)
                 {
                     _control.LuaMouseUp = _luaMouseUp;
+                    _control.MouseUp -= new EventHandler(this.OnMouseUp);
                     _control.MouseUp += new EventHandler(this.OnMouseUp);
                 }
             }
@@ -1212,6 +1217,7 @@ namespace Common.UI
                 if (_luaMouseMove.Length > 0)
                 {
                     _control.LuaMouseMove = _luaMouseMove;
+                    _control.MouseMove -= new EventHandler(this.OnMouseEnterLua);
                     _control.MouseMove += new EventHandler(this.OnMouseEnterLua);
                 }
             }
@@ -1221,6 +1227,7 @@ namespace Common.UI
                 if (_luaMouseDown.Length > 0)
                 {
                     _control.LuaMouseDown = _luaMouseDown;
+                    _control.MouseDown -= new EventHandler(this.OnMouseDown);
                     _control.MouseDown += new EventHandler(this.OnMouseDown);
                 }
             }
@@ -1687,18 +1694,19 @@ namespace Common.UI
         public void SetTextBoxChangedEvent(int _dialogID, int _id, string _luaChangeEvent)
         {
             Dialog[this.DialogIndexFromID(_dialogID)].GetTextBox(_id).LuaChangedEvent = _luaChangeEvent;
-            // Each call adds another handler, so calling this twice runs the change script twice
-            // per change.
+            Dialog[this.DialogIndexFromID(_dialogID)].GetTextBox(_id).Changed -= new EventHandler(this.OnLuaChanged2);
             Dialog[this.DialogIndexFromID(_dialogID)].GetTextBox(_id).Changed += new EventHandler(this.OnLuaChanged2);
         }
         public void SetTextBoxKeyPressedEvent(int _dialogID, int _id, string _luaKeyPressedEvent)
         {
             Dialog[this.DialogIndexFromID(_dialogID)].GetTextBox(_id).LuaKeyPressedEvent = _luaKeyPressedEvent;
+            Dialog[this.DialogIndexFromID(_dialogID)].GetTextBox(_id).KeyPressed -= new EventHandler(this.OnKeyPressed);
             Dialog[this.DialogIndexFromID(_dialogID)].GetTextBox(_id).KeyPressed += new EventHandler(this.OnKeyPressed);
         }
         public void SetTextBoxControllerPressedEvent(int _dialogID, int _id, string _luaControllerPressedEvent)
         {
             Dialog[this.DialogIndexFromID(_dialogID)].GetTextBox(_id).LuaControllerPressed = _luaControllerPressedEvent;
+            Dialog[this.DialogIndexFromID(_dialogID)].GetTextBox(_id).ControllerPressed -= new EventHandler(this.OnControllerPressed);
             Dialog[this.DialogIndexFromID(_dialogID)].GetTextBox(_id).ControllerPressed += new EventHandler(this.OnControllerPressed);
         }
         public void RemoveTextBox(int _dialogID, int _id)
@@ -1740,6 +1748,7 @@ namespace Common.UI
         public void SetRadioButtonChangedEvent(int _dialogID, int _id, string _luaChangeEvent)
         {
             Dialog[this.DialogIndexFromID(_dialogID)].GetRadioButton(_id).LuaChangedEvent = _luaChangeEvent;
+            Dialog[this.DialogIndexFromID(_dialogID)].GetRadioButton(_id).Changed -= new EventHandler(this.OnLuaChanged);
             Dialog[this.DialogIndexFromID(_dialogID)].GetRadioButton(_id).Changed += new EventHandler(this.OnLuaChanged);
         }
 
@@ -1802,6 +1811,7 @@ namespace Common.UI
         public void SetSliderChangedEvent(int _dialogID, int _id, string _luaChangeEvent)
         {
             Dialog[this.DialogIndexFromID(_dialogID)].GetSlider(_id).LuaChangedEvent = _luaChangeEvent;
+            Dialog[this.DialogIndexFromID(_dialogID)].GetSlider(_id).Changed -= new EventHandler(this.OnLuaChanged);
             Dialog[this.DialogIndexFromID(_dialogID)].GetSlider(_id).Changed += new EventHandler(this.OnLuaChanged);
         }
 
@@ -1965,7 +1975,7 @@ namespace Common.UI
 
             string PathFinal = _path + _filename;
 
-            Animated InnerTexture = new Animated(Engine.Framework.Device, PathFinal, _colorKey, _xTex, _yTex, _wTex, _hTex, _frameCount, _startCell, _advTime, _animated,false);
+            Animated InnerTexture = new Animated(Engine.Framework.Device, PathFinal, _colorKey, _wTex, _hTex, _xTex, _yTex, _frameCount, _startCell, _advTime, _animated,false);
             Dialog[this.DialogIndexFromID(_dialogID)].GetPictureArea(_pictureID).Texture = InnerTexture;
         }
 
@@ -1994,6 +2004,7 @@ namespace Common.UI
         {
             // The click script goes into LuaMouseUp, which the hooked OnMouseUp runs.
             Dialog[this.DialogIndexFromID(_dialogID)].GetButton(_id).LuaMouseUp = _luaClickEvent;
+            Dialog[this.DialogIndexFromID(_dialogID)].GetButton(_id).MouseUp -= new EventHandler(this.OnMouseUp);
             Dialog[this.DialogIndexFromID(_dialogID)].GetButton(_id).MouseUp += new EventHandler(this.OnMouseUp);
         }
         public void SetButtonMouseEnterEvent(int _dialogID, int _id, string _luaMouseEnterEvent)
@@ -2006,22 +2017,26 @@ namespace Common.UI
         public void SetComboBoxChangedEvent(int _dialogID, int _id, string _luaChangeEvent)
         {
             Dialog[this.DialogIndexFromID(_dialogID)].GetComboBox(_id).LuaChangedEvent = _luaChangeEvent;
+            Dialog[this.DialogIndexFromID(_dialogID)].GetComboBox(_id).Changed -= new EventHandler(this.OnLuaChanged);
             Dialog[this.DialogIndexFromID(_dialogID)].GetComboBox(_id).Changed += new EventHandler(this.OnLuaChanged);
         }
         public void SetComboBoxClickEvent(int _dialogID, int _id, string _luaClickEvent)
         {
             Dialog[this.DialogIndexFromID(_dialogID)].GetComboBox(_id).LuaMouseUp = _luaClickEvent;
+            Dialog[this.DialogIndexFromID(_dialogID)].GetComboBox(_id).MouseUp -= new EventHandler(this.OnMouseUp);
             Dialog[this.DialogIndexFromID(_dialogID)].GetComboBox(_id).MouseUp += new EventHandler(this.OnMouseUp);
         }
         public void SetCheckBoxClickEvent(int _dialogID, int _id, string _luaClickEvent)
         {
             Dialog[this.DialogIndexFromID(_dialogID)].GetCheckbox(_id).LuaMouseUp = _luaClickEvent;
+            Dialog[this.DialogIndexFromID(_dialogID)].GetCheckbox(_id).MouseUp -= new EventHandler(this.OnMouseUp);
             Dialog[this.DialogIndexFromID(_dialogID)].GetCheckbox(_id).MouseUp += new EventHandler(this.OnMouseUp);
         }
 
         public void SetCheckBoxChangedEvent(int _dialogID, int _id, string _luaChangedEvent)
         {
             Dialog[this.DialogIndexFromID(_dialogID)].GetCheckbox(_id).LuaChangedEvent = _luaChangedEvent;
+            Dialog[this.DialogIndexFromID(_dialogID)].GetCheckbox(_id).Changed -= new EventHandler(this.OnLuaChanged);
             Dialog[this.DialogIndexFromID(_dialogID)].GetCheckbox(_id).Changed += new EventHandler(this.OnLuaChanged);
         }
 

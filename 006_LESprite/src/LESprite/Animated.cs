@@ -405,12 +405,12 @@ namespace LESprite
             }
             else
             {
-
-                // This branch ignores _zoom and draws with whatever Transform the sprite already
-                // holds.
+                // Scaled by zoom like the animated branch.
+                sprite.Transform = Matrix.Scaling(_zoom, _zoom, 1.0f);
+                Vector3 trans = Vector3.TransformCoordinate(upperLeftPosition, Matrix.Invert(sprite.Transform));
                 Rectangle srcRectangle = new Rectangle(numRows, numColumns, Width, Height);
                 // Draw the animation's current frame
-                sprite.Draw(TextureManager.Textures[texure].Texture, srcRectangle, Vector3.Empty, upperLeftPosition, color);
+                sprite.Draw(TextureManager.Textures[texure].Texture, srcRectangle, Vector3.Empty, trans, color);
             }
         }
 

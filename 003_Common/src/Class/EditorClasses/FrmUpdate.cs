@@ -9,6 +9,7 @@ using System.Diagnostics;
 namespace Common.Class.EditorClasses {
     public class FrmUpdate : Form {
         string tempFile;
+        WebClient client;
         string args;
         string appName;
         string updateNotes;
@@ -99,7 +100,7 @@ namespace Common.Class.EditorClasses {
                 // Download
                 tempFile = Path.Combine(Path.GetTempPath(), fileName);
 
-                using (WebClient client = new WebClient()) {
+                using (client = new WebClient()) {
                     client.DownloadProgressChanged += new DownloadProgressChangedEventHandler(client_DownloadProgressChanged);
                     client.DownloadFileCompleted += new System.ComponentModel.AsyncCompletedEventHandler(client_DownloadFileCompleted);
                     client.DownloadFileAsync(new Uri(file), tempFile);
@@ -211,6 +212,13 @@ namespace Common.Class.EditorClasses {
             get { return Size.Height != orginalSize.Height; }
         }
 
+        /// <summary>
+        /// Cancel stops the download; its completion then deletes the partial file and runs nothing.
+        /// </summary>
+        private void btnCancel_Click(object sender, EventArgs e) {
+            client.CancelAsync();
+        }
+
         private void btnOKNotes_Click(object sender, EventArgs e) {
             // Restart Application
             if (restart) {
@@ -273,6 +281,7 @@ namespace Common.Class.EditorClasses {
             this.btnCancel.TabIndex = 3;
             this.btnCancel.Text = "Cancel";
             this.btnCancel.UseVisualStyleBackColor = false;
+            this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
             // 
             // lblLine2
             // 

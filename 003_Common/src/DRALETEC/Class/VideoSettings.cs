@@ -579,6 +579,7 @@ namespace DRALETEC.Class
         public void FillPresent(int _dialogID, int _ID)
         {
             ComboBox presentIntervalCombo = getComboBox(_dialogID, _ID);
+            presentIntervalCombo.Clear();
 
             Format monitor = (Format)GlobalSettings.AdapterFormat;
             Format backBuffer = (Format)GlobalSettings.presentParams.BackBufferFormat;
@@ -590,11 +591,6 @@ namespace DRALETEC.Class
                 if (deviceCombo.IsWindowed == GlobalSettings.presentParams.Windowed &&
                     deviceCombo.AdapterFormat == monitor && deviceCombo.BackBufferFormat == backBuffer)
                 {
-                    // Clear runs for each matching combo, so the items shown come from the last
-                    // combo that matches this mode and these formats. With no match, the old items
-                    // remain.
-                    presentIntervalCombo.Clear();
-
                     foreach (PresentInterval presentInterval in deviceCombo.presentIntervalList)
                     {
 
@@ -611,6 +607,7 @@ namespace DRALETEC.Class
         {
             //----------------------------------------------
             ComboBox vertexCombo = getComboBox(_dialogID, _ID);
+            vertexCombo.Clear();
             //----------------------------------------------
             Format monitorFormat = (Format)GlobalSettings.AdapterFormat;
             Format backFormat = (Format)GlobalSettings.presentParams.BackBufferFormat;
@@ -628,8 +625,6 @@ namespace DRALETEC.Class
                 if (deviceSettingsCombo.IsWindowed == GlobalSettings.presentParams.Windowed &&
                     deviceSettingsCombo.AdapterFormat == monitorFormat && deviceSettingsCombo.BackBufferFormat == backFormat)
                 {
-                    vertexCombo.Clear();
-
                     // Modes are listed in this fixed order: pure, hardware, software, mixed. The
                     // flags come from Enumeration, not from the combo being looped over.
                     if (vsPureHardware)
@@ -690,24 +685,20 @@ namespace DRALETEC.Class
                 if (deviceSettingsCombo.IsWindowed == GlobalSettings.presentParams.Windowed &&
                     deviceSettingsCombo.AdapterFormat == monitorFormat && deviceSettingsCombo.BackBufferFormat == backFormat)
                 {
-                    // Each matching combo adds one group, and groups are separated by commas.
-                    // Inside a group the flag names are joined with nothing between them.
-                    if (count != 0)
-                        vertexes += ",";
-
+                    // Each matching combo adds its flag names, all separated by commas.
                         if (vsPureHardware)
-                            vertexes += (CreateFlags.PureDevice).ToString();
+                            vertexes += "," + (CreateFlags.PureDevice).ToString();
                         if (vsHardware)
-                            vertexes += (CreateFlags.HardwareVertexProcessing).ToString();
+                            vertexes += "," + (CreateFlags.HardwareVertexProcessing).ToString();
                         if (vsPossible)
-                            vertexes += (CreateFlags.SoftwareVertexProcessing).ToString();
+                            vertexes += "," + (CreateFlags.SoftwareVertexProcessing).ToString();
                         if (vsMixed)
-                            vertexes += (CreateFlags.MixedVertexProcessing).ToString();
+                            vertexes += "," + (CreateFlags.MixedVertexProcessing).ToString();
                     count++;
                 }
                 /////////////////////////////////////////////////
             }
-            return vertexes;
+            return vertexes.TrimStart(',');
         }
         //--------------------------------------------------
         private void AddVertexProcessing(CreateFlags flags, ComboBox vertexCombo)
@@ -935,6 +926,7 @@ namespace DRALETEC.Class
         public void FillDepthStencil(int _dialogID, int _ID)
         {
             ComboBox depthstencilCombo = getComboBox(_dialogID, _ID);
+            depthstencilCombo.Clear();
             //----------------------------------------------
             Format monitorFormat = GlobalSettings.AdapterFormat;
             Format backFormat = GlobalSettings.presentParams.BackBufferFormat;
@@ -947,7 +939,6 @@ namespace DRALETEC.Class
                     deviceSettingsCombo.AdapterFormat == monitorFormat &&
                     deviceSettingsCombo.BackBufferFormat == backFormat)
                 {
-                    depthstencilCombo.Clear();
                     // The combo is disabled while auto depth stencil is off, and then it holds
                     // only the placeholder.
                     depthstencilCombo.Enabled = GlobalSettings.presentParams.EnableAutoDepthStencil;
