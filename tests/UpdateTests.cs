@@ -216,6 +216,8 @@ namespace Tests
             }
             Assert.False(File.Exists(updated));
             Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), update)));
+            // The only message is the trial notice: a cancel is no error to report.
+            Assert.All(EngineRun.Messages, m => Assert.Contains("[Trial Version]", m));
         }
 
         /// <summary>Updater.Check with the game's settings loaded the engine's way.</summary>

@@ -149,7 +149,8 @@ namespace Common.Class.EditorClasses {
                     }
                 } catch { }
 
-                if (e.Error != null) {
+                // A cancelled download also carries an error ("request canceled"): not reported.
+                if (e.Error != null && !e.Cancelled) {
                     MessageBox.Show(e.Error.Message);
                 }
 
