@@ -53,9 +53,12 @@ namespace Tests
         [Fact]
         public void WebFileToStringReadsFromAServerAndGivesEmptyOnFailure()
         {
-            using (LocalHttp http = new LocalHttp().With("/v.txt", "1.2.0.0").With("/bom.txt", Encoding.UTF8.GetPreamble()))
+            // 3-byte characters: the body's reads end inside one.
+            string euros = new string('€', 10000);
+            using (LocalHttp http = new LocalHttp().With("/v.txt", "1.2.0.0").With("/bom.txt", Encoding.UTF8.GetPreamble()).With("/euros.txt", euros))
             {
                 Assert.Equal("1.2.0.0", Files.WebFileToString("utf8", http.Url("/v.txt"), 5000));
+                Assert.Equal(euros, Files.WebFileToString("utf8", http.Url("/euros.txt"), 5000));
                 Assert.Equal("", Files.WebFileToString("text", http.Url("/bom.txt"), 5000));
                 Assert.Equal("", Files.WebFileToString("utf8", http.Url("/missing.txt"), 5000));
             }

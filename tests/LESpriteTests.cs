@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using LESprite;
 using Microsoft.DirectX.Direct3D;
@@ -27,6 +28,21 @@ namespace Tests
                 bmp.Save(file, ImageFormat.Png);
             }
             return file;
+        }
+
+        /// <summary>Runs the call, closing the message boxes it shows.</summary>
+        static int ClosingMessageBoxes(System.Func<int> call)
+        {
+            using (System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 50 })
+            {
+                closer.Tick += (s, e) =>
+                {
+                    foreach (System.Windows.Forms.Form form in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                        form.Close();
+                };
+                closer.Start();
+                return call();
+            }
         }
 
         [Fact]
@@ -90,6 +106,10 @@ namespace Tests
                 Sprite batch = new Sprite(device);
                 read.Draw(batch, new Microsoft.DirectX.Vector3(), Color.White, 2f);
                 Assert.Equal(1, batch.DrawCount);
+                // A still sprite takes the zoom too.
+                batch.Transform = Microsoft.DirectX.Matrix.Identity;
+                new Animated(device, @"media\sheet.png", 0, 16, 16, 2, 4, 1, 0, 24, false, false).Draw(batch, new Microsoft.DirectX.Vector3(), Color.White, 2f);
+                Assert.Equal(Microsoft.DirectX.Matrix.Scaling(2f, 2f, 1f), batch.Transform);
             }
         }
 
@@ -100,10 +120,14 @@ namespace Tests
             {
                 string file = Image(dir.Path, "tiles.png", 8, 4);
                 Device device = NewDevice();
+                int blank = TextureManager.LoadBlankTexture(device);
                 int first = TextureManager.LoadTexture(true, device, file, 0);
                 Assert.Equal(first, TextureManager.LoadTexture(true, device, file, 0));
                 int keyed = TextureManager.LoadTexture(true, device, file, Color.Blue.ToArgb());
                 Assert.NotEqual(first, keyed);
+                // A texture that cannot be loaded is the blank placeholder, not the one loaded last.
+                Assert.Equal(blank, ClosingMessageBoxes(() => TextureManager.LoadTexture(device, "nothere.png", 0, true)));
+                Assert.Equal(blank, ClosingMessageBoxes(() => TextureManager.LoadTexture(false, device, "nothere.png", 0)));
 
                 Bitmap region = (Bitmap)ETConvert.FileToImage(file, 0, 0, 2, 1, Color.Blue.ToArgb());
                 Assert.Equal(Color.Red.ToArgb(), region.GetPixel(0, 0).ToArgb());

@@ -66,7 +66,7 @@ namespace Tests
             try
             {
                 File.WriteAllText(Path.Combine(folder, "de.xml"), "<Lang/>");
-                File.WriteAllText(Path.Combine(folder, "fr.xml"), "<Lang/>");
+                File.WriteAllText(Path.Combine(folder, "fr.XML"), "<Lang/>");
                 File.WriteAllText(Path.Combine(folder, "notes.txt"), "");
                 using (ComboBox box = new ComboBox())
                 {

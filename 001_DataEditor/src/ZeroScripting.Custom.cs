@@ -75,7 +75,7 @@ namespace DataEditor
 			OpenFileDialog _openFile = new OpenFileDialog();
 			_openFile.Filter = _filter;
 			_openFile.CheckFileExists = true;
-			_openFile.Title = "Sound Files";
+			_openFile.Title = "Video Files";
 
 			_openFile.InitialDirectory = _projectPathMediaSafe + "Video\\";
 

@@ -26,11 +26,10 @@ namespace Language
 			{
 				// Only the file name, e.g. "de-DE.xml".
 				string temp = Path.GetFileName(file);
-				// The match is case-insensitive, but the ".xml" removal on the next line is not,
-				// so "fr.XML" keeps its extension and fails as a culture name.
+				// The match and the ".xml" removal ignore case, so "fr.XML" gives "fr".
 				if (temp != null && temp.Length > 0 && temp.ToLowerInvariant().Contains(".xml"))
 				{
-					string fixedName = temp.Replace(".xml", "");
+					string fixedName = temp.Remove(temp.ToLowerInvariant().IndexOf(".xml"), 4);
 					try
 					{
 						NameNCode newname = new NameNCode();

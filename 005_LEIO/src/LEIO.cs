@@ -103,43 +103,43 @@ namespace LEIO {
                 Stream stream = httpWebResponse.GetResponseStream();
                 string _str = null;
                 int num;
-                do {
-                    // Each 8192-byte block is decoded on its own, so a multi-byte character split
-                    // across two reads decodes as replacement characters at the seam.
-                    num = stream.Read(array, 0, array.Length);
-                    // On a zero read, continue jumps to the while test, which ends the loop.
-                    if (num == 0) continue;
-                    switch (_encoding.ToLower()) {
-                        case "utf8":
-                            _str = Encoding.UTF8.GetString(array, 0, num);
-                            break;
-                        case "utf7":
-                            _str = Encoding.UTF7.GetString(array, 0, num);
-                            break;
-                        case "bigendianunicode":
-                            _str = Encoding.BigEndianUnicode.GetString(array, 0, num);
-                            break;
-                        case "unicode":
-                            _str = Encoding.Unicode.GetString(array, 0, num);
-                            break;
-                        case "utf32":
-                            _str = Encoding.UTF32.GetString(array, 0, num);
-                            break;
-                        case "ascii":
-                        // Any unrecognised encoding name falls back to ASCII, where bytes above
-                        // 127 become '?'.
-                        default:
-                            _str = Encoding.ASCII.GetString(array, 0, num);
-                            break;
-                        case "text":
-                            // Removes runs of three '?' produced from non-ASCII bytes, such as a
-                            // UTF-8 byte-order mark.
-                            _str = Encoding.ASCII.GetString(array, 0, num).Replace("???", "");
-                            break;
-                    }
+                // The whole body is read first and decoded once, so a character split between two
+                // reads stays whole.
+                MemoryStream body = new MemoryStream();
+                while ((num = stream.Read(array, 0, array.Length)) > 0)
+                    body.Write(array, 0, num);
+                array = body.ToArray();
+                num = array.Length;
+                switch (_encoding.ToLower()) {
+                    case "utf8":
+                        _str = Encoding.UTF8.GetString(array, 0, num);
+                        break;
+                    case "utf7":
+                        _str = Encoding.UTF7.GetString(array, 0, num);
+                        break;
+                    case "bigendianunicode":
+                        _str = Encoding.BigEndianUnicode.GetString(array, 0, num);
+                        break;
+                    case "unicode":
+                        _str = Encoding.Unicode.GetString(array, 0, num);
+                        break;
+                    case "utf32":
+                        _str = Encoding.UTF32.GetString(array, 0, num);
+                        break;
+                    case "ascii":
+                    // Any unrecognised encoding name falls back to ASCII, where bytes above
+                    // 127 become '?'.
+                    default:
+                        _str = Encoding.ASCII.GetString(array, 0, num);
+                        break;
+                    case "text":
+                        // Removes runs of three '?' produced from non-ASCII bytes, such as a
+                        // UTF-8 byte-order mark.
+                        _str = Encoding.ASCII.GetString(array, 0, num).Replace("???", "");
+                        break;
+                }
 
-                    stringBuilder.Append(_str);
-                } while (num > 0);
+                stringBuilder.Append(_str);
                 httpWebResponse.Close();
                 string text = stringBuilder.ToString();
                 return text;

@@ -184,9 +184,9 @@ namespace LESprite {
 		}
 		catch(Exception e){
 			MessageBox.Show(e.Message + " Texture Resources Filename" + _filename);
+			// On failure the blank placeholder stands in.
+			return LoadBlankTexture(_device);
 		}
-            // On failure nothing is added, so this returns the index of whatever was last added,
-            // or -1 when the list is empty.
             return (Textures.Count-1);
         }
 
@@ -350,6 +350,7 @@ namespace LESprite {
             catch (Exception e)
             {
                 MessageBox.Show("Texture [" + _filename + "] Error. " + e.Message);
+                return LoadBlankTexture(_device);
             }
             return (Textures.Count-1);
         }
