@@ -95,7 +95,6 @@ namespace LEIO {
         /// </summary>
         public static string WebFileToString(string _encoding, string _url, int _timeout) {
             try {
-                StringBuilder stringBuilder = new StringBuilder();
                 byte[] array = new byte[8192];
                 System.Net.HttpWebRequest httpWebRequest = (HttpWebRequest)System.Net.WebRequest.Create(_url);
                 httpWebRequest.Timeout = _timeout;
@@ -139,10 +138,8 @@ namespace LEIO {
                         break;
                 }
 
-                stringBuilder.Append(_str);
                 httpWebResponse.Close();
-                string text = stringBuilder.ToString();
-                return text;
+                return _str;
             } catch 
             { 
                 return ""; 

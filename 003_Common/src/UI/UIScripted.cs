@@ -1037,35 +1037,8 @@ namespace Common.UI
                   string _luaMouseDown,
                    string _luaMouseUp    )
         {
-
-            if (_luaMouseUp != null)
-            {
-                if (_luaMouseUp.Length > 0)
-                {
-                    _control.LuaMouseUp = _luaMouseUp;
-                    _control.MouseUp -= new EventHandler(this.OnMouseUp);
-                    _control.MouseUp += new EventHandler(this.OnMouseUp);
-                }
-            }
-            if (_luaMouseMove != null)
-            {
-                if (_luaMouseMove.Length > 0)
-                {
-                    _control.LuaMouseMove = _luaMouseMove;
-                    _control.MouseMove -= new EventHandler(this.OnMouseEnterLua);
-                    _control.MouseMove += new EventHandler(this.OnMouseEnterLua);
-                }
-            }
-
-            if (_luaMouseDown != null)
-            {
-                if (_luaMouseDown.Length > 0)
-                {
-                    _control.LuaMouseDown = _luaMouseDown;
-                    _control.MouseDown -= new EventHandler(this.OnMouseDown);
-                    _control.MouseDown += new EventHandler(this.OnMouseDown);
-                }
-            }
+            // The same hooks as with enter and leave scripts, with none given.
+            setCommonEvents(_control, _luaMouseMove, _luaMouseDown, _luaMouseUp, null, null);
         }
         /// <summary>
         /// With six arguments this call resolves to the overload that also stores mouse-enter and

@@ -382,6 +382,15 @@ namespace LESprite
         public void Draw(Sprite sprite, Vector3 upperLeftPosition, System.Drawing.Color color, float _zoom)
         {
             int row, col;
+            Rectangle srcRectangle;
+
+            // The sprite is scaled by zoom, so the position goes through the inverse scale to
+            // land unscaled: zoom 2 at (100, 50) draws at (50, 25), which scales back to (100,
+            // 50).
+            sprite.Transform = Matrix.Scaling(_zoom, _zoom, 1.0f);
+
+            Matrix inv = Matrix.Invert(sprite.Transform);
+            Vector3 trans = Vector3.TransformCoordinate(new Vector3(upperLeftPosition.X, upperLeftPosition.Y, upperLeftPosition.Z), inv);
 
             if (animated)
             {
@@ -389,29 +398,15 @@ namespace LESprite
                 row = Convert.ToInt32(currentFrame + startCell) / numColumns;
                 col = Convert.ToInt32(currentFrame + startCell) % numColumns;
 
-                sprite.Transform = Matrix.Identity;
-                // The sprite is scaled by zoom, so the position goes through the inverse scale to
-                // land unscaled: zoom 2 at (100, 50) draws at (50, 25), which scales back to (100,
-                // 50).
-                sprite.Transform = Matrix.Scaling(_zoom, _zoom, 1.0f);
-
-                Matrix inv = Matrix.Invert(sprite.Transform);
-                Vector3 trans = Vector3.TransformCoordinate(new Vector3(upperLeftPosition.X, upperLeftPosition.Y, upperLeftPosition.Z), inv);
-
-                Rectangle srcRectangle = new Rectangle(col * Width, row * Height, Width, Height);
-
-                // Draw the animation's current frame
-                sprite.Draw(TextureManager.Textures[texure].Texture, srcRectangle, Vector3.Empty, trans, color);
+                srcRectangle = new Rectangle(col * Width, row * Height, Width, Height);
             }
             else
             {
-                // Scaled by zoom like the animated branch.
-                sprite.Transform = Matrix.Scaling(_zoom, _zoom, 1.0f);
-                Vector3 trans = Vector3.TransformCoordinate(upperLeftPosition, Matrix.Invert(sprite.Transform));
-                Rectangle srcRectangle = new Rectangle(numRows, numColumns, Width, Height);
-                // Draw the animation's current frame
-                sprite.Draw(TextureManager.Textures[texure].Texture, srcRectangle, Vector3.Empty, trans, color);
+                srcRectangle = new Rectangle(numRows, numColumns, Width, Height);
             }
+
+            // Draw the animation's current frame
+            sprite.Draw(TextureManager.Textures[texure].Texture, srcRectangle, Vector3.Empty, trans, color);
         }
 
         /// <summary>

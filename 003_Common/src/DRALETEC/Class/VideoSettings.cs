@@ -677,7 +677,6 @@ namespace DRALETEC.Class
             bool vsPureHardware = Enumeration.IsPureHardwareVertexProcessingPossible;
             bool vsMixed = Enumeration.IsMixedVertexProcessingPossible;
             var vertexes = "";
-            var count = 0;
 
             foreach (EnumDeviceSettingsCombo deviceSettingsCombo in deviceInfo.deviceSettingsList)
             {
@@ -694,7 +693,6 @@ namespace DRALETEC.Class
                             vertexes += "," + (CreateFlags.SoftwareVertexProcessing).ToString();
                         if (vsMixed)
                             vertexes += "," + (CreateFlags.MixedVertexProcessing).ToString();
-                    count++;
                 }
                 /////////////////////////////////////////////////
             }
