@@ -42,25 +42,12 @@ namespace Tests
             string folder = Path.GetDirectoryName(Path.GetDirectoryName(App.TempFolder.Replace('\\', '/')));
             bool had = Directory.Exists(folder);
             Directory.CreateDirectory(folder);
-            List<string> shown = new List<string>();
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
             // A culture whose decimal mark is a comma.
             Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
             try
             {
-                using (System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 50 })
-                {
-                    closer.Tick += (s, e) =>
-                    {
-                        foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                        {
-                            shown.Add(form.Text);
-                            form.Close();
-                        }
-                    };
-                    closer.Start();
-                    test();
-                }
+                return ClosingMessageBoxes(test);
             }
             finally
             {
@@ -68,6 +55,25 @@ namespace Tests
                 App.FPS = 30;
                 App.Timing = -1;
                 if (!had) Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>Runs the test, closing and recording (by caption) any message box it shows.</summary>
+        internal static List<string> ClosingMessageBoxes(Action test)
+        {
+            List<string> shown = new List<string>();
+            using (System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 50 })
+            {
+                closer.Tick += (s, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                    {
+                        shown.Add(form.Text);
+                        form.Close();
+                    }
+                };
+                closer.Start();
+                test();
             }
             return shown;
         }

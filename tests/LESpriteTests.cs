@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using LESprite;
 using Microsoft.DirectX.Direct3D;
@@ -28,21 +27,6 @@ namespace Tests
                 bmp.Save(file, ImageFormat.Png);
             }
             return file;
-        }
-
-        /// <summary>Runs the call, closing the message boxes it shows.</summary>
-        static int ClosingMessageBoxes(System.Func<int> call)
-        {
-            using (System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 50 })
-            {
-                closer.Tick += (s, e) =>
-                {
-                    foreach (System.Windows.Forms.Form form in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                        form.Close();
-                };
-                closer.Start();
-                return call();
-            }
         }
 
         [Fact]
@@ -126,8 +110,13 @@ namespace Tests
                 int keyed = TextureManager.LoadTexture(true, device, file, Color.Blue.ToArgb());
                 Assert.NotEqual(first, keyed);
                 // A texture that cannot be loaded is the blank placeholder, not the one loaded last.
-                Assert.Equal(blank, ClosingMessageBoxes(() => TextureManager.LoadTexture(device, "nothere.png", 0, true)));
-                Assert.Equal(blank, ClosingMessageBoxes(() => TextureManager.LoadTexture(false, device, "nothere.png", 0)));
+                int fromPack = 0, fromFile = 0;
+                CommonLibraryTests.ClosingMessageBoxes(() =>
+                {
+                    fromPack = TextureManager.LoadTexture(device, "nothere.png", 0, true);
+                    fromFile = TextureManager.LoadTexture(false, device, "nothere.png", 0);
+                });
+                Assert.Equal(new[] { blank, blank }, new[] { fromPack, fromFile });
 
                 Bitmap region = (Bitmap)ETConvert.FileToImage(file, 0, 0, 2, 1, Color.Blue.ToArgb());
                 Assert.Equal(Color.Red.ToArgb(), region.GetPixel(0, 0).ToArgb());
