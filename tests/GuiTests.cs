@@ -126,6 +126,36 @@ namespace Tests
         }
 
         [Fact]
+        public void DialogsAreDrawnOverThe2DBoardInPlay()
+        {
+            Microsoft.DirectX.Direct3D.Font caption = null, label = null;
+            int from = 0, boardStart = 0, boardDraws = 0;
+            Run("Scripting_RegisterClass('Gameboard') function OnEvent() end\n" +
+                "l = UI.AddLabel('l', d, 'Hello', 10, 10, 200, 30, 0, 0, 'Arial', 20, false, false, -1)\n" +
+                "Gameboard.LoadMap('Maps/first.map')",
+                tick =>
+                {
+                    if (Engine.CurrentState != Engine.State.Inplay)
+                        return false;
+                    if (caption == null)
+                    {
+                        // What shows from here on is drawn in play.
+                        Lua("UI.SetDialogCaption(d, 'Forty', -65536, 40) UI.SetLabelText(d, l, 'Bye')");
+                        DialogResourceManager resources = DialogResourceManager.GetGlobalInstance();
+                        caption = resources.GetFontNode(resources.AddFont(D.CaptionFont.Name, (uint)D.CaptionFont.Size, Microsoft.DirectX.Direct3D.FontWeight.Normal, false)).Font;
+                        label = resources.GetFontNode(D.GetStaticText(0).TextFontNode).Font;
+                        boardStart = Engine.batchSprite.BeginCount;
+                        from = tick;
+                    }
+                    boardDraws = Engine.batchSprite.BeginCount - boardStart;
+                    return tick > from + 5;
+                });
+            Assert.Equal("Forty", caption.LastText);
+            Assert.Equal("Bye", label.LastText);
+            Assert.True(boardDraws > 0);
+        }
+
+        [Fact]
         public void ButtonsKeepWhatIsSetAndRunTheirScripts()
         {
             string[] lines = Run(

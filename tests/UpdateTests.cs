@@ -98,8 +98,8 @@ namespace Tests
             public readonly List<string> Seen = new List<string>();
             readonly HashSet<Form> answered = new HashSet<Form>();
             readonly System.Threading.Timer timer;
-            /// <summary>Set: the player presses Cancel as the download starts.</summary>
-            public bool CancelDownload;
+            /// <summary>Set: what the player does to the download window as the download starts.</summary>
+            public Action<Form> StopDownload;
 
             public Player(DialogResult answer)
             {
@@ -118,8 +118,8 @@ namespace Tests
                     Seen.Add(form.GetType().Name + ": " + form.Text + " | " + string.Join(" | ", form.Controls.Cast<Control>().Select(c => c.Text)));
                     if (form is FrmUpdate)
                     {
-                        if (CancelDownload)
-                            form.BeginInvoke((Action)(() => form.Controls.OfType<Button>().First(b => b.Text == "Cancel").PerformClick()));
+                        if (StopDownload != null)
+                            form.BeginInvoke((Action)(() => StopDownload(form)));
                         continue;
                     }
                     form.BeginInvoke((Action)(() =>
@@ -205,10 +205,22 @@ namespace Tests
         [Fact]
         public void CancelStopsTheDownloadSoTheGameStartsAndTheUpdateNeverRuns()
         {
+            StopTheDownload(form => form.Controls.OfType<Button>().First(b => b.Text == "Cancel").PerformClick());
+        }
+
+        [Fact]
+        public void ClosingTheDownloadWindowStopsTheDownloadAsCancelDoes()
+        {
+            // What the window's close button does.
+            StopTheDownload(form => form.Close());
+        }
+
+        void StopTheDownload(Action<Form> stop)
+        {
             web.PauseMs = 500;
             MakeGame("/version.txt", true, "/" + update);
             System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
-            using (Player player = new Player(DialogResult.Yes) { CancelDownload = true })
+            using (Player player = new Player(DialogResult.Yes) { StopDownload = stop })
             {
                 // Long enough for the whole slow download and the update program to have run.
                 Assert.Equal(0, EngineRun.Start(() => Started && watch.ElapsedMilliseconds > 7000));

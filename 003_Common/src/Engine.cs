@@ -66,12 +66,13 @@ namespace Common
             inScene = true;
         }
 
-        /// <summary>Draws the 2D world: the board with the batch sprite.</summary>
+        /// <summary>Draws the 2D world: the board with the batch sprite, then the game's dialogs over it.</summary>
         public static void Draw(float elapsedTime)
         {
             batchSprite.Begin(SpriteFlags.AlphaBlend);
             GameBoard.Draw(batchSprite, elapsedTime);
             batchSprite.End();
+            Interface.Draw(elapsedTime);
         }
 
         /// <summary>Ends the frame's scene, if one was begun.</summary>

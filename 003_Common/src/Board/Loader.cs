@@ -260,7 +260,7 @@ namespace Common
         {
             string file = IsEditor ? Path.Combine(Engine.ProjectPathMediaSafe, _file) : _file;
             int index = LESprite.TextureManager.LoadTexture(IsEditor, _device, file, _key);
-            // On failure the texture manager hands back whatever entry came last.
+            // A failed load hands back the blank placeholder (a missing editor file, entry 0): neither is this file.
             if (index < 0 || !file.EndsWith(LESprite.TextureManager.Textures[index].FileName) || LESprite.TextureManager.Textures[index].Texture == null)
             {
                 throw new FileNotFoundException("The image \"" + _file + "\" could not be loaded.", _file);

@@ -214,9 +214,10 @@ namespace Common.Class.EditorClasses {
         }
 
         /// <summary>
-        /// Cancel stops the download; its completion then deletes the partial file and runs nothing.
+        /// Closing the window (Cancel or its close button) stops an unfinished download; its
+        /// completion then deletes the partial file and runs nothing.
         /// </summary>
-        private void btnCancel_Click(object sender, EventArgs e) {
+        private void FrmUpdate_FormClosing(object sender, FormClosingEventArgs e) {
             client.CancelAsync();
         }
 
@@ -282,7 +283,6 @@ namespace Common.Class.EditorClasses {
             this.btnCancel.TabIndex = 3;
             this.btnCancel.Text = "Cancel";
             this.btnCancel.UseVisualStyleBackColor = false;
-            this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
             // 
             // lblLine2
             // 
@@ -358,6 +358,7 @@ namespace Common.Class.EditorClasses {
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.Name = "FrmUpdate";
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FrmUpdate_FormClosing);
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.TopMost = true;
             this.ResumeLayout(false);
