@@ -260,7 +260,7 @@ namespace Common
         {
             string file = IsEditor ? Path.Combine(Engine.ProjectPathMediaSafe, _file) : _file;
             int index = LESprite.TextureManager.LoadTexture(IsEditor, _device, file, _key);
-            // A failed load hands back the blank placeholder (a missing editor file, entry 0): neither is this file.
+            // A failed load hands back the blank placeholder (a missing editor file, entry 0); the check turns that into the error.
             if (index < 0 || !file.EndsWith(LESprite.TextureManager.Textures[index].FileName) || LESprite.TextureManager.Textures[index].Texture == null)
             {
                 throw new FileNotFoundException("The image \"" + _file + "\" could not be loaded.", _file);
