@@ -30,9 +30,10 @@ namespace Tests
             foreach (string file in new[] { "Errors.log", "started.txt", "result.txt" })
                 File.Delete(Path.Combine(Folder, file));
             GameMaker.Program.Write(Folder, "Start.vlua", startScript);
-            // Each run starts with a fresh Lua state, as a new process would.
+            // Each run starts with a fresh Lua state and player, as a new process would.
             Engine.Scripting.Clear();
             Engine.Scripting.Lua = null;
+            Engine.GameBoard.Player = new Player();
         }
 
         /// <summary>
