@@ -73,10 +73,6 @@ namespace Tests
                     }
                 };
                 closer.Start();
-                // An engine run's Application.ExitThread after its loop has ended posts its quit to
-                // the first Windows Forms thread, which may be this one: drop it, or the next
-                // message box here would close at once.
-                Application.DoEvents();
                 test();
             }
             return shown;

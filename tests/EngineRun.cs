@@ -11,6 +11,13 @@ using Xunit;
 // The engine is one static whole per process, and Windows Forms wants one thread at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>Marks a method the runtime runs when the assembly loads (not in .NET Framework 4.8).</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    sealed class ModuleInitializerAttribute : Attribute { }
+}
+
 namespace Tests
 {
     /// <summary>
@@ -20,6 +27,20 @@ namespace Tests
     public static class EngineRun
     {
         public static string Folder { get { return Application.StartupPath; } }
+
+        /// <summary>
+        /// Before any test, Windows Forms starts on a thread of its own. Mono posts the quit of
+        /// the engine's Application.ExitThread, called once its loop has ended, to the first thread
+        /// that used Windows Forms; were that the tests' thread, the quits would pile up there
+        /// and each would close at once the next dialog a test shows on it.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void StartWindowsFormsElsewhere()
+        {
+            Thread thread = new Thread(() => new Control().CreateControl());
+            thread.Start();
+            thread.Join();
+        }
 
         /// <summary>The texts of the message boxes the run showed, in order.</summary>
         public static readonly List<string> Messages = new List<string>();
