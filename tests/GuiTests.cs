@@ -194,9 +194,19 @@ namespace Tests
                 {
                     Microsoft.DirectX.Direct3D.Font font = DialogResourceManager.GetGlobalInstance().GetFontNode(D.GetStaticText(0).TextFontNode).Font;
                     drawn = font.LastText + " " + font.LastColor;
-                    return tick > 3;
+                    if (tick < 3) return false;
+                    // A translation is shown as it is, even where it is a key of the table too.
+                    using (TestFolder dir = new TestFolder())
+                    {
+                        dir.File("en.xml", "<Lang><L name=\"@Title\">Back</L><L name=\"Back\">Zur\u00fcck</L></Lang>");
+                        Common.Setting.App.Lang = new Language.Lang();
+                        Common.Setting.App.Lang.ReadValues(dir.Path, "en");
+                        Lua("UI.SetLabelText(d, l, '@Title') rec(UI.GetLabelText(d, l))");
+                        Common.Setting.App.Lang = new Language.Lang();
+                    }
+                    return true;
                 });
-            Assert.Equal(new[] { "Bye Bye", "3,4 50,60", "Center tag", "nil" }, lines);
+            Assert.Equal(new[] { "Bye Bye", "3,4 50,60", "Center tag", "nil", "Back" }, lines);
             Assert.Equal("Bye " + Color.Red.ToArgb(), drawn);
         }
 

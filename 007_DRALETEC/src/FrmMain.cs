@@ -187,7 +187,7 @@ namespace DRALETEC
                 {
                     Error.GameError("TypeInitializationException: Unknown error occurred while loading (Stage:" + step + ").  Must shut down.\r\n", exTI, true, "Loading Error", true);
                 }
-                return _framework.ExitCode == 0 ? 1 : _framework.ExitCode;
+                return -1;
             }
             catch (FileNotFoundException exFL)
             {

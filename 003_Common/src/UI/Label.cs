@@ -88,7 +88,7 @@ namespace Common.UI
             string s = Engine.Language.lang.GetString(newText);
             if (s != null)
             {
-                textData = Engine.Language.lang.GetString(s).Replace("<br>", Environment.NewLine);
+                textData = s.Replace("<br>", Environment.NewLine);
             }
             else textData = null;
         }

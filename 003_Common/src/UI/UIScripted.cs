@@ -52,7 +52,7 @@ namespace Common.UI
             // message first; the first dialog that reports the message handled ends the search.
             for (int i = this.Dialog.Count - 1; i > -1; i--)
             {
-                // An exception from any one dialog is swallowed, so the search moves on to the
+                // An exception from any one dialog is reported, and the search moves on to the
                 // dialog beneath it.
                 try
                 {
@@ -67,8 +67,9 @@ namespace Common.UI
                     }
                 }
                 }
-                catch
+                catch (Exception E)
                 {
+                    new Trow("Error handling a dialog message.", E);
                 }
             }
 
@@ -527,7 +528,7 @@ namespace Common.UI
         /// <summary>
         /// Applies a style file to a new dialog built with fixed defaults: no caption, mouse,
         /// keyboard and controller on, Arial 24. The engine state stays Loading meanwhile and is
-        /// restored afterwards.
+        /// restored afterwards, also when the style file fails to load.
         /// </summary>
         public int AddDialogWithStyle(int _x, int _y, int _width, int _height, string _styleFileName)
         {
@@ -536,6 +537,8 @@ namespace Common.UI
             Engine.CurrentState = Engine.State.Loading;
             
 
+            try
+            {
             GUISettings S = new GUISettings();
             // The style file is read before the dialog is built and S.Load() runs after it; this
             // order stays as is.
@@ -543,11 +546,14 @@ namespace Common.UI
             int i = this.AddDialog("dialog", _x, _y, _width, _height, false, 0, 0, 0, 0, 0, 0, "",0, false, true, true, false, true, "Arial", 24, false, false);
             S.Load();
             S = null;
-
-            // If anything above throws, this line is skipped and the state stays Loading.
-            Engine.CurrentState = State;
             
             return i;
+            }
+            finally
+            {
+                // Put back even when the style file fails to load.
+                Engine.CurrentState = State;
+            }
         }
 
 
