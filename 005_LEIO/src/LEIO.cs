@@ -94,11 +94,12 @@ namespace LEIO {
         /// result cannot be told apart from an empty file. _timeout is in milliseconds.
         /// </summary>
         public static string WebFileToString(string _encoding, string _url, int _timeout) {
+            System.Net.HttpWebResponse httpWebResponse = null;
             try {
                 byte[] array = new byte[8192];
                 System.Net.HttpWebRequest httpWebRequest = (HttpWebRequest)System.Net.WebRequest.Create(_url);
                 httpWebRequest.Timeout = _timeout;
-                System.Net.HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+                httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
                 Stream stream = httpWebResponse.GetResponseStream();
                 string _str = null;
                 int num;
@@ -142,6 +143,8 @@ namespace LEIO {
                 return _str;
             } catch 
             { 
+                if (httpWebResponse != null)
+                    httpWebResponse.Close();
                 return ""; 
             }
         }
@@ -177,96 +180,98 @@ namespace LEIO {
 
     public bool Read(string _file)
     {
-        var reader = new System.IO.StreamReader(_file);
-        // The first line is skipped; the second and third lines must exist or ReadLine returns
-        // null and Split throws.
-        reader.ReadLine();
-        _sptVal0 = reader.ReadLine().Split('|');
-        _valPlayer = reader.ReadLine();
+        using (var reader = new System.IO.StreamReader(_file))
+        {
+            // The first line is skipped; the second and third lines must exist or ReadLine returns
+            // null and Split throws.
+            reader.ReadLine();
+            _sptVal0 = reader.ReadLine().Split('|');
+            _valPlayer = reader.ReadLine();
 
-        var _strbuf = "  ";
-        _strbuf = reader.ReadLine();
-        if (_strbuf != null)
-        {
-            _hasItems = true;
-        }
-        else
-        {
-            // A missing line still yields a non-empty array, so the _has flags, not the array
-            // length, tell whether a section was present.
-            _strbuf = "   ";
-        }
-        ___items = _strbuf.Split('┴');
+            var _strbuf = "  ";
+            _strbuf = reader.ReadLine();
+            if (_strbuf != null)
+            {
+                _hasItems = true;
+            }
+            else
+            {
+                // A missing line still yields a non-empty array, so the _has flags, not the array
+                // length, tell whether a section was present.
+                _strbuf = "   ";
+            }
+            ___items = _strbuf.Split('┴');
 
-        var s = "  ";
-        s = reader.ReadLine();
-        if (s != null)
-        {
-            _hasNpcs = true;
-        }
-        else
-        {
-            s = "   ";
-        }
-        NpcLines = s.Split(' ');
+            var s = "  ";
+            s = reader.ReadLine();
+            if (s != null)
+            {
+                _hasNpcs = true;
+            }
+            else
+            {
+                s = "   ";
+            }
+            NpcLines = s.Split(' ');
 
-        var e = "  ";
-        e = reader.ReadLine();
-        if (e != null)
-        {
-            _hasEvents = true;
-        }
-        else
-        {
-            e = "   ";
-        }
-        ___events = e.Split(']');
+            var e = "  ";
+            e = reader.ReadLine();
+            if (e != null)
+            {
+                _hasEvents = true;
+            }
+            else
+            {
+                e = "   ";
+            }
+            ___events = e.Split(']');
 
-        var sp = "  ";
-        sp = reader.ReadLine();
-        if (sp != null)
-        {
-            _hasSpells = true;
-        }
-        else
-        {
-            // Unlike the sections above, a missing spell line splits "" into a single empty entry.
-            sp = "";
-        }
-        ___spells = sp.Split('┴');
+            var sp = "  ";
+            sp = reader.ReadLine();
+            if (sp != null)
+            {
+                _hasSpells = true;
+            }
+            else
+            {
+                // Unlike the sections above, a missing spell line splits "" into a single empty entry.
+                sp = "";
+            }
+            ___spells = sp.Split('┴');
 
-        var ase = "  ";
-        ase = reader.ReadLine();
-        if (ase != null)
-        {
-            _hasASpells = true;
-        }
-        else
-        {
-            ase = "";
-        }
-        ___aSpells = ase.Split('┴');
-        // Version keeps its default unless a line follows the spell sections.
-        if (!reader.EndOfStream)
-        {
-            Version = reader.ReadLine();
-        }
-        // The engine's settings follow, one a line in the order of their fields; a file that ends
-        // sooner keeps the defaults of the rest.
-        string line = reader.ReadLine();
-        if (line != null) { ForceUpdate = Convert.ToBoolean(line); line = reader.ReadLine(); }
-        if (line != null) { UpdateMessage = line; line = reader.ReadLine(); }
-        if (line != null) { UpdatePath = line; line = reader.ReadLine(); }
-        if (line != null) { VersionScript = line; line = reader.ReadLine(); }
-        if (line != null) { UpdateMessageTitle = line; line = reader.ReadLine(); }
-        if (line != null) { FPS = Convert.ToInt32(line); line = reader.ReadLine(); }
-        if (line != null) { RunMinimized = Convert.ToBoolean(line); line = reader.ReadLine(); }
-        if (line != null) { UpdateNotesPath = line; line = reader.ReadLine(); }
-        if (line != null) { UpdateRunArguments = line; line = reader.ReadLine(); }
-        if (line != null) { UpdateRestart = Convert.ToBoolean(line); line = reader.ReadLine(); }
-        if (line != null) { UpdateNotesShowAfterInstall = Convert.ToBoolean(line); }
+            var ase = "  ";
+            ase = reader.ReadLine();
+            if (ase != null)
+            {
+                _hasASpells = true;
+            }
+            else
+            {
+                ase = "";
+            }
+            ___aSpells = ase.Split('┴');
+            // Version keeps its default unless a line follows the spell sections.
+            if (!reader.EndOfStream)
+            {
+                Version = reader.ReadLine();
+            }
+            // The engine's settings follow, one a line in the order of their fields; a file that ends
+            // sooner keeps the defaults of the rest.
+            string line = reader.ReadLine();
+            if (line != null) { ForceUpdate = Convert.ToBoolean(line); line = reader.ReadLine(); }
+            if (line != null) { UpdateMessage = line; line = reader.ReadLine(); }
+            if (line != null) { UpdatePath = line; line = reader.ReadLine(); }
+            if (line != null) { VersionScript = line; line = reader.ReadLine(); }
+            if (line != null) { UpdateMessageTitle = line; line = reader.ReadLine(); }
+            if (line != null) { FPS = Convert.ToInt32(line); line = reader.ReadLine(); }
+            if (line != null) { RunMinimized = Convert.ToBoolean(line); line = reader.ReadLine(); }
+            if (line != null) { UpdateNotesPath = line; line = reader.ReadLine(); }
+            if (line != null) { UpdateRunArguments = line; line = reader.ReadLine(); }
+            if (line != null) { UpdateRestart = Convert.ToBoolean(line); line = reader.ReadLine(); }
+            if (line != null) { UpdateNotesShowAfterInstall = Convert.ToBoolean(line); }
 
-        reader.Close();
+            reader.Close();
+        }
 
         return true;
     }
