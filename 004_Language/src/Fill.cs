@@ -22,6 +22,7 @@ namespace Language
 
 			string[] files = Directory.GetFiles(d);
 			int selected=0;
+			int matched=0;
 			foreach (string file in files)
 			{
 				// Only the file name, e.g. "de-DE.xml".
@@ -41,11 +42,12 @@ namespace Language
 						_cb.Items.Add(newname);
 
 						if (!_usesCode) {
-							// Name mode is a substring match, so the last listed language whose
-							// native name occurs in the stored text wins.
-							if (_currentlanguage.Contains(newname.Name))
+							// Name mode is a substring match, so the longest native name that
+							// occurs in the stored text wins: a regional name over its neutral one.
+							if (_currentlanguage.Contains(newname.Name) && newname.Name.Length > matched)
 							{
 								selected = _cb.Items.Count - 1;
+								matched = newname.Name.Length;
 							}
 						} else {
 							if(newname.Code == _currentlanguage) {
