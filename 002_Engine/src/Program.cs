@@ -46,7 +46,7 @@ namespace Engine
 				catch (Exception exx)
 				{
 					Catch.Error("Credital Error. The engine will now shutdown.\n\nSYSTEM MESSAGE: "+exx.Message,exx,false);
-					return 0;
+					return 1;
 				}
 			}
 
