@@ -61,6 +61,7 @@ UI.AddDialog('scripted', 10, 10, 200, 100, false, -1, -1, -1, -1, 20, -16777216,
 TcpClient.Send('hello') TcpClient.GetData() put('tcp', TcpClient.get_Data())
 Scripting_RegisterClass('extra.lua') put('extra', EXTRA)
 Scripting_RegisterFunction('Shop.dll', 'Shop', 'Price', 'ShopPrice') put('plugin', ShopPrice(4))
+Scripting_RegisterClass('outside.lua') put('outside', type(OutsidePrice))
 local ok, e = pcall(Scripting.ThrowError, 'boom') put('throw', tostring(ok) .. ' ' .. e)
 Scripting_UnregisterClass('All') put('unregistered', type(Music) .. ' ' .. type(UI))
 Scripting_RegisterClass('All') put('registered', type(Music) .. ' ' .. type(UI))
@@ -85,10 +86,12 @@ Scripting_ThrowError('boom at end')
                 string folder = EngineRun.Folder;
                 File.WriteAllText(Path.Combine(folder, "Scripts", "extra.lua"), CryptorEngine.Encrypt("EXTRA = 'loaded'", true));
                 File.WriteAllText(Path.Combine(folder, "Scripts", "bad.lua"), CryptorEngine.Encrypt("Objects3D.GetName(99)", true));
+                File.WriteAllText(Path.Combine(folder, "Scripts", "outside.lua"), CryptorEngine.Encrypt("Scripting_RegisterFunction('../Outside.dll', 'Shop', 'Price', 'OutsidePrice')", true));
                 CompilerResults plugin = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(
                     new CompilerParameters { OutputAssembly = Path.Combine(folder, "Scripts", "Shop.dll") },
                     "namespace Plugins { public class Shop { public int Price(int n) { return n * 3; } } }");
                 Assert.False(plugin.Errors.HasErrors);
+                File.Copy(Path.Combine(folder, "Scripts", "Shop.dll"), Path.Combine(folder, "Outside.dll"), true);
                 writeWav(Path.Combine(folder, "Sound", "beep.wav"));
                 // A licence file of one line: no code to check.
                 File.WriteAllText(Licence, CryptorEngine.Encrypt("someone@example.com\r\n", true));
@@ -151,6 +154,7 @@ Scripting_ThrowError('boom at end')
             Engine.Input.GameMousePause = false;
             Common.Setting.App.Lang = new Language.Lang();
             File.Delete(Licence);
+            File.Delete(Path.Combine(EngineRun.Folder, "Outside.dll"));
         }
     }
 
@@ -179,6 +183,13 @@ Scripting_ThrowError('boom at end')
 
         [Fact]
         public void RegisterFunctionBindsAPluginMethodFromTheScriptsFolder() { Assert.Equal("12", run.Result["plugin"]); }
+
+        [Fact]
+        public void RegisterFunctionRefusesAnAssemblyOutsideTheScriptsFolder()
+        {
+            Assert.Equal("nil", run.Result["outside"]);
+            Assert.Single(run.Errors.Split('\n'), l => l.Contains("Lua script error in (outside.lua). The assembly is not in the scripts folder: ../Outside.dll"));
+        }
 
         [Fact]
         public void ThrowErrorGivesPcallItsText() { Assert.Equal("false boom", run.Result["throw"]); }

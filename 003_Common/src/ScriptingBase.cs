@@ -169,13 +169,15 @@ namespace Common
         /// Loads the assembly from the scripts folder and binds MethodName on every class whose
         /// full name ends with "." + ClassName. "Shop" matches "Plugins.Shop" but not
         /// "Plugins.MyShop" or a type in the global namespace. When several types match, each binds
-        /// newCommand again and the last one wins.
+        /// newCommand again and the last one wins. A name leading outside the folder is refused.
         /// </summary>
         public void RegisterFunctionDLL(string AssemblyName, string ClassName, string MethodName, string newCommand)
         {
             Assembly SampleAssembly;
 
-            String pathToDLL = System.IO.Path.Combine(Common.Setting.FileLocations.ScriptsFolder, AssemblyName);
+            String pathToDLL = System.IO.Path.GetFullPath(System.IO.Path.Combine(Common.Setting.FileLocations.ScriptsFolder, AssemblyName));
+            if (!pathToDLL.StartsWith(System.IO.Path.GetFullPath(Common.Setting.FileLocations.ScriptsFolder) + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                throw new ArgumentException("The assembly is not in the scripts folder: " + AssemblyName);
 
             SampleAssembly = Assembly.LoadFrom(pathToDLL);
 
