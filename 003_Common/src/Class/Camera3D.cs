@@ -31,7 +31,7 @@ namespace Common.Class
             View2 = Matrix.LookAtLH(Engine.Sence.Camera3D.Location, cameraFinalTarget, upVector);
 
             _device.Transform.View = Matrix.LookAtLH(Engine.Sence.Camera3D.Location, cameraFinalTarget, upVector);
-            _device.Transform.Projection = Matrix.PerspectiveFovLH(1, 1, 0.1f, 100.0f);
+            _device.Transform.Projection = Matrix.PerspectiveFovLH(1, 1, 0.1f, viewDistance);
             if (Engine.Sence.Lights != null)
                 Engine.Sence.Lights.UpdateCamera(Location, cameraFinalTarget, new Vector3(0, 1, 0), _device.Transform.Projection);
             UpdateMatrixOBB();
@@ -64,7 +64,7 @@ namespace Common.Class
             }
             set
             {
-                viewDistance = value + Height;
+                viewDistance = value;
                 Update(Engine.Framework.Device);
             }
         }
