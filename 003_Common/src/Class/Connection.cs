@@ -71,6 +71,10 @@ namespace Common.Class
             {
                 Connected = false;
                 Socket.Disconnect(false);
+            }
+            // A failed receive has already ended the connection; its socket is released here too.
+            if (Socket != null)
+            {
                 Socket.Close();
                 Socket.Dispose();
             }
