@@ -94,8 +94,9 @@ namespace Common.Class.EditorClasses {
         private void startDownload(string file) {
             try {
                 // Get the file name
-                int indexOfFileName = file.LastIndexOf('/');
-                string fileName = file.Substring(indexOfFileName + 1, (file.Length - indexOfFileName) - 1);
+                string address = file.Split('?')[0];
+                int indexOfFileName = address.LastIndexOf('/');
+                string fileName = address.Substring(indexOfFileName + 1, (address.Length - indexOfFileName) - 1);
 
                 // Download
                 tempFile = Path.Combine(Path.GetTempPath(), fileName);
