@@ -66,11 +66,15 @@ namespace Common.Class.EditorClasses {
         }
 
         public static DialogResult Show(string title, string message, Icon icon) {
-            return new FrmUpdateAsk(title, message, icon).ShowDialog();
+            using (FrmUpdateAsk frm = new FrmUpdateAsk(title, message, icon)) {
+                return frm.ShowDialog();
+            }
         }
 
         public static DialogResult Show(string title, string message, Icon icon, string updateNotes) {
-            return new FrmUpdateAsk(title, message, icon, updateNotes).ShowDialog();
+            using (FrmUpdateAsk frm = new FrmUpdateAsk(title, message, icon, updateNotes)) {
+                return frm.ShowDialog();
+            }
         }
 
         /// <summary>
