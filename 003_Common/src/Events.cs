@@ -297,9 +297,9 @@ namespace Common
                     //Shared Events between Players and Maps
                     if (Event[_id].Script.Length > 0)
                     {
-                        currentID = _id;
                         lock (daKey)
                         {
+                            currentID = _id;
                             // Prepends the Lua globals HitType (1 for an NPC, 0 for the player)
                             // and HitEventID to the event script, and runs them as one chunk.
                             Engine.Scripting.DoString("HitType = " + Convert.ToInt32(_isNpc) + " HitEventID = " + _id + " " + Event[_id].Script);
