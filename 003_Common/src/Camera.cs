@@ -180,8 +180,9 @@ namespace Common
             }
 
             //スクリーンショット
-            Surface surface = Framework.Device.GetBackBuffer(0, 0, BackBufferType.Mono);
-            SurfaceLoader.Save(buf, ImageFileFormat.Bmp, surface);
+            using (Surface surface = Framework.Device.GetBackBuffer(0, 0, BackBufferType.Mono)) {
+                SurfaceLoader.Save(buf, ImageFileFormat.Bmp, surface);
+            }
         }
 
         //アップデート
