@@ -118,8 +118,9 @@ namespace Common.Class
                         o.FromString(s);
                         Add(o);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        LEError.Catch.Error("Scene: the animated object \"" + s + "\" could not be read and is left out.", ex, false);
                     }
                 }
             }
