@@ -154,6 +154,36 @@ namespace Tests
             }
         }
 
+        /// <summary>A picture of 16 x 16 tiles cut 8 pixels in and 4 down in a 64 x 32 texture, drawn 16 x 16.</summary>
+        static Picture Tiles(Sprite sprite)
+        {
+            using (Bitmap bmp = new Bitmap(64, 32))
+            {
+                Picture picture = new Picture(new Texture(sprite.Device, bmp, Usage.None, Pool.Managed), 64, 32, 1);
+                picture.CreatePictures(16, 16, 8, 4, 1, 1);
+                picture.SetDestinationSize(16, 16);
+                return picture;
+            }
+        }
+
+        [Fact]
+        public void PictureDrawsInstancesUntinted()
+        {
+            Sprite sprite = new Sprite(NewDevice());
+            Tiles(sprite).Draw(new[] { new TileInstance() }, sprite, 16, 16);
+            Assert.Equal(Color.White.ToArgb(), sprite.LastColor);
+        }
+
+        [Fact]
+        public void PictureDrawsListedTilesUntinted()
+        {
+            Sprite sprite = new Sprite(NewDevice());
+            Picture picture = Tiles(sprite);
+            picture.visiblePicture[0] = new TileInstance { W = 16, H = 16 };
+            picture.Draw(sprite, new[] { 0 });
+            Assert.Equal(Color.White.ToArgb(), sprite.LastColor);
+        }
+
         [Fact]
         public void TimerFiresOnlyAfterItsTime()
         {

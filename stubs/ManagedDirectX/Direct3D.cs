@@ -249,9 +249,12 @@ namespace Microsoft.DirectX.Direct3D
         public bool Disposed { get; private set; }
         /// <summary>How many draws were asked of this sprite.</summary>
         public int DrawCount { get; private set; }
+        /// <summary>The source rectangle and the colour (ARGB) of the last draw.</summary>
+        public Rectangle LastSource { get; private set; }
+        public int LastColor { get; private set; }
 
-        public void Draw(Texture srcTexture, Rectangle srcRectangle, Vector3 center, Vector3 position, Color color) { DrawCount++; }
-        public void Draw(Texture srcTexture, Rectangle srcRectangle, Vector3 center, Vector3 position, int color) { DrawCount++; }
+        public void Draw(Texture srcTexture, Rectangle srcRectangle, Vector3 center, Vector3 position, Color color) { Draw(srcTexture, srcRectangle, center, position, color.ToArgb()); }
+        public void Draw(Texture srcTexture, Rectangle srcRectangle, Vector3 center, Vector3 position, int color) { DrawCount++; LastSource = srcRectangle; LastColor = color; }
         public void Dispose() { Disposed = true; }
     }
 }

@@ -125,7 +125,7 @@ namespace LESprite
                 Vector3 pos = Vector3.TransformCoordinate(new Vector3((int)instances[i].X - 0.5f, (int)instances[i].Y - 0.5f, (int)instances[i].Z), matrix2);
                 
 
-                sprite.Draw(picTex, tiles[(int)instances[i].TileIndex] ,Vector3.Empty , pos,0);
+                sprite.Draw(picTex, tiles[(int)instances[i].TileIndex] ,Vector3.Empty , pos,System.Drawing.Color.White);
             }
         }
         /// <summary>
@@ -152,7 +152,7 @@ namespace LESprite
                         destHeight = visiblePicture[i].H;
                         Vector3 pos = Vector3.TransformCoordinate(new Vector3((int)visiblePicture[i].X - 0.5f, (int)visiblePicture[i].Y - 0.5f, (int)visiblePicture[i].Z), matrix2);
 
-                        sprite.Draw(picTex, tiles[(int)visiblePicture[i].TileIndex],Vector3.Empty, pos,0);
+                        sprite.Draw(picTex, tiles[(int)visiblePicture[i].TileIndex],Vector3.Empty, pos,System.Drawing.Color.White);
                         break;
                     }
                 }
