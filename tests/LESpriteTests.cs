@@ -167,6 +167,14 @@ namespace Tests
         }
 
         [Fact]
+        public void PictureTilesStartAtTheOffset()
+        {
+            Sprite sprite = new Sprite(NewDevice());
+            Tiles(sprite).Draw(new[] { new TileInstance { TileIndex = 1 } }, sprite, 16, 16);
+            Assert.Equal(new Rectangle(24, 4, 16, 16), sprite.LastSource);
+        }
+
+        [Fact]
         public void PictureDrawsInstancesUntinted()
         {
             Sprite sprite = new Sprite(NewDevice());

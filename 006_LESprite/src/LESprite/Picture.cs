@@ -82,10 +82,9 @@ namespace LESprite
                 for (int x = 0; x < numTilesX; x++)
                 {
                     int index = x + y * numTilesX;
-                    // Tile origins start at 0, not at leftOffset and topOffset, which only affect
-                    // the count.
-                    this.tiles[index].X = (int)((x * tileWidth));
-                    this.tiles[index].Y = (int)((y * tileHeight));
+                    // Tile origins start at leftOffset and topOffset.
+                    this.tiles[index].X = (int)(leftOffset + (x * tileWidth));
+                    this.tiles[index].Y = (int)(topOffset + (y * tileHeight));
                     this.tiles[index].Width = (int)(width);
                     this.tiles[index].Height = (int)(height);
                 }
