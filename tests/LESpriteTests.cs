@@ -154,6 +154,19 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void ATileSetsNewColourKeyKeepsItsTextureSize()
+        {
+            using (TestFolder dir = new TestFolder())
+            using (Bitmap bmp = new Bitmap(8, 4))
+            {
+                Image(dir.Path, "tiles.png", 8, 4);
+                TileTexture set = new TileTexture { texture = new Texture(NewDevice(), bmp, Usage.None, Pool.Managed), ProjectPathMediaSafe = dir.Path, FileName = "tiles.png" };
+                set.transpartentKey = Color.Blue;
+                Assert.Equal(8, set.texture.GetLevelDescription(0).Width);
+            }
+        }
+
         /// <summary>A picture of 16 x 16 tiles cut 8 pixels in and 4 down in a 64 x 32 texture, drawn 16 x 16.</summary>
         static Picture Tiles(Sprite sprite)
         {
