@@ -199,10 +199,11 @@ namespace LESprite
                 device.SamplerState[0].MagFilter = Microsoft.DirectX.Direct3D.TextureFilter.None;
             }
 
-            // Passing 0 for width and height lets the loader take the size from the file. Format
-            // A8R8G8B8 makes each pixel exactly one 32-bit int that Color.FromArgb reads directly.
-            // SystemMemory pool allows the surface to be locked for CPU reading.
-            Microsoft.DirectX.Direct3D.Texture t = Microsoft.DirectX.Direct3D.TextureLoader.FromFile(device, filename_with_path, 0, 0, 1, Microsoft.DirectX.Direct3D.Usage.None, Microsoft.DirectX.Direct3D.Format.A8R8G8B8, Microsoft.DirectX.Direct3D.Pool.SystemMemory, Microsoft.DirectX.Direct3D.Filter.Point, Microsoft.DirectX.Direct3D.Filter.Point, 0);
+            // The size is read from the file header, since 0 would round it up to a power of two.
+            // Format A8R8G8B8 makes each pixel exactly one 32-bit int that Color.FromArgb reads
+            // directly. SystemMemory pool allows the surface to be locked for CPU reading.
+            Microsoft.DirectX.Direct3D.ImageInformation imageInformation = Microsoft.DirectX.Direct3D.TextureLoader.ImageInformationFromFile(filename_with_path);
+            Microsoft.DirectX.Direct3D.Texture t = Microsoft.DirectX.Direct3D.TextureLoader.FromFile(device, filename_with_path, imageInformation.Width, imageInformation.Height, 1, Microsoft.DirectX.Direct3D.Usage.None, Microsoft.DirectX.Direct3D.Format.A8R8G8B8, Microsoft.DirectX.Direct3D.Pool.SystemMemory, Microsoft.DirectX.Direct3D.Filter.Point, Microsoft.DirectX.Direct3D.Filter.Point, 0);
             using (Microsoft.DirectX.Direct3D.Surface s = t.GetSurfaceLevel(0))
             {                
                 int pitch = 0;                
