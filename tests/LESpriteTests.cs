@@ -206,6 +206,16 @@ namespace Tests
         }
 
         [Fact]
+        public void PictureDrawsEachListedTileAtItsOwnSize()
+        {
+            Sprite sprite = new Sprite(NewDevice());
+            Picture picture = Tiles(sprite);
+            picture.visiblePicture[0] = new TileInstance { W = 32, H = 32 };
+            picture.Draw(sprite, new[] { 0 });
+            Assert.Equal(Microsoft.DirectX.Matrix.Scaling(34 / 16f, 34 / 16f, 1), sprite.Transform);
+        }
+
+        [Fact]
         public void TimerFiresOnlyAfterItsTime()
         {
             DRALETEC.Common.Timer timer = new DRALETEC.Common.Timer();

@@ -135,20 +135,17 @@ namespace LESprite
         public void Draw(Microsoft.DirectX.Direct3D.Sprite sprite, int[] index)
         {
             
-            sprite.Transform = Matrix.Scaling ((destWidth + (float)Math.Round(destWidth / tileWidth)) / tileWidth, (destHeight + (float)Math.Round(destHeight / tileHeight)) / tileHeight, 1);
-
-            var matrix2 = Matrix.Invert(sprite.Transform);
-
             for (int i = 0; i < visiblePicture.Length; i++)
             {
                 for (int x = 0; x < index.Length; x++)
                 {
                     if (visiblePicture[i].TileIndex == index[x])
                     {
-                        // These values are changed only after this call's scale has been built, so
-                        // they take effect on the next Draw call.
+                        // Each instance is drawn at its own size, and the scale is built from it.
                         destWidth = visiblePicture[i].W;
                         destHeight = visiblePicture[i].H;
+                        sprite.Transform = Matrix.Scaling ((destWidth + (float)Math.Round(destWidth / tileWidth)) / tileWidth, (destHeight + (float)Math.Round(destHeight / tileHeight)) / tileHeight, 1);
+                        var matrix2 = Matrix.Invert(sprite.Transform);
                         Vector3 pos = Vector3.TransformCoordinate(new Vector3((int)visiblePicture[i].X - 0.5f, (int)visiblePicture[i].Y - 0.5f, (int)visiblePicture[i].Z), matrix2);
 
                         sprite.Draw(picTex, tiles[(int)visiblePicture[i].TileIndex],Vector3.Empty, pos,System.Drawing.Color.White);
