@@ -196,6 +196,15 @@ namespace Tests
         }
 
         [Fact]
+        public void PictureDrawsInstancesAtTheSizeAsked()
+        {
+            Sprite sprite = new Sprite(NewDevice());
+            Tiles(sprite).Draw(new[] { new TileInstance() }, sprite, 32, 32);
+            // 32 and the 2 overlap pixels over 16-wide tiles.
+            Assert.Equal(Microsoft.DirectX.Matrix.Scaling(34 / 16f, 34 / 16f, 1), sprite.Transform);
+        }
+
+        [Fact]
         public void PictureDrawsListedTilesUntinted()
         {
             Sprite sprite = new Sprite(NewDevice());

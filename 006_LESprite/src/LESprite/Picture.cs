@@ -108,10 +108,10 @@ namespace LESprite
         public void Draw(TileInstance[] instances, Microsoft.DirectX.Direct3D.Sprite sprite, float width, float height)
         {
             
-            // Scale factor example: destWidth 100 and tileWidth 32 gives (100+3)/32, about 3.22
+            // Scale factor example: width 100 and tileWidth 32 gives (100+3)/32, about 3.22
             // rather than 3.125. The rounded extra pixel count widens tiles slightly so neighbours
             // overlap instead of leaving seams.
-            sprite.Transform = Matrix.Scaling((destWidth + (float)Math.Round(destWidth / tileWidth)) / tileWidth, (destHeight + (float)Math.Round(destHeight / tileHeight)) / tileHeight, 1);
+            sprite.Transform = Matrix.Scaling((width + (float)Math.Round(width / tileWidth)) / tileWidth, (height + (float)Math.Round(height / tileHeight)) / tileHeight, 1);
 
             // Positions are pre-transformed by the inverse so that tiles land at their unscaled
             // screen coordinates.
