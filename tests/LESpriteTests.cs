@@ -155,6 +155,19 @@ namespace Tests
         }
 
         [Fact]
+        public void AStillSpriteOfAWholeImageIsCutFromItsCorner()
+        {
+            using (TestFolder dir = new TestFolder())
+            {
+                Image(dir.Path, "still.png", 16, 16);
+                Device device = NewDevice();
+                Sprite sprite = new Sprite(device);
+                new Animated(device, dir.Path, "still.png", true).Draw(sprite, new Microsoft.DirectX.Vector3(), Color.White);
+                Assert.Equal(new Rectangle(0, 0, 16, 16), sprite.LastSource);
+            }
+        }
+
+        [Fact]
         public void ATileSetsNewColourKeyKeepsItsTextureSize()
         {
             using (TestFolder dir = new TestFolder())

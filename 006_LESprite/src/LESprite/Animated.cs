@@ -212,12 +212,12 @@ namespace LESprite
             TransparentKey = 0;
 
             // A fixed 16 by 16 single cell. animated stays false, so Draw takes the non-animated
-            // path.
+            // path, whose source origin numRows and numColumns give: the image's corner.
             Width = 16;
             Height = 16;
             startCell = 0;
-            numRows = 1;
-            numColumns = 1;
+            numRows = 0;
+            numColumns = 0;
             FPS = 1;
         }
 
@@ -243,8 +243,8 @@ namespace LESprite
             Width = _width;
             Height = _height;
             startCell = 0;
-            numRows = 1;
-            numColumns = 1;
+            numRows = 0;
+            numColumns = 0;
             FPS = 1;
         }
 
