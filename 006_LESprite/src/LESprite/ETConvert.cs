@@ -210,6 +210,12 @@ namespace LESprite
                 // The lock returns a flat int array. Each row starts pitch bytes apart, so a row
                 // holds pitch/4 ints, and that can be more than the width.
                 Array data = s.LockRectangle(typeof(int), Microsoft.DirectX.Direct3D.LockFlags.None, out pitch, s.Description.Width * s.Description.Height);
+                // Padded rows hold pitch/4 ints each, so the array is locked again to hold them.
+                if (pitch / 4 > s.Description.Width)
+                {
+                    s.UnlockRectangle();
+                    data = s.LockRectangle(typeof(int), Microsoft.DirectX.Direct3D.LockFlags.None, out pitch, pitch / 4 * s.Description.Height);
+                }
                 bmp = new Bitmap(s.Description.Width, s.Description.Height, PixelFormat.Format32bppArgb);
                 for (int x = 0; x < bmp.Width; x++)
                 {
@@ -329,6 +335,12 @@ namespace LESprite
                 {
                     int pitch = 0;
                     Array data = s.LockRectangle(typeof(int), Microsoft.DirectX.Direct3D.LockFlags.None, out pitch, s.Description.Width * s.Description.Height);
+                    // Padded rows hold pitch/4 ints each, so the array is locked again to hold them.
+                    if (pitch / 4 > s.Description.Width)
+                    {
+                        s.UnlockRectangle();
+                        data = s.LockRectangle(typeof(int), Microsoft.DirectX.Direct3D.LockFlags.None, out pitch, pitch / 4 * s.Description.Height);
+                    }
                     // The region is not checked against the image size. A region that reaches past
                     // the surface indexes outside the locked array.
                     bmp = new Bitmap(_width, _height, PixelFormat.Format32bppArgb);
@@ -464,6 +476,12 @@ namespace LESprite
                     {
                         int pitch = 0;
                         Array data = s.LockRectangle(typeof(int), Microsoft.DirectX.Direct3D.LockFlags.None, out pitch, s.Description.Width * s.Description.Height);
+                        // Padded rows hold pitch/4 ints each, so the array is locked again to hold them.
+                        if (pitch / 4 > s.Description.Width)
+                        {
+                            s.UnlockRectangle();
+                            data = s.LockRectangle(typeof(int), Microsoft.DirectX.Direct3D.LockFlags.None, out pitch, pitch / 4 * s.Description.Height);
+                        }
                         // The bitmap always has positive dimensions, and the sign of each argument
                         // only picks the reading direction.
                         bmp = new Bitmap(Math.Abs(_width), Math.Abs(_height), PixelFormat.Format32bppArgb);
