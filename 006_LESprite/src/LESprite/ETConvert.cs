@@ -199,40 +199,48 @@ namespace LESprite
                 device.SamplerState[0].MagFilter = Microsoft.DirectX.Direct3D.TextureFilter.None;
             }
 
-            // The size is read from the file header, since 0 would round it up to a power of two.
-            // Format A8R8G8B8 makes each pixel exactly one 32-bit int that Color.FromArgb reads
-            // directly. SystemMemory pool allows the surface to be locked for CPU reading.
-            Microsoft.DirectX.Direct3D.ImageInformation imageInformation = Microsoft.DirectX.Direct3D.TextureLoader.ImageInformationFromFile(filename_with_path);
-            Microsoft.DirectX.Direct3D.Texture t = Microsoft.DirectX.Direct3D.TextureLoader.FromFile(device, filename_with_path, imageInformation.Width, imageInformation.Height, 1, Microsoft.DirectX.Direct3D.Usage.None, Microsoft.DirectX.Direct3D.Format.A8R8G8B8, Microsoft.DirectX.Direct3D.Pool.SystemMemory, Microsoft.DirectX.Direct3D.Filter.Point, Microsoft.DirectX.Direct3D.Filter.Point, 0);
-            using (Microsoft.DirectX.Direct3D.Surface s = t.GetSurfaceLevel(0))
-            {                
-                int pitch = 0;                
-                // The lock returns a flat int array. Each row starts pitch bytes apart, so a row
-                // holds pitch/4 ints, and that can be more than the width.
-                Array data = s.LockRectangle(typeof(int), Microsoft.DirectX.Direct3D.LockFlags.None, out pitch, s.Description.Width * s.Description.Height);
-                // Padded rows hold pitch/4 ints each, so the array is locked again to hold them.
-                if (pitch / 4 > s.Description.Width)
-                {
-                    s.UnlockRectangle();
-                    data = s.LockRectangle(typeof(int), Microsoft.DirectX.Direct3D.LockFlags.None, out pitch, pitch / 4 * s.Description.Height);
-                }
-                bmp = new Bitmap(s.Description.Width, s.Description.Height, PixelFormat.Format32bppArgb);
-                for (int x = 0; x < bmp.Width; x++)
-                {
-                    for (int y = 0; y < bmp.Height; y++)
+            Microsoft.DirectX.Direct3D.Texture t = null;
+            try
+            {
+                // The size is read from the file header, since 0 would round it up to a power of
+                // two. Format A8R8G8B8 makes each pixel exactly one 32-bit int that Color.FromArgb
+                // reads directly. SystemMemory pool allows the surface to be locked for CPU reading.
+                Microsoft.DirectX.Direct3D.ImageInformation imageInformation = Microsoft.DirectX.Direct3D.TextureLoader.ImageInformationFromFile(filename_with_path);
+                t = Microsoft.DirectX.Direct3D.TextureLoader.FromFile(device, filename_with_path, imageInformation.Width, imageInformation.Height, 1, Microsoft.DirectX.Direct3D.Usage.None, Microsoft.DirectX.Direct3D.Format.A8R8G8B8, Microsoft.DirectX.Direct3D.Pool.SystemMemory, Microsoft.DirectX.Direct3D.Filter.Point, Microsoft.DirectX.Direct3D.Filter.Point, 0);
+                using (Microsoft.DirectX.Direct3D.Surface s = t.GetSurfaceLevel(0))
+                {                
+                    int pitch = 0;                
+                    // The lock returns a flat int array. Each row starts pitch bytes apart, so a row
+                    // holds pitch/4 ints, and that can be more than the width.
+                    Array data = s.LockRectangle(typeof(int), Microsoft.DirectX.Direct3D.LockFlags.None, out pitch, s.Description.Width * s.Description.Height);
+                    // Padded rows hold pitch/4 ints each, so the array is locked again to hold them.
+                    if (pitch / 4 > s.Description.Width)
                     {
-                        // Index example: with pitch 512 bytes (128 ints), pixel (3, 2) sits at
-                        // 2*128+3 = 259.
-                        int color = (int)data.GetValue((y * (pitch / 4) + x));
-                        bmp.SetPixel(x, y, Color.FromArgb(color));
+                        s.UnlockRectangle();
+                        data = s.LockRectangle(typeof(int), Microsoft.DirectX.Direct3D.LockFlags.None, out pitch, pitch / 4 * s.Description.Height);
                     }
+                    bmp = new Bitmap(s.Description.Width, s.Description.Height, PixelFormat.Format32bppArgb);
+                    for (int x = 0; x < bmp.Width; x++)
+                    {
+                        for (int y = 0; y < bmp.Height; y++)
+                        {
+                            // Index example: with pitch 512 bytes (128 ints), pixel (3, 2) sits at
+                            // 2*128+3 = 259.
+                            int color = (int)data.GetValue((y * (pitch / 4) + x));
+                            bmp.SetPixel(x, y, Color.FromArgb(color));
+                        }
+                    }
+                    // Unlocking must come before the texture is disposed.
+                    s.UnlockRectangle();
                 }
-                // Unlocking must come before the texture is disposed.
-                s.UnlockRectangle();
             }
-            t.Dispose();
-            form.Dispose();
-            device.Dispose();
+            finally
+            {
+                // Released also when the load or the lock throws.
+                if (t != null) t.Dispose();
+                form.Dispose();
+                device.Dispose();
+            }
 
             // Forces a collection so that the released Direct3D objects and temporary arrays are
             // reclaimed right away.
@@ -325,43 +333,51 @@ namespace LESprite
                 {
                     device.SamplerState[0].MagFilter = Microsoft.DirectX.Direct3D.TextureFilter.None;
                 }
-                // The size is read from the file header so that the texture is created at the
-                // image's own dimensions.
-                Microsoft.DirectX.Direct3D.ImageInformation imageInformation = Microsoft.DirectX.Direct3D.TextureLoader.ImageInformationFromFile(filename_with_path);
-
-
-                Microsoft.DirectX.Direct3D.Texture t = Microsoft.DirectX.Direct3D.TextureLoader.FromFile(device, filename_with_path, imageInformation.Width, imageInformation.Height, 1, Microsoft.DirectX.Direct3D.Usage.None, Microsoft.DirectX.Direct3D.Format.A8R8G8B8, Microsoft.DirectX.Direct3D.Pool.SystemMemory, Microsoft.DirectX.Direct3D.Filter.Point, Microsoft.DirectX.Direct3D.Filter.Point, _colorKey);
-                using (Microsoft.DirectX.Direct3D.Surface s = t.GetSurfaceLevel(0))
+                Microsoft.DirectX.Direct3D.Texture t = null;
+                try
                 {
-                    int pitch = 0;
-                    Array data = s.LockRectangle(typeof(int), Microsoft.DirectX.Direct3D.LockFlags.None, out pitch, s.Description.Width * s.Description.Height);
-                    // Padded rows hold pitch/4 ints each, so the array is locked again to hold them.
-                    if (pitch / 4 > s.Description.Width)
+                    // The size is read from the file header so that the texture is created at the
+                    // image's own dimensions.
+                    Microsoft.DirectX.Direct3D.ImageInformation imageInformation = Microsoft.DirectX.Direct3D.TextureLoader.ImageInformationFromFile(filename_with_path);
+
+
+                    t = Microsoft.DirectX.Direct3D.TextureLoader.FromFile(device, filename_with_path, imageInformation.Width, imageInformation.Height, 1, Microsoft.DirectX.Direct3D.Usage.None, Microsoft.DirectX.Direct3D.Format.A8R8G8B8, Microsoft.DirectX.Direct3D.Pool.SystemMemory, Microsoft.DirectX.Direct3D.Filter.Point, Microsoft.DirectX.Direct3D.Filter.Point, _colorKey);
+                    using (Microsoft.DirectX.Direct3D.Surface s = t.GetSurfaceLevel(0))
                     {
-                        s.UnlockRectangle();
-                        data = s.LockRectangle(typeof(int), Microsoft.DirectX.Direct3D.LockFlags.None, out pitch, pitch / 4 * s.Description.Height);
-                    }
-                    // The region is not checked against the image size. A region that reaches past
-                    // the surface indexes outside the locked array.
-                    bmp = new Bitmap(_width, _height, PixelFormat.Format32bppArgb);
-                    for (int x2 = _x; x2 < bmp.Width + _x; x2++)
-                    {
-                        for (int y2 = _y; y2 < bmp.Height + _y; y2++)
+                        int pitch = 0;
+                        Array data = s.LockRectangle(typeof(int), Microsoft.DirectX.Direct3D.LockFlags.None, out pitch, s.Description.Width * s.Description.Height);
+                        // Padded rows hold pitch/4 ints each, so the array is locked again to hold them.
+                        if (pitch / 4 > s.Description.Width)
                         {
-                            // Source coordinates are absolute in the image. The destination is
-                            // shifted back by (_x, _y).
-                            int color = (int)data.GetValue((y2 * (pitch / 4) + x2));
-                            bmp.SetPixel(x2 - _x, y2 - _y, Color.FromArgb(color));
+                            s.UnlockRectangle();
+                            data = s.LockRectangle(typeof(int), Microsoft.DirectX.Direct3D.LockFlags.None, out pitch, pitch / 4 * s.Description.Height);
                         }
+                        // The region is not checked against the image size. A region that reaches past
+                        // the surface indexes outside the locked array.
+                        bmp = new Bitmap(_width, _height, PixelFormat.Format32bppArgb);
+                        for (int x2 = _x; x2 < bmp.Width + _x; x2++)
+                        {
+                            for (int y2 = _y; y2 < bmp.Height + _y; y2++)
+                            {
+                                // Source coordinates are absolute in the image. The destination is
+                                // shifted back by (_x, _y).
+                                int color = (int)data.GetValue((y2 * (pitch / 4) + x2));
+                                bmp.SetPixel(x2 - _x, y2 - _y, Color.FromArgb(color));
+                            }
+                        }
+                        s.UnlockRectangle();
                     }
-                    s.UnlockRectangle();
                 }
-                t.Dispose();
-                t = null;
-                form.Dispose();
-                form = null;
-                device.Dispose();
-                device = null;
+                finally
+                {
+                    // Released also when the load or the lock throws.
+                    if (t != null) t.Dispose();
+                    t = null;
+                    form.Dispose();
+                    form = null;
+                    device.Dispose();
+                    device = null;
+                }
                 GC.Collect();
                 return bmp;
             }
@@ -463,97 +479,105 @@ namespace LESprite
                         device.SamplerState[0].MagFilter = Microsoft.DirectX.Direct3D.TextureFilter.None;
                     }
 
-                    // Decodes the whole file once only to learn its size for the texture loader,
-                    // then disposes it. For TGA and DDS files this builds a second device inside
-                    // the outer one.
-                    Image image =  FileToBitmap(filename_with_path);
-                    Microsoft.DirectX.Direct3D.Texture t = Microsoft.DirectX.Direct3D.TextureLoader.FromFile(device, filename_with_path, image.Size.Width, image.Size.Height, 1, Microsoft.DirectX.Direct3D.Usage.None, Microsoft.DirectX.Direct3D.Format.A8R8G8B8, Microsoft.DirectX.Direct3D.Pool.SystemMemory, Microsoft.DirectX.Direct3D.Filter.Point, Microsoft.DirectX.Direct3D.Filter.Point, 0);
-
-                    image.Dispose();
-                    image = null;
-
-                    using (Microsoft.DirectX.Direct3D.Surface s = t.GetSurfaceLevel(0))
+                    Microsoft.DirectX.Direct3D.Texture t = null;
+                    try
                     {
-                        int pitch = 0;
-                        Array data = s.LockRectangle(typeof(int), Microsoft.DirectX.Direct3D.LockFlags.None, out pitch, s.Description.Width * s.Description.Height);
-                        // Padded rows hold pitch/4 ints each, so the array is locked again to hold them.
-                        if (pitch / 4 > s.Description.Width)
-                        {
-                            s.UnlockRectangle();
-                            data = s.LockRectangle(typeof(int), Microsoft.DirectX.Direct3D.LockFlags.None, out pitch, pitch / 4 * s.Description.Height);
-                        }
-                        // The bitmap always has positive dimensions, and the sign of each argument
-                        // only picks the reading direction.
-                        bmp = new Bitmap(Math.Abs(_width), Math.Abs(_height), PixelFormat.Format32bppArgb);
-                        // A read outside the image is swallowed here. The bitmap is returned with
-                        // only the pixels copied before the failure, and the rest stay
-                        // transparent.
-                        try
-                        {
-                            if (_width >= 0 && _height >= 0)
-                            {
-                                for (int x2 = _x; x2 < _x + _width; x2++)
-                                {
-                                    for (int y2 = _y; y2 < _y + _height; y2++)
-                                    {
-                                        int color = (int)data.GetValue((y2 * (pitch / 4) + x2));
-                                        bmp.SetPixel(x2 - _x, y2 - _y, Color.FromArgb(color));
-                                    }
-                                }
-                            }
-                            else if (_width < 0 && _height >= 0)
-                            {
-                                // Mirrored on x: for _x=10 and _width=-3, source columns 10, 9 and
-                                // 8 land in destination columns 0, 1 and 2.
-                                for (int x2 = _x; x2 > _x + _width; x2--)
-                                {
-                                    for (int y2 = _y; y2 < _y + _height; y2++)
-                                    {
+                        // Decodes the whole file once only to learn its size for the texture loader,
+                        // then disposes it. For TGA and DDS files this builds a second device inside
+                        // the outer one.
+                        Image image =  FileToBitmap(filename_with_path);
+                        t = Microsoft.DirectX.Direct3D.TextureLoader.FromFile(device, filename_with_path, image.Size.Width, image.Size.Height, 1, Microsoft.DirectX.Direct3D.Usage.None, Microsoft.DirectX.Direct3D.Format.A8R8G8B8, Microsoft.DirectX.Direct3D.Pool.SystemMemory, Microsoft.DirectX.Direct3D.Filter.Point, Microsoft.DirectX.Direct3D.Filter.Point, 0);
 
-                                        int color = (int)data.GetValue((y2 * (pitch / 4) + x2));
-                                        bmp.SetPixel(_x - x2, y2 - _y, Color.FromArgb(color));
-                                    }
-                                }
-                            }
-                            else if (_width >= 0 && _height < 0)
-                            {
+                        image.Dispose();
+                        image = null;
 
-                                // Mirrored on y: source row _y goes to the top, and rows above it
-                                // follow downward.
-                                for (int y2 = _y; y2 > _y + _height; y2--)
+                        using (Microsoft.DirectX.Direct3D.Surface s = t.GetSurfaceLevel(0))
+                        {
+                            int pitch = 0;
+                            Array data = s.LockRectangle(typeof(int), Microsoft.DirectX.Direct3D.LockFlags.None, out pitch, s.Description.Width * s.Description.Height);
+                            // Padded rows hold pitch/4 ints each, so the array is locked again to hold them.
+                            if (pitch / 4 > s.Description.Width)
+                            {
+                                s.UnlockRectangle();
+                                data = s.LockRectangle(typeof(int), Microsoft.DirectX.Direct3D.LockFlags.None, out pitch, pitch / 4 * s.Description.Height);
+                            }
+                            // The bitmap always has positive dimensions, and the sign of each argument
+                            // only picks the reading direction.
+                            bmp = new Bitmap(Math.Abs(_width), Math.Abs(_height), PixelFormat.Format32bppArgb);
+                            // A read outside the image is swallowed here. The bitmap is returned with
+                            // only the pixels copied before the failure, and the rest stay
+                            // transparent.
+                            try
+                            {
+                                if (_width >= 0 && _height >= 0)
                                 {
                                     for (int x2 = _x; x2 < _x + _width; x2++)
                                     {
-                                        int color = (int)data.GetValue((y2 * (pitch / 4) + x2));
-                                        bmp.SetPixel(x2 - _x, _y - y2, Color.FromArgb(color));
+                                        for (int y2 = _y; y2 < _y + _height; y2++)
+                                        {
+                                            int color = (int)data.GetValue((y2 * (pitch / 4) + x2));
+                                            bmp.SetPixel(x2 - _x, y2 - _y, Color.FromArgb(color));
+                                        }
                                     }
                                 }
-                            }
-                            else if (_width < 0 && _height < 0)
-                            {
-
-                                for (int x2 = _x; x2 > _x + _width; x2--)
+                                else if (_width < 0 && _height >= 0)
                                 {
+                                    // Mirrored on x: for _x=10 and _width=-3, source columns 10, 9 and
+                                    // 8 land in destination columns 0, 1 and 2.
+                                    for (int x2 = _x; x2 > _x + _width; x2--)
+                                    {
+                                        for (int y2 = _y; y2 < _y + _height; y2++)
+                                        {
+
+                                            int color = (int)data.GetValue((y2 * (pitch / 4) + x2));
+                                            bmp.SetPixel(_x - x2, y2 - _y, Color.FromArgb(color));
+                                        }
+                                    }
+                                }
+                                else if (_width >= 0 && _height < 0)
+                                {
+
+                                    // Mirrored on y: source row _y goes to the top, and rows above it
+                                    // follow downward.
                                     for (int y2 = _y; y2 > _y + _height; y2--)
                                     {
-                                        int color = (int)data.GetValue((y2 * (pitch / 4) + x2));
-                                        bmp.SetPixel(_x - x2, _y - y2, Color.FromArgb(color));
+                                        for (int x2 = _x; x2 < _x + _width; x2++)
+                                        {
+                                            int color = (int)data.GetValue((y2 * (pitch / 4) + x2));
+                                            bmp.SetPixel(x2 - _x, _y - y2, Color.FromArgb(color));
+                                        }
+                                    }
+                                }
+                                else if (_width < 0 && _height < 0)
+                                {
+
+                                    for (int x2 = _x; x2 > _x + _width; x2--)
+                                    {
+                                        for (int y2 = _y; y2 > _y + _height; y2--)
+                                        {
+                                            int color = (int)data.GetValue((y2 * (pitch / 4) + x2));
+                                            bmp.SetPixel(_x - x2, _y - y2, Color.FromArgb(color));
+                                        }
                                     }
                                 }
                             }
+                            catch { }
+                            // The unlock runs even after a swallowed copy error, because the inner
+                            // catch keeps execution inside the using block.
+                            s.UnlockRectangle();
                         }
-                        catch { }
-                        // The unlock runs even after a swallowed copy error, because the inner
-                        // catch keeps execution inside the using block.
-                        s.UnlockRectangle();
                     }
-                    t.Dispose();
-                    t = null;
+                    finally
+                    {
+                        // Released also when the load or the lock throws.
+                        if (t != null) t.Dispose();
+                        t = null;
 
-                    form.Dispose();
-                    form = null;
-                    device.Dispose();
-                    device = null;
+                        form.Dispose();
+                        form = null;
+                        device.Dispose();
+                        device = null;
+                    }
                     GC.Collect();
                     return bmp;
                 }
