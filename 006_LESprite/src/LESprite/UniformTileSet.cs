@@ -378,15 +378,17 @@ namespace LESprite {
                         {
                             try
                             {
-                                if (_filename.Contains(@"\"))
-                                    _filename = _filename.Replace(_filename.Remove(_filename.LastIndexOf(@"\") + 1), "");
+                                // The bare name is kept apart, so later entries still match the full one.
+                                string name = _filename;
+                                if (name.Contains(@"\"))
+                                    name = name.Replace(name.Remove(name.LastIndexOf(@"\") + 1), "");
 
-								System.IO.Stream s = TextureResources.GetFileStream(_filename);
+								System.IO.Stream s = TextureResources.GetFileStream(name);
                                 // The old texture is disposed only after the new stream opens. If
                                 // the stream lookup throws, the entry keeps its old texture.
                                 ltm.Texture.Dispose();
                                 ImageInformation ii = Microsoft.DirectX.Direct3D.TextureLoader.ImageInformationFromStream(s);
-								ltm.Texture = Microsoft.DirectX.Direct3D.TextureLoader.FromStream(_device, TextureResources.GetFileStream(_filename), ii.Width, ii.Height, ii.MipLevels, Usage.None, ii.Format, Pool.Managed, Filter.None, Filter.None, ltm.TransparentcyKey);
+								ltm.Texture = Microsoft.DirectX.Direct3D.TextureLoader.FromStream(_device, TextureResources.GetFileStream(name), ii.Width, ii.Height, ii.MipLevels, Usage.None, ii.Format, Pool.Managed, Filter.None, Filter.None, ltm.TransparentcyKey);
                             }
                             catch (Exception) { }
                         }
