@@ -174,9 +174,13 @@ namespace LESprite {
             ltm.FileName = _filename;
 
 			// Resource streams are opened twice because reading the image info consumes the first
-			// stream.
-			ImageInformation ii = Microsoft.DirectX.Direct3D.TextureLoader.ImageInformationFromStream(TextureResources.GetFileStream(_filename));
-			Texture tt = Microsoft.DirectX.Direct3D.TextureLoader.FromStream(_device, TextureResources.GetFileStream(_filename), ii.Width, ii.Height, ii.MipLevels, Usage.None, ii.Format, Pool.Managed, Filter.None, Filter.None, _colorKey);
+			// stream. Each is closed once read.
+			ImageInformation ii;
+			using (System.IO.Stream s = TextureResources.GetFileStream(_filename))
+				ii = Microsoft.DirectX.Direct3D.TextureLoader.ImageInformationFromStream(s);
+			Texture tt;
+			using (System.IO.Stream s = TextureResources.GetFileStream(_filename))
+				tt = Microsoft.DirectX.Direct3D.TextureLoader.FromStream(_device, s, ii.Width, ii.Height, ii.MipLevels, Usage.None, ii.Format, Pool.Managed, Filter.None, Filter.None, _colorKey);
 
 			ltm.Texture = tt;
             ltm.TransparentcyKey = _colorKey;
@@ -338,8 +342,11 @@ namespace LESprite {
 						_filename = _filename.Replace(_filename.Remove(_filename.LastIndexOf(@"\") + 1), "");
 
 
-					ImageInformation ii = Microsoft.DirectX.Direct3D.TextureLoader.ImageInformationFromStream(TextureResources.GetFileStream(_filename));
-					tt = Microsoft.DirectX.Direct3D.TextureLoader.FromStream(_device, TextureResources.GetFileStream(_filename), ii.Width, ii.Height, ii.MipLevels, Usage.None, ii.Format, Pool.Managed, Filter.None, Filter.None, _colorKey);
+					ImageInformation ii;
+					using (System.IO.Stream s = TextureResources.GetFileStream(_filename))
+						ii = Microsoft.DirectX.Direct3D.TextureLoader.ImageInformationFromStream(s);
+					using (System.IO.Stream s = TextureResources.GetFileStream(_filename))
+						tt = Microsoft.DirectX.Direct3D.TextureLoader.FromStream(_device, s, ii.Width, ii.Height, ii.MipLevels, Usage.None, ii.Format, Pool.Managed, Filter.None, Filter.None, _colorKey);
                 }
 
                 ltm.Texture = tt;
@@ -383,12 +390,15 @@ namespace LESprite {
                                 if (name.Contains(@"\"))
                                     name = name.Replace(name.Remove(name.LastIndexOf(@"\") + 1), "");
 
-								System.IO.Stream s = TextureResources.GetFileStream(name);
-                                // The old texture is disposed only after the new stream opens. If
-                                // the stream lookup throws, the entry keeps its old texture.
-                                ltm.Texture.Dispose();
-                                ImageInformation ii = Microsoft.DirectX.Direct3D.TextureLoader.ImageInformationFromStream(s);
-								ltm.Texture = Microsoft.DirectX.Direct3D.TextureLoader.FromStream(_device, TextureResources.GetFileStream(name), ii.Width, ii.Height, ii.MipLevels, Usage.None, ii.Format, Pool.Managed, Filter.None, Filter.None, ltm.TransparentcyKey);
+								using (System.IO.Stream s = TextureResources.GetFileStream(name))
+								{
+                                    // The old texture is disposed only after the new stream opens. If
+                                    // the stream lookup throws, the entry keeps its old texture.
+                                    ltm.Texture.Dispose();
+                                    ImageInformation ii = Microsoft.DirectX.Direct3D.TextureLoader.ImageInformationFromStream(s);
+									using (System.IO.Stream data = TextureResources.GetFileStream(name))
+										ltm.Texture = Microsoft.DirectX.Direct3D.TextureLoader.FromStream(_device, data, ii.Width, ii.Height, ii.MipLevels, Usage.None, ii.Format, Pool.Managed, Filter.None, Filter.None, ltm.TransparentcyKey);
+								}
                             }
                             catch (Exception) { }
                         }
