@@ -502,6 +502,7 @@ namespace LESprite {
                     // The texture is rebuilt at the image size with a full mip chain, in 32-bit
                     // ARGB, using the existing texture's device. That texture must already exist.
                     texture = TextureLoader.FromFile(texture.Device, filename, t.Size.Width, t.Size.Height, 0, Usage.None, Format.A8R8G8B8, Pool.Managed, Filter.None, Filter.None, this.TranspartentKey);
+                    t.Dispose();
                     // This is a static flag shared by every tile set, signalling that some tile
                     // set needs redrawing.
                     RefreshTileset = true;
