@@ -208,6 +208,7 @@ namespace LESprite {
                     Texture _pFileTexture = new Texture(_device, bm, Usage.None, Pool.Managed);
 
                     t.Dispose();
+                    bm.Dispose();
                     
                     blank = _pFileTexture;
                 } catch (Exception e) {
@@ -232,6 +233,7 @@ namespace LESprite {
                     Texture _pFileTexture = new Texture(_device, bm, Usage.None, Pool.Managed);
 
                     t.Dispose();
+                    bm.Dispose();
 
                     _ttLarge = _pFileTexture;
                 } catch (Exception e) {
@@ -263,6 +265,7 @@ namespace LESprite {
                 ltm.TransparentcyKey = -1;
 
                 t.Dispose();
+                bm.Dispose();
                 Textures.Add(ltm);
                  
             } catch (Exception e) {
