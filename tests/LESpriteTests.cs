@@ -155,6 +155,89 @@ namespace Tests
         }
 
         [Fact]
+        public void AStillSpriteOfAWholeImageIsCutFromItsCorner()
+        {
+            using (TestFolder dir = new TestFolder())
+            {
+                Image(dir.Path, "still.png", 16, 16);
+                Device device = NewDevice();
+                Sprite sprite = new Sprite(device);
+                new Animated(device, dir.Path, "still.png", true).Draw(sprite, new Microsoft.DirectX.Vector3(), Color.White);
+                Assert.Equal(new Rectangle(0, 0, 16, 16), sprite.LastSource);
+            }
+        }
+
+        [Fact]
+        public void ATileSetsNewColourKeyKeepsItsTextureSize()
+        {
+            using (TestFolder dir = new TestFolder())
+            using (Bitmap bmp = new Bitmap(8, 4))
+            {
+                Image(dir.Path, "tiles.png", 8, 4);
+                TileTexture set = new TileTexture { texture = new Texture(NewDevice(), bmp, Usage.None, Pool.Managed), ProjectPathMediaSafe = dir.Path, FileName = "tiles.png" };
+                set.transpartentKey = Color.Blue;
+                Assert.Equal(8, set.texture.GetLevelDescription(0).Width);
+            }
+        }
+
+        /// <summary>A picture of 16 x 16 tiles cut 8 pixels in and 4 down in a 64 x 32 texture, drawn 16 x 16.</summary>
+        static Picture Tiles(Sprite sprite)
+        {
+            using (Bitmap bmp = new Bitmap(64, 32))
+            {
+                Picture picture = new Picture(new Texture(sprite.Device, bmp, Usage.None, Pool.Managed), 64, 32, 1);
+                picture.CreatePictures(16, 16, 8, 4, 1, 1);
+                picture.SetDestinationSize(16, 16);
+                return picture;
+            }
+        }
+
+        [Fact]
+        public void PictureTilesStartAtTheOffset()
+        {
+            Sprite sprite = new Sprite(NewDevice());
+            Tiles(sprite).Draw(new[] { new TileInstance { TileIndex = 1 } }, sprite, 16, 16);
+            Assert.Equal(new Rectangle(24, 4, 16, 16), sprite.LastSource);
+        }
+
+        [Fact]
+        public void PictureDrawsInstancesUntinted()
+        {
+            Sprite sprite = new Sprite(NewDevice());
+            Tiles(sprite).Draw(new[] { new TileInstance() }, sprite, 16, 16);
+            Assert.Equal(Color.White.ToArgb(), sprite.LastColor);
+        }
+
+        [Fact]
+        public void PictureDrawsInstancesAtTheSizeAsked()
+        {
+            Sprite sprite = new Sprite(NewDevice());
+            Tiles(sprite).Draw(new[] { new TileInstance() }, sprite, 32, 32);
+            // 32 and the 2 overlap pixels over 16-wide tiles.
+            Assert.Equal(Microsoft.DirectX.Matrix.Scaling(34 / 16f, 34 / 16f, 1), sprite.Transform);
+        }
+
+        [Fact]
+        public void PictureDrawsListedTilesUntinted()
+        {
+            Sprite sprite = new Sprite(NewDevice());
+            Picture picture = Tiles(sprite);
+            picture.visiblePicture[0] = new TileInstance { W = 16, H = 16 };
+            picture.Draw(sprite, new[] { 0 });
+            Assert.Equal(Color.White.ToArgb(), sprite.LastColor);
+        }
+
+        [Fact]
+        public void PictureDrawsEachListedTileAtItsOwnSize()
+        {
+            Sprite sprite = new Sprite(NewDevice());
+            Picture picture = Tiles(sprite);
+            picture.visiblePicture[0] = new TileInstance { W = 32, H = 32 };
+            picture.Draw(sprite, new[] { 0 });
+            Assert.Equal(Microsoft.DirectX.Matrix.Scaling(34 / 16f, 34 / 16f, 1), sprite.Transform);
+        }
+
+        [Fact]
         public void TimerFiresOnlyAfterItsTime()
         {
             DRALETEC.Common.Timer timer = new DRALETEC.Common.Timer();

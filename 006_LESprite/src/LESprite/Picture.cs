@@ -82,10 +82,9 @@ namespace LESprite
                 for (int x = 0; x < numTilesX; x++)
                 {
                     int index = x + y * numTilesX;
-                    // Tile origins start at 0, not at leftOffset and topOffset, which only affect
-                    // the count.
-                    this.tiles[index].X = (int)((x * tileWidth));
-                    this.tiles[index].Y = (int)((y * tileHeight));
+                    // Tile origins start at leftOffset and topOffset.
+                    this.tiles[index].X = (int)(leftOffset + (x * tileWidth));
+                    this.tiles[index].Y = (int)(topOffset + (y * tileHeight));
                     this.tiles[index].Width = (int)(width);
                     this.tiles[index].Height = (int)(height);
                 }
@@ -109,10 +108,10 @@ namespace LESprite
         public void Draw(TileInstance[] instances, Microsoft.DirectX.Direct3D.Sprite sprite, float width, float height)
         {
             
-            // Scale factor example: destWidth 100 and tileWidth 32 gives (100+3)/32, about 3.22
+            // Scale factor example: width 100 and tileWidth 32 gives (100+3)/32, about 3.22
             // rather than 3.125. The rounded extra pixel count widens tiles slightly so neighbours
             // overlap instead of leaving seams.
-            sprite.Transform = Matrix.Scaling((destWidth + (float)Math.Round(destWidth / tileWidth)) / tileWidth, (destHeight + (float)Math.Round(destHeight / tileHeight)) / tileHeight, 1);
+            sprite.Transform = Matrix.Scaling((width + (float)Math.Round(width / tileWidth)) / tileWidth, (height + (float)Math.Round(height / tileHeight)) / tileHeight, 1);
 
             // Positions are pre-transformed by the inverse so that tiles land at their unscaled
             // screen coordinates.
@@ -125,7 +124,7 @@ namespace LESprite
                 Vector3 pos = Vector3.TransformCoordinate(new Vector3((int)instances[i].X - 0.5f, (int)instances[i].Y - 0.5f, (int)instances[i].Z), matrix2);
                 
 
-                sprite.Draw(picTex, tiles[(int)instances[i].TileIndex] ,Vector3.Empty , pos,0);
+                sprite.Draw(picTex, tiles[(int)instances[i].TileIndex] ,Vector3.Empty , pos,System.Drawing.Color.White);
             }
         }
         /// <summary>
@@ -136,23 +135,20 @@ namespace LESprite
         public void Draw(Microsoft.DirectX.Direct3D.Sprite sprite, int[] index)
         {
             
-            sprite.Transform = Matrix.Scaling ((destWidth + (float)Math.Round(destWidth / tileWidth)) / tileWidth, (destHeight + (float)Math.Round(destHeight / tileHeight)) / tileHeight, 1);
-
-            var matrix2 = Matrix.Invert(sprite.Transform);
-
             for (int i = 0; i < visiblePicture.Length; i++)
             {
                 for (int x = 0; x < index.Length; x++)
                 {
                     if (visiblePicture[i].TileIndex == index[x])
                     {
-                        // These values are changed only after this call's scale has been built, so
-                        // they take effect on the next Draw call.
+                        // Each instance is drawn at its own size, and the scale is built from it.
                         destWidth = visiblePicture[i].W;
                         destHeight = visiblePicture[i].H;
+                        sprite.Transform = Matrix.Scaling ((destWidth + (float)Math.Round(destWidth / tileWidth)) / tileWidth, (destHeight + (float)Math.Round(destHeight / tileHeight)) / tileHeight, 1);
+                        var matrix2 = Matrix.Invert(sprite.Transform);
                         Vector3 pos = Vector3.TransformCoordinate(new Vector3((int)visiblePicture[i].X - 0.5f, (int)visiblePicture[i].Y - 0.5f, (int)visiblePicture[i].Z), matrix2);
 
-                        sprite.Draw(picTex, tiles[(int)visiblePicture[i].TileIndex],Vector3.Empty, pos,0);
+                        sprite.Draw(picTex, tiles[(int)visiblePicture[i].TileIndex],Vector3.Empty, pos,System.Drawing.Color.White);
                         break;
                     }
                 }

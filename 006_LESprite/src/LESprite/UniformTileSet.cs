@@ -174,9 +174,13 @@ namespace LESprite {
             ltm.FileName = _filename;
 
 			// Resource streams are opened twice because reading the image info consumes the first
-			// stream.
-			ImageInformation ii = Microsoft.DirectX.Direct3D.TextureLoader.ImageInformationFromStream(TextureResources.GetFileStream(_filename));
-			Texture tt = Microsoft.DirectX.Direct3D.TextureLoader.FromStream(_device, TextureResources.GetFileStream(_filename), ii.Width, ii.Height, ii.MipLevels, Usage.None, ii.Format, Pool.Managed, Filter.None, Filter.None, _colorKey);
+			// stream. Each is closed once read.
+			ImageInformation ii;
+			using (System.IO.Stream s = TextureResources.GetFileStream(_filename))
+				ii = Microsoft.DirectX.Direct3D.TextureLoader.ImageInformationFromStream(s);
+			Texture tt;
+			using (System.IO.Stream s = TextureResources.GetFileStream(_filename))
+				tt = Microsoft.DirectX.Direct3D.TextureLoader.FromStream(_device, s, ii.Width, ii.Height, ii.MipLevels, Usage.None, ii.Format, Pool.Managed, Filter.None, Filter.None, _colorKey);
 
 			ltm.Texture = tt;
             ltm.TransparentcyKey = _colorKey;
@@ -204,6 +208,7 @@ namespace LESprite {
                     Texture _pFileTexture = new Texture(_device, bm, Usage.None, Pool.Managed);
 
                     t.Dispose();
+                    bm.Dispose();
                     
                     blank = _pFileTexture;
                 } catch (Exception e) {
@@ -228,6 +233,7 @@ namespace LESprite {
                     Texture _pFileTexture = new Texture(_device, bm, Usage.None, Pool.Managed);
 
                     t.Dispose();
+                    bm.Dispose();
 
                     _ttLarge = _pFileTexture;
                 } catch (Exception e) {
@@ -259,6 +265,7 @@ namespace LESprite {
                 ltm.TransparentcyKey = -1;
 
                 t.Dispose();
+                bm.Dispose();
                 Textures.Add(ltm);
                  
             } catch (Exception e) {
@@ -338,8 +345,11 @@ namespace LESprite {
 						_filename = _filename.Replace(_filename.Remove(_filename.LastIndexOf(@"\") + 1), "");
 
 
-					ImageInformation ii = Microsoft.DirectX.Direct3D.TextureLoader.ImageInformationFromStream(TextureResources.GetFileStream(_filename));
-					tt = Microsoft.DirectX.Direct3D.TextureLoader.FromStream(_device, TextureResources.GetFileStream(_filename), ii.Width, ii.Height, ii.MipLevels, Usage.None, ii.Format, Pool.Managed, Filter.None, Filter.None, _colorKey);
+					ImageInformation ii;
+					using (System.IO.Stream s = TextureResources.GetFileStream(_filename))
+						ii = Microsoft.DirectX.Direct3D.TextureLoader.ImageInformationFromStream(s);
+					using (System.IO.Stream s = TextureResources.GetFileStream(_filename))
+						tt = Microsoft.DirectX.Direct3D.TextureLoader.FromStream(_device, s, ii.Width, ii.Height, ii.MipLevels, Usage.None, ii.Format, Pool.Managed, Filter.None, Filter.None, _colorKey);
                 }
 
                 ltm.Texture = tt;
@@ -378,15 +388,20 @@ namespace LESprite {
                         {
                             try
                             {
-                                if (_filename.Contains(@"\"))
-                                    _filename = _filename.Replace(_filename.Remove(_filename.LastIndexOf(@"\") + 1), "");
+                                // The bare name is kept apart, so later entries still match the full one.
+                                string name = _filename;
+                                if (name.Contains(@"\"))
+                                    name = name.Replace(name.Remove(name.LastIndexOf(@"\") + 1), "");
 
-								System.IO.Stream s = TextureResources.GetFileStream(_filename);
-                                // The old texture is disposed only after the new stream opens. If
-                                // the stream lookup throws, the entry keeps its old texture.
-                                ltm.Texture.Dispose();
-                                ImageInformation ii = Microsoft.DirectX.Direct3D.TextureLoader.ImageInformationFromStream(s);
-								ltm.Texture = Microsoft.DirectX.Direct3D.TextureLoader.FromStream(_device, TextureResources.GetFileStream(_filename), ii.Width, ii.Height, ii.MipLevels, Usage.None, ii.Format, Pool.Managed, Filter.None, Filter.None, ltm.TransparentcyKey);
+								using (System.IO.Stream s = TextureResources.GetFileStream(name))
+								{
+                                    // The old texture is disposed only after the new stream opens. If
+                                    // the stream lookup throws, the entry keeps its old texture.
+                                    ltm.Texture.Dispose();
+                                    ImageInformation ii = Microsoft.DirectX.Direct3D.TextureLoader.ImageInformationFromStream(s);
+									using (System.IO.Stream data = TextureResources.GetFileStream(name))
+										ltm.Texture = Microsoft.DirectX.Direct3D.TextureLoader.FromStream(_device, data, ii.Width, ii.Height, ii.MipLevels, Usage.None, ii.Format, Pool.Managed, Filter.None, Filter.None, ltm.TransparentcyKey);
+								}
                             }
                             catch (Exception) { }
                         }
@@ -487,9 +502,10 @@ namespace LESprite {
                     } else {
                         t = Image.FromFile(filename);
                     }
-                    // The texture is rebuilt at twice the image size with no mip levels, in 32-bit
+                    // The texture is rebuilt at the image size with a full mip chain, in 32-bit
                     // ARGB, using the existing texture's device. That texture must already exist.
-                    texture = TextureLoader.FromFile(texture.Device, filename, t.Size.Width*2, t.Size.Height*2, 0, Usage.None, Format.A8R8G8B8, Pool.Managed, Filter.None, Filter.None, this.TranspartentKey);
+                    texture = TextureLoader.FromFile(texture.Device, filename, t.Size.Width, t.Size.Height, 0, Usage.None, Format.A8R8G8B8, Pool.Managed, Filter.None, Filter.None, this.TranspartentKey);
+                    t.Dispose();
                     // This is a static flag shared by every tile set, signalling that some tile
                     // set needs redrawing.
                     RefreshTileset = true;
