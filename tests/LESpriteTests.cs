@@ -193,47 +193,24 @@ namespace Tests
         }
 
         [Fact]
-        public void PictureTilesStartAtTheOffset()
+        public void PictureDrawsInstancesFromTheOffsetUntintedAtTheSizeAsked()
         {
             Sprite sprite = new Sprite(NewDevice());
-            Tiles(sprite).Draw(new[] { new TileInstance { TileIndex = 1 } }, sprite, 16, 16);
+            Tiles(sprite).Draw(new[] { new TileInstance { TileIndex = 1 } }, sprite, 32, 32);
             Assert.Equal(new Rectangle(24, 4, 16, 16), sprite.LastSource);
-        }
-
-        [Fact]
-        public void PictureDrawsInstancesUntinted()
-        {
-            Sprite sprite = new Sprite(NewDevice());
-            Tiles(sprite).Draw(new[] { new TileInstance() }, sprite, 16, 16);
             Assert.Equal(Color.White.ToArgb(), sprite.LastColor);
-        }
-
-        [Fact]
-        public void PictureDrawsInstancesAtTheSizeAsked()
-        {
-            Sprite sprite = new Sprite(NewDevice());
-            Tiles(sprite).Draw(new[] { new TileInstance() }, sprite, 32, 32);
             // 32 and the 2 overlap pixels over 16-wide tiles.
             Assert.Equal(Microsoft.DirectX.Matrix.Scaling(34 / 16f, 34 / 16f, 1), sprite.Transform);
         }
 
         [Fact]
-        public void PictureDrawsListedTilesUntinted()
-        {
-            Sprite sprite = new Sprite(NewDevice());
-            Picture picture = Tiles(sprite);
-            picture.visiblePicture[0] = new TileInstance { W = 16, H = 16 };
-            picture.Draw(sprite, new[] { 0 });
-            Assert.Equal(Color.White.ToArgb(), sprite.LastColor);
-        }
-
-        [Fact]
-        public void PictureDrawsEachListedTileAtItsOwnSize()
+        public void PictureDrawsListedTilesUntintedEachAtItsOwnSize()
         {
             Sprite sprite = new Sprite(NewDevice());
             Picture picture = Tiles(sprite);
             picture.visiblePicture[0] = new TileInstance { W = 32, H = 32 };
             picture.Draw(sprite, new[] { 0 });
+            Assert.Equal(Color.White.ToArgb(), sprite.LastColor);
             Assert.Equal(Microsoft.DirectX.Matrix.Scaling(34 / 16f, 34 / 16f, 1), sprite.Transform);
         }
 
