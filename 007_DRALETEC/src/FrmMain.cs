@@ -39,8 +39,7 @@ namespace DRALETEC
             System.Windows.Forms.Application.EnableVisualStyles();
             using (Framework engineFramework = new Framework())
             {
-                int exitTo = engineMode(engineFramework, args);
-                return exitTo;
+                return engineMode(engineFramework, args);
             }
         }
 
