@@ -74,9 +74,9 @@ namespace Tests
                 Assert.True(project.Read(file));
                 Assert.Equal(new[] { "Hero", "3", "4" }, project._sptVal0);
                 Assert.Equal("player", project._valPlayer);
-                Assert.Equal(new[] { "sword", "shield" }, project.___items);
+                Assert.Equal(new[] { "sword", "shield" }, project.Items);
                 Assert.Equal(new[] { "npc1", "npc2" }, project.NpcLines);
-                Assert.Equal(new[] { "ev1", "ev2" }, project.___events);
+                Assert.Equal(new[] { "ev1", "ev2" }, project.Events);
                 Assert.True(project._hasSpells && project._hasASpells);
                 Assert.Equal("1.0.2.0", project.Version);
                 Assert.True(project.ForceUpdate);

@@ -157,15 +157,15 @@ namespace LEIO {
     public string[] _sptVal0;
     public string _valPlayer;
     public bool _hasItems;
-    public string[] ___items;
+    public string[] Items;
     public bool _hasNpcs;
     public string[] NpcLines;
     public bool _hasEvents;
-    public string[] ___events;
+    public string[] Events;
     public bool _hasSpells;
-    public string[] ___spells;
+    public string[] Spells;
     public bool _hasASpells;
-    public string[] ___aSpells;
+    public string[] ASpells;
     public bool ForceUpdate;
     public string UpdateMessage = "";
     public string UpdatePath = "";
@@ -200,7 +200,7 @@ namespace LEIO {
                 // length, tell whether a section was present.
                 _strbuf = "   ";
             }
-            ___items = _strbuf.Split('┴');
+            Items = _strbuf.Split('┴');
 
             var s = "  ";
             s = reader.ReadLine();
@@ -224,7 +224,7 @@ namespace LEIO {
             {
                 e = "   ";
             }
-            ___events = e.Split(']');
+            Events = e.Split(']');
 
             var sp = "  ";
             sp = reader.ReadLine();
@@ -237,7 +237,7 @@ namespace LEIO {
                 // Unlike the sections above, a missing spell line splits "" into a single empty entry.
                 sp = "";
             }
-            ___spells = sp.Split('┴');
+            Spells = sp.Split('┴');
 
             var ase = "  ";
             ase = reader.ReadLine();
@@ -249,7 +249,7 @@ namespace LEIO {
             {
                 ase = "";
             }
-            ___aSpells = ase.Split('┴');
+            ASpells = ase.Split('┴');
             // Version keeps its default unless a line follows the spell sections.
             if (!reader.EndOfStream)
             {
