@@ -96,51 +96,51 @@ namespace LEIO {
         public static string WebFileToString(string _encoding, string _url, int _timeout) {
             System.Net.HttpWebResponse httpWebResponse = null;
             try {
-                byte[] array = new byte[8192];
+                byte[] bytes = new byte[8192];
                 System.Net.HttpWebRequest httpWebRequest = (HttpWebRequest)System.Net.WebRequest.Create(_url);
                 httpWebRequest.Timeout = _timeout;
                 httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
                 Stream stream = httpWebResponse.GetResponseStream();
-                string _str = null;
-                int num;
+                string text = null;
+                int count;
                 // The whole body is read first and decoded once, so a character split between two
                 // reads stays whole.
                 MemoryStream body = new MemoryStream();
-                while ((num = stream.Read(array, 0, array.Length)) > 0)
-                    body.Write(array, 0, num);
-                array = body.ToArray();
-                num = array.Length;
+                while ((count = stream.Read(bytes, 0, bytes.Length)) > 0)
+                    body.Write(bytes, 0, count);
+                bytes = body.ToArray();
+                count = bytes.Length;
                 switch (_encoding.ToLower()) {
                     case "utf8":
-                        _str = Encoding.UTF8.GetString(array, 0, num);
+                        text = Encoding.UTF8.GetString(bytes, 0, count);
                         break;
                     case "utf7":
-                        _str = Encoding.UTF7.GetString(array, 0, num);
+                        text = Encoding.UTF7.GetString(bytes, 0, count);
                         break;
                     case "bigendianunicode":
-                        _str = Encoding.BigEndianUnicode.GetString(array, 0, num);
+                        text = Encoding.BigEndianUnicode.GetString(bytes, 0, count);
                         break;
                     case "unicode":
-                        _str = Encoding.Unicode.GetString(array, 0, num);
+                        text = Encoding.Unicode.GetString(bytes, 0, count);
                         break;
                     case "utf32":
-                        _str = Encoding.UTF32.GetString(array, 0, num);
+                        text = Encoding.UTF32.GetString(bytes, 0, count);
                         break;
                     case "ascii":
                     // Any unrecognised encoding name falls back to ASCII, where bytes above
                     // 127 become '?'.
                     default:
-                        _str = Encoding.ASCII.GetString(array, 0, num);
+                        text = Encoding.ASCII.GetString(bytes, 0, count);
                         break;
                     case "text":
                         // Removes runs of three '?' produced from non-ASCII bytes, such as a
                         // UTF-8 byte-order mark.
-                        _str = Encoding.ASCII.GetString(array, 0, num).Replace("???", "");
+                        text = Encoding.ASCII.GetString(bytes, 0, count).Replace("???", "");
                         break;
                 }
 
                 httpWebResponse.Close();
-                return _str;
+                return text;
             } catch 
             { 
                 if (httpWebResponse != null)
