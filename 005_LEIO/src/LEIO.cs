@@ -188,8 +188,7 @@ namespace LEIO {
             _sptVal0 = reader.ReadLine().Split('|');
             _valPlayer = reader.ReadLine();
 
-            var _strbuf = "  ";
-            _strbuf = reader.ReadLine();
+            var _strbuf = reader.ReadLine();
             if (_strbuf != null)
             {
                 _hasItems = true;
@@ -202,8 +201,7 @@ namespace LEIO {
             }
             Items = _strbuf.Split('┴');
 
-            var s = "  ";
-            s = reader.ReadLine();
+            var s = reader.ReadLine();
             if (s != null)
             {
                 _hasNpcs = true;
@@ -214,8 +212,7 @@ namespace LEIO {
             }
             NpcLines = s.Split(' ');
 
-            var e = "  ";
-            e = reader.ReadLine();
+            var e = reader.ReadLine();
             if (e != null)
             {
                 _hasEvents = true;
@@ -226,8 +223,7 @@ namespace LEIO {
             }
             Events = e.Split(']');
 
-            var sp = "  ";
-            sp = reader.ReadLine();
+            var sp = reader.ReadLine();
             if (sp != null)
             {
                 _hasSpells = true;
@@ -239,8 +235,7 @@ namespace LEIO {
             }
             Spells = sp.Split('┴');
 
-            var ase = "  ";
-            ase = reader.ReadLine();
+            var ase = reader.ReadLine();
             if (ase != null)
             {
                 _hasASpells = true;
