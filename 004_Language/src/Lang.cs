@@ -76,8 +76,8 @@ namespace Language
 				// The file name is the language code plus ".xml", matching the names listed by
 				// Fill.ComboBox.
 				using (XmlReader reader = XmlReader.Create(Path.Combine(_path, _lang + ".xml"))) {
-					bool x = reader.Read();
-					while (x) {
+					bool reading = reader.Read();
+					while (reading) {
 						if (reader.NodeType == XmlNodeType.Element && reader.Name == "L") {
 							StringList l = new StringList();
 							l.name = reader["name"];
@@ -86,15 +86,15 @@ namespace Language
 							l.value = reader.ReadElementString().Trim();
 							Words.Add(l);
 						} else {
-							x = reader.Read();
+							reading = reader.Read();
 						}
 					}
 					reader.Close();
 				}
-			} catch (Exception q) {
+			} catch (Exception ex) {
 				// Any read or parse error is rethrown with the file name; the original exception
 				// is not kept as the inner exception.
-				throw new Exception("Failed to load language file ( " + _lang + ".xml ). Problem[ " + q.Message + " ] ");
+				throw new Exception("Failed to load language file ( " + _lang + ".xml ). Problem[ " + ex.Message + " ] ");
 			}
 		}
 		/// <summary>
