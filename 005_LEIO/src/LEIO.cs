@@ -96,51 +96,51 @@ namespace LEIO {
         public static string WebFileToString(string _encoding, string _url, int _timeout) {
             System.Net.HttpWebResponse httpWebResponse = null;
             try {
-                byte[] array = new byte[8192];
+                byte[] bytes = new byte[8192];
                 System.Net.HttpWebRequest httpWebRequest = (HttpWebRequest)System.Net.WebRequest.Create(_url);
                 httpWebRequest.Timeout = _timeout;
                 httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
                 Stream stream = httpWebResponse.GetResponseStream();
-                string _str = null;
-                int num;
+                string text = null;
+                int count;
                 // The whole body is read first and decoded once, so a character split between two
                 // reads stays whole.
                 MemoryStream body = new MemoryStream();
-                while ((num = stream.Read(array, 0, array.Length)) > 0)
-                    body.Write(array, 0, num);
-                array = body.ToArray();
-                num = array.Length;
+                while ((count = stream.Read(bytes, 0, bytes.Length)) > 0)
+                    body.Write(bytes, 0, count);
+                bytes = body.ToArray();
+                count = bytes.Length;
                 switch (_encoding.ToLower()) {
                     case "utf8":
-                        _str = Encoding.UTF8.GetString(array, 0, num);
+                        text = Encoding.UTF8.GetString(bytes, 0, count);
                         break;
                     case "utf7":
-                        _str = Encoding.UTF7.GetString(array, 0, num);
+                        text = Encoding.UTF7.GetString(bytes, 0, count);
                         break;
                     case "bigendianunicode":
-                        _str = Encoding.BigEndianUnicode.GetString(array, 0, num);
+                        text = Encoding.BigEndianUnicode.GetString(bytes, 0, count);
                         break;
                     case "unicode":
-                        _str = Encoding.Unicode.GetString(array, 0, num);
+                        text = Encoding.Unicode.GetString(bytes, 0, count);
                         break;
                     case "utf32":
-                        _str = Encoding.UTF32.GetString(array, 0, num);
+                        text = Encoding.UTF32.GetString(bytes, 0, count);
                         break;
                     case "ascii":
                     // Any unrecognised encoding name falls back to ASCII, where bytes above
                     // 127 become '?'.
                     default:
-                        _str = Encoding.ASCII.GetString(array, 0, num);
+                        text = Encoding.ASCII.GetString(bytes, 0, count);
                         break;
                     case "text":
                         // Removes runs of three '?' produced from non-ASCII bytes, such as a
                         // UTF-8 byte-order mark.
-                        _str = Encoding.ASCII.GetString(array, 0, num).Replace("???", "");
+                        text = Encoding.ASCII.GetString(bytes, 0, count).Replace("???", "");
                         break;
                 }
 
                 httpWebResponse.Close();
-                return _str;
+                return text;
             } catch 
             { 
                 if (httpWebResponse != null)
@@ -157,15 +157,15 @@ namespace LEIO {
     public string[] _sptVal0;
     public string _valPlayer;
     public bool _hasItems;
-    public string[] ___items;
+    public string[] Items;
     public bool _hasNpcs;
     public string[] NpcLines;
     public bool _hasEvents;
-    public string[] ___events;
+    public string[] Events;
     public bool _hasSpells;
-    public string[] ___spells;
+    public string[] Spells;
     public bool _hasASpells;
-    public string[] ___aSpells;
+    public string[] ASpells;
     public bool ForceUpdate;
     public string UpdateMessage = "";
     public string UpdatePath = "";
@@ -188,8 +188,7 @@ namespace LEIO {
             _sptVal0 = reader.ReadLine().Split('|');
             _valPlayer = reader.ReadLine();
 
-            var _strbuf = "  ";
-            _strbuf = reader.ReadLine();
+            var _strbuf = reader.ReadLine();
             if (_strbuf != null)
             {
                 _hasItems = true;
@@ -200,10 +199,9 @@ namespace LEIO {
                 // length, tell whether a section was present.
                 _strbuf = "   ";
             }
-            ___items = _strbuf.Split('┴');
+            Items = _strbuf.Split('┴');
 
-            var s = "  ";
-            s = reader.ReadLine();
+            var s = reader.ReadLine();
             if (s != null)
             {
                 _hasNpcs = true;
@@ -214,8 +212,7 @@ namespace LEIO {
             }
             NpcLines = s.Split(' ');
 
-            var e = "  ";
-            e = reader.ReadLine();
+            var e = reader.ReadLine();
             if (e != null)
             {
                 _hasEvents = true;
@@ -224,10 +221,9 @@ namespace LEIO {
             {
                 e = "   ";
             }
-            ___events = e.Split(']');
+            Events = e.Split(']');
 
-            var sp = "  ";
-            sp = reader.ReadLine();
+            var sp = reader.ReadLine();
             if (sp != null)
             {
                 _hasSpells = true;
@@ -237,10 +233,9 @@ namespace LEIO {
                 // Unlike the sections above, a missing spell line splits "" into a single empty entry.
                 sp = "";
             }
-            ___spells = sp.Split('┴');
+            Spells = sp.Split('┴');
 
-            var ase = "  ";
-            ase = reader.ReadLine();
+            var ase = reader.ReadLine();
             if (ase != null)
             {
                 _hasASpells = true;
@@ -249,7 +244,7 @@ namespace LEIO {
             {
                 ase = "";
             }
-            ___aSpells = ase.Split('┴');
+            ASpells = ase.Split('┴');
             // Version keeps its default unless a line follows the spell sections.
             if (!reader.EndOfStream)
             {
