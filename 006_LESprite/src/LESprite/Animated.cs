@@ -71,7 +71,7 @@ namespace LESprite
         /// <summary>
         /// Milliseconds per frame for the animation
         /// </summary>
-        private int fps;
+        private int msPerFrame;
         /// <summary>
         /// When animated is false, every Draw overload takes the single-frame path instead of
         /// computing a cell from currentFrame.
@@ -148,7 +148,7 @@ namespace LESprite
             numColumns = columns;
 
             animated = _animated;
-            // The cast truncates a fractional rate. A rate of 0 is ignored by FPS, leaving fps at
+            // The cast truncates a fractional rate. A rate of 0 is ignored by FPS, leaving msPerFrame at
             // 0, so Check fires whenever any time has passed.
             FPS = (int)ammountToAdvance;
         }
@@ -159,7 +159,7 @@ namespace LESprite
         /// </summary>
         public int FPS
         {
-            get { return fps; }
+            get { return msPerFrame; }
 
             set
             {
@@ -168,7 +168,7 @@ namespace LESprite
                     toAdvance = (double)value;
                     // Integer division: 24 gives 41 ms, and any rate above 1000 gives 0. Zero is
                     // skipped to avoid dividing by zero, so the previous values stay.
-                    fps = 1000 / value;
+                    msPerFrame = 1000 / value;
                 }
             }
         }
