@@ -165,7 +165,7 @@ namespace LESprite
             {
                 if (value != 0)
                 {
-                    toAdvance = (double)value;
+                    toAdvance = value;
                     // Integer division: 24 gives 41 ms, and any rate above 1000 gives 0. Zero is
                     // skipped to avoid dividing by zero, so the previous values stay.
                     msPerFrame = 1000 / value;

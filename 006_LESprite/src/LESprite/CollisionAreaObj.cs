@@ -44,7 +44,7 @@ namespace LESprite
                     else
                     {
                         area.Add(new CirArea(Convert.ToInt32(split[0]), Convert.ToInt32(split[1]),
-                            Convert.ToInt32(split[2]), split[4].ToString()));
+                            Convert.ToInt32(split[2]), split[4]));
                     }
 
                 }

@@ -73,7 +73,7 @@ namespace LESprite
             int TilesYCount = (this.imgHeight - topOffset) / height;
             if (TilesYCount > numTilesY)
                 numTilesY = TilesYCount;
-            tiles = new Rectangle[(int)numTilesX * (int)numTilesY];
+            tiles = new Rectangle[numTilesX * numTilesY];
 
             this.tileWidth = width;
             this.tileHeight = height;
@@ -85,8 +85,8 @@ namespace LESprite
                     // Tile origins start at leftOffset and topOffset.
                     this.tiles[index].X = (int)(leftOffset + (x * tileWidth));
                     this.tiles[index].Y = (int)(topOffset + (y * tileHeight));
-                    this.tiles[index].Width = (int)(width);
-                    this.tiles[index].Height = (int)(height);
+                    this.tiles[index].Width = width;
+                    this.tiles[index].Height = height;
                 }
             }
         }   
@@ -124,7 +124,7 @@ namespace LESprite
                 Vector3 pos = Vector3.TransformCoordinate(new Vector3((int)instances[i].X - 0.5f, (int)instances[i].Y - 0.5f, (int)instances[i].Z), matrix2);
                 
 
-                sprite.Draw(picTex, tiles[(int)instances[i].TileIndex] ,Vector3.Empty , pos,System.Drawing.Color.White);
+                sprite.Draw(picTex, tiles[instances[i].TileIndex] ,Vector3.Empty , pos,System.Drawing.Color.White);
             }
         }
         /// <summary>
@@ -148,7 +148,7 @@ namespace LESprite
                         var matrix2 = Matrix.Invert(sprite.Transform);
                         Vector3 pos = Vector3.TransformCoordinate(new Vector3((int)visiblePicture[i].X - 0.5f, (int)visiblePicture[i].Y - 0.5f, (int)visiblePicture[i].Z), matrix2);
 
-                        sprite.Draw(picTex, tiles[(int)visiblePicture[i].TileIndex],Vector3.Empty, pos,System.Drawing.Color.White);
+                        sprite.Draw(picTex, tiles[visiblePicture[i].TileIndex],Vector3.Empty, pos,System.Drawing.Color.White);
                         break;
                     }
                 }
