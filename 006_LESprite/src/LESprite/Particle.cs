@@ -96,10 +96,10 @@ namespace LESprite
             // The sprite transform also applies to the draw position. Drawing at the
             // inverse-transformed point makes the particle land at its untransformed world
             // position plus the wave and emitter offsets.
-            var matrix2 = Matrix.Invert(spriteBatch.Transform);
+            var inv = Matrix.Invert(spriteBatch.Transform);
 
 
-            Vector3 pos = Vector3.TransformCoordinate(new Vector3(position.X + xWave + _emittorPos.X, position.Y + Ywave + _emittorPos.Y, position.Z), matrix2);            
+            Vector3 pos = Vector3.TransformCoordinate(new Vector3(position.X + xWave + _emittorPos.X, position.Y + Ywave + _emittorPos.Y, position.Z), inv);            
 
 
             // The source rectangle (x, y, width, height) selects the region within the texture.

@@ -115,13 +115,13 @@ namespace LESprite
 
             // Positions are pre-transformed by the inverse so that tiles land at their unscaled
             // screen coordinates.
-            var matrix2 = Matrix.Invert(sprite.Transform);
+            var inv = Matrix.Invert(sprite.Transform);
             
             for ( int i = 0; i < instances.Length; i++)
             {
                 
                 // The half-pixel shift aligns texel centres with pixel centres.
-                Vector3 pos = Vector3.TransformCoordinate(new Vector3((int)instances[i].X - 0.5f, (int)instances[i].Y - 0.5f, (int)instances[i].Z), matrix2);
+                Vector3 pos = Vector3.TransformCoordinate(new Vector3((int)instances[i].X - 0.5f, (int)instances[i].Y - 0.5f, (int)instances[i].Z), inv);
                 
 
                 sprite.Draw(picTex, tiles[instances[i].TileIndex] ,Vector3.Empty , pos,System.Drawing.Color.White);
@@ -145,8 +145,8 @@ namespace LESprite
                         destWidth = visiblePicture[i].W;
                         destHeight = visiblePicture[i].H;
                         sprite.Transform = Matrix.Scaling ((destWidth + (float)Math.Round(destWidth / tileWidth)) / tileWidth, (destHeight + (float)Math.Round(destHeight / tileHeight)) / tileHeight, 1);
-                        var matrix2 = Matrix.Invert(sprite.Transform);
-                        Vector3 pos = Vector3.TransformCoordinate(new Vector3((int)visiblePicture[i].X - 0.5f, (int)visiblePicture[i].Y - 0.5f, (int)visiblePicture[i].Z), matrix2);
+                        var inv = Matrix.Invert(sprite.Transform);
+                        Vector3 pos = Vector3.TransformCoordinate(new Vector3((int)visiblePicture[i].X - 0.5f, (int)visiblePicture[i].Y - 0.5f, (int)visiblePicture[i].Z), inv);
 
                         sprite.Draw(picTex, tiles[visiblePicture[i].TileIndex],Vector3.Empty, pos,System.Drawing.Color.White);
                         break;
@@ -160,11 +160,11 @@ namespace LESprite
         {
             sprite.Transform = Matrix.Scaling ((destWidth + (float)Math.Round(destWidth / tileWidth)) / tileWidth, (destHeight + (float)Math.Round(destHeight / tileHeight)) / tileHeight, 1);
 
-            var matrix2 = Matrix.Invert(sprite.Transform);
+            var inv = Matrix.Invert(sprite.Transform);
                    
 
             // Only uses the first visible instance and the first tile.
-            Vector3 pos = Vector3.TransformCoordinate(new Vector3((int)visiblePicture[0].X - 0.5f, (int)visiblePicture[0].Y - 0.5f, (int)visiblePicture[0].Z), matrix2);            
+            Vector3 pos = Vector3.TransformCoordinate(new Vector3((int)visiblePicture[0].X - 0.5f, (int)visiblePicture[0].Y - 0.5f, (int)visiblePicture[0].Z), inv);            
             sprite.Draw(picTex, tiles[0],Vector3.Empty, pos,System.Drawing.Color.White);
         } 
     }
