@@ -48,11 +48,11 @@ namespace LESprite
             {
 
                 // Fields past the third are ignored.
-                string[] Split = s.Split(',');
+                string[] fields = s.Split(',');
                 return new Circle(
-                    Convert.ToInt32(Split[0]),
-                    Convert.ToInt32(Split[1]),
-                    Convert.ToInt32(Split[2]));
+                    Convert.ToInt32(fields[0]),
+                    Convert.ToInt32(fields[1]),
+                    Convert.ToInt32(fields[2]));
             }
             catch
             {
