@@ -58,20 +58,20 @@ namespace LESprite {
             try {
                 // Only the alpha channel matters here. The colour is Transparent's RGB with the
                 // given opacity (0 to 255), and it is used as the draw tint.
-                System.Drawing.Color pl = Color.FromArgb(_opacity, Color.Transparent);
+                System.Drawing.Color tint = Color.FromArgb(_opacity, Color.Transparent);
                 for (int i = 0; i < instances.Length; i++) {
                     Vector3 pos = new Vector3(instances[i].X, instances[i].Y, instances[i].Z);
                     for (int x = 0; x < tileTex.Count; x++) {
                         // Tile sets cover consecutive global index ranges in list order, so the
                         // first set whose end exceeds the index is the one that holds it.
                         if (instances[i].TileIndex < tileTex[x].endPostinion) {
-                            int tInt = instances[i].TileIndex - tileTex[x].startPoition;
+                            int indexInSet = instances[i].TileIndex - tileTex[x].startPoition;
                             // An index one below a set's start is the unused gap index left
                             // between sets. It draws nothing and does not fall through to later
                             // sets.
-                            if (tInt == -1)
+                            if (indexInSet == -1)
                                 break;
-                            sprite.Draw(tileTex[x].texture, tileTex[x].tiles[tInt], Vector3.Empty, pos, pl);
+                            sprite.Draw(tileTex[x].texture, tileTex[x].tiles[indexInSet], Vector3.Empty, pos, tint);
                             break;
                         }
                     }
@@ -86,10 +86,10 @@ namespace LESprite {
                 Vector3 pos = new Vector3(instances[i].X, instances[i].Y, instances[i].Z);
                 for (int x = 0; x < tileTex.Count; x++) {
                     if (instances[i].TileIndex < tileTex[x].endPostinion) {
-                        int tInt = instances[i].TileIndex - tileTex[x].startPoition;
-                        if (tInt == -1)
+                        int indexInSet = instances[i].TileIndex - tileTex[x].startPoition;
+                        if (indexInSet == -1)
                             break;
-                        sprite.Draw(tileTex[x].texture, tileTex[x].tiles[tInt], Vector3.Empty, pos, -1);
+                        sprite.Draw(tileTex[x].texture, tileTex[x].tiles[indexInSet], Vector3.Empty, pos, -1);
                         break;
                     }
                 }
@@ -102,10 +102,10 @@ namespace LESprite {
                 Vector3 pos = new Vector3(instances[i].X / _zoom, instances[i].Y / _zoom, instances[i].Z);
                 for (int x = 0; x < tileTex.Count; x++) {
                     if (instances[i].TileIndex < tileTex[x].endPostinion) {
-                        int tInt = instances[i].TileIndex - tileTex[x].startPoition;
-                        if (tInt == -1)
+                        int indexInSet = instances[i].TileIndex - tileTex[x].startPoition;
+                        if (indexInSet == -1)
                             break;
-                        sprite.Draw(tileTex[x].texture, tileTex[x].tiles[tInt], Vector3.Empty, pos, -1);
+                        sprite.Draw(tileTex[x].texture, tileTex[x].tiles[indexInSet], Vector3.Empty, pos, -1);
                         break;
                     }
                 }
