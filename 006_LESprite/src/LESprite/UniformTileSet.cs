@@ -194,7 +194,7 @@ namespace LESprite {
             return (Textures.Count-1);
         }
 
-        static Texture _ttLarge = null;
+        static Texture sizedBlank = null;
         /// <summary>
         /// The result is created once per process and reused even when a different device is passed
         /// later.
@@ -205,12 +205,12 @@ namespace LESprite {
 					System.Drawing.Bitmap t = LESprite.ETConvert.Blank();
                     
                     Bitmap bm = new Bitmap(t);
-                    Texture _pFileTexture = new Texture(_device, bm, Usage.None, Pool.Managed);
+                    Texture texture = new Texture(_device, bm, Usage.None, Pool.Managed);
 
                     t.Dispose();
                     bm.Dispose();
                     
-                    blank = _pFileTexture;
+                    blank = texture;
                 } catch (Exception e) {
                     MessageBox.Show(e.Message);
                 }
@@ -225,22 +225,22 @@ namespace LESprite {
         /// width and height they pass.
         /// </summary>
         public static Texture Blank(Device _device, int _width, int _height) {
-            if (_ttLarge == null) {
+            if (sizedBlank == null) {
                 try {
 					System.Drawing.Bitmap t = LESprite.ETConvert.Blank(_width, _height);
 
                     Bitmap bm = new Bitmap(t);
-                    Texture _pFileTexture = new Texture(_device, bm, Usage.None, Pool.Managed);
+                    Texture texture = new Texture(_device, bm, Usage.None, Pool.Managed);
 
                     t.Dispose();
                     bm.Dispose();
 
-                    _ttLarge = _pFileTexture;
+                    sizedBlank = texture;
                 } catch (Exception e) {
                     MessageBox.Show(e.Message);
                 }
             }
-            return _ttLarge;
+            return sizedBlank;
         }
 
         static int memBank = -1;
@@ -259,8 +259,8 @@ namespace LESprite {
 				System.Drawing.Bitmap t = LESprite.ETConvert.Blank();
                 Bitmap bm = new Bitmap(t);
 
-				Texture _pFileTexture = new Texture(_device, bm, Usage.None, Pool.Managed);
-                ltm.Texture = _pFileTexture;
+				Texture texture = new Texture(_device, bm, Usage.None, Pool.Managed);
+                ltm.Texture = texture;
 
                 ltm.TransparentcyKey = -1;
 
