@@ -581,8 +581,8 @@ namespace DRALETEC.Class
             ComboBox presentIntervalCombo = getComboBox(_dialogID, _ID);
             presentIntervalCombo.Clear();
 
-            Format monitor = (Format)GlobalSettings.AdapterFormat;
-            Format backBuffer = (Format)GlobalSettings.presentParams.BackBufferFormat;
+            Format monitor = GlobalSettings.AdapterFormat;
+            Format backBuffer = GlobalSettings.presentParams.BackBufferFormat;
 
             EnumDeviceInformation adapterInfo = GetCurrentDeviceInfo();
 
@@ -609,8 +609,8 @@ namespace DRALETEC.Class
             ComboBox vertexCombo = getComboBox(_dialogID, _ID);
             vertexCombo.Clear();
             //----------------------------------------------
-            Format monitorFormat = (Format)GlobalSettings.AdapterFormat;
-            Format backFormat = (Format)GlobalSettings.presentParams.BackBufferFormat;
+            Format monitorFormat = GlobalSettings.AdapterFormat;
+            Format backFormat = GlobalSettings.presentParams.BackBufferFormat;
             //----------------------------------------------
             EnumDeviceInformation deviceInfo = GetCurrentDeviceInfo();
             //----------------------------------------------
@@ -667,8 +667,8 @@ namespace DRALETEC.Class
         //--------------------------------------------------
         public string GetVertexs()
         {
-            Format monitorFormat = (Format)GlobalSettings.AdapterFormat;
-            Format backFormat = (Format)GlobalSettings.presentParams.BackBufferFormat;
+            Format monitorFormat = GlobalSettings.AdapterFormat;
+            Format backFormat = GlobalSettings.presentParams.BackBufferFormat;
 
             EnumDeviceInformation deviceInfo = GetCurrentDeviceInfo();
 
@@ -850,8 +850,8 @@ namespace DRALETEC.Class
         //--------------------------------------------------
         public string GetDepthStencils()
         {
-            Format monitorFormat = (Format)GlobalSettings.AdapterFormat;
-            Format backFormat = (Format)GlobalSettings.presentParams.BackBufferFormat;
+            Format monitorFormat = GlobalSettings.AdapterFormat;
+            Format backFormat = GlobalSettings.presentParams.BackBufferFormat;
 
             EnumDeviceInformation deviceInfo = GetCurrentDeviceInfo();
 
@@ -897,8 +897,8 @@ namespace DRALETEC.Class
         //--------------------------------------------------
         public void SetDepthStencil(string _depthStencil)
         {
-            Format monitorFormat = (Format)GlobalSettings.AdapterFormat;
-            Format backFormat = (Format)GlobalSettings.presentParams.BackBufferFormat;
+            Format monitorFormat = GlobalSettings.AdapterFormat;
+            Format backFormat = GlobalSettings.presentParams.BackBufferFormat;
 
             EnumDeviceInformation deviceInfo = GetCurrentDeviceInfo();
 
