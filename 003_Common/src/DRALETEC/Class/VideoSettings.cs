@@ -584,9 +584,9 @@ namespace DRALETEC.Class
             Format monitor = GlobalSettings.AdapterFormat;
             Format backBuffer = GlobalSettings.presentParams.BackBufferFormat;
 
-            EnumDeviceInformation adapterInfo = GetCurrentDeviceInfo();
+            EnumDeviceInformation deviceInfo = GetCurrentDeviceInfo();
 
-            foreach (EnumDeviceSettingsCombo deviceCombo in adapterInfo.deviceSettingsList)
+            foreach (EnumDeviceSettingsCombo deviceCombo in deviceInfo.deviceSettingsList)
             {
                 if (deviceCombo.IsWindowed == GlobalSettings.presentParams.Windowed &&
                     deviceCombo.AdapterFormat == monitor && deviceCombo.BackBufferFormat == backBuffer)
