@@ -614,7 +614,7 @@ namespace DRALETEC.Class
             //----------------------------------------------
             EnumDeviceInformation deviceInfo = GetCurrentDeviceInfo();
             //----------------------------------------------
-            bool vsPossible = Enumeration.IsSoftwareVertexProcessingPossible;
+            bool vsSoftware = Enumeration.IsSoftwareVertexProcessingPossible;
             bool vsHardware = Enumeration.IsHardwareVertexProcessingPossible;
             bool vsPureHardware = Enumeration.IsPureHardwareVertexProcessingPossible;
             bool vsMixed = Enumeration.IsMixedVertexProcessingPossible;
@@ -631,7 +631,7 @@ namespace DRALETEC.Class
                         AddVertexProcessing(CreateFlags.PureDevice, vertexCombo);
                     if (vsHardware)
                         AddVertexProcessing(CreateFlags.HardwareVertexProcessing, vertexCombo);
-                    if (vsPossible)
+                    if (vsSoftware)
                         AddVertexProcessing(CreateFlags.SoftwareVertexProcessing, vertexCombo);
                     if (vsMixed)
                         AddVertexProcessing(CreateFlags.MixedVertexProcessing, vertexCombo);
@@ -672,7 +672,7 @@ namespace DRALETEC.Class
 
             EnumDeviceInformation deviceInfo = GetCurrentDeviceInfo();
 
-            bool vsPossible = Enumeration.IsSoftwareVertexProcessingPossible;
+            bool vsSoftware = Enumeration.IsSoftwareVertexProcessingPossible;
             bool vsHardware = Enumeration.IsHardwareVertexProcessingPossible;
             bool vsPureHardware = Enumeration.IsPureHardwareVertexProcessingPossible;
             bool vsMixed = Enumeration.IsMixedVertexProcessingPossible;
@@ -689,7 +689,7 @@ namespace DRALETEC.Class
                             vertexes += "," + (CreateFlags.PureDevice).ToString();
                         if (vsHardware)
                             vertexes += "," + (CreateFlags.HardwareVertexProcessing).ToString();
-                        if (vsPossible)
+                        if (vsSoftware)
                             vertexes += "," + (CreateFlags.SoftwareVertexProcessing).ToString();
                         if (vsMixed)
                             vertexes += "," + (CreateFlags.MixedVertexProcessing).ToString();
