@@ -147,7 +147,6 @@ namespace DRALETEC.Class
 
             foreach (DisplayMode displayModes in adapterInfo.displayModeList)
             {
-                string values;
                 if (displayModes.Format == format)
                 {
                     // Modes smaller than 640 x 480 are left out of the list. Only modes in the
@@ -159,8 +158,7 @@ namespace DRALETEC.Class
                         // Entries look like "1024 x 768", comma-separated with no trailing comma,
                         // and are empty when no mode qualifies. Callers that parse them back into
                         // SetResolution depend on this shape.
-                        values = (short)displayModes.Width + " x " + (short)displayModes.Height;
-                        resolutions += values;
+                        resolutions += (short)displayModes.Width + " x " + (short)displayModes.Height;
                         count++;
                     }
                 }
