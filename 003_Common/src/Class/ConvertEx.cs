@@ -12,9 +12,9 @@ namespace Common.Class
         {
             return new Vector3(xnaVector3.X, xnaVector3.Y, xnaVector3.Z);
         }
-        public static G.Vector3 ToVector3(Vector3 xnaVector3)
+        public static G.Vector3 ToVector3(Vector3 dxVector3)
         {
-            return new G.Vector3(xnaVector3.X, xnaVector3.Y, xnaVector3.Z);
+            return new G.Vector3(dxVector3.X, dxVector3.Y, dxVector3.Z);
         }
         public static float ToFloat(string v)
         {
