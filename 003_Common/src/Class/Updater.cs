@@ -18,8 +18,8 @@ namespace Common.Class
         {
             if (ProjectSettings.Engine.VersionScript.Length > 0 && ProjectSettings.Engine.UpdatePath.Length > 0)
             {
-                string remoteversion = Engine.Internet.HTTPFileToString("", ProjectSettings.Engine.VersionScript, 5000).Replace("???", ""); ;
-                string notes = Engine.Internet.HTTPFileToString("", ProjectSettings.Engine.UpdateNotesPath, 5000).Replace("???", ""); ;
+                string remoteversion = Engine.Internet.HTTPFileToString("", ProjectSettings.Engine.VersionScript, 5000).Replace("???", "");
+                string notes = Engine.Internet.HTTPFileToString("", ProjectSettings.Engine.UpdateNotesPath, 5000).Replace("???", "");
                 if (remoteversion != null && remoteversion.Length > 0)
                 {
                     remoteversion = remoteversion.Trim();
