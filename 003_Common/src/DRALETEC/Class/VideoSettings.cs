@@ -147,7 +147,6 @@ namespace DRALETEC.Class
 
             foreach (DisplayMode displayModes in adapterInfo.displayModeList)
             {
-                string values;
                 if (displayModes.Format == format)
                 {
                     // Modes smaller than 640 x 480 are left out of the list. Only modes in the
@@ -159,8 +158,7 @@ namespace DRALETEC.Class
                         // Entries look like "1024 x 768", comma-separated with no trailing comma,
                         // and are empty when no mode qualifies. Callers that parse them back into
                         // SetResolution depend on this shape.
-                        values = (short)displayModes.Width + " x " + (short)displayModes.Height;
-                        resolutions += values;
+                        resolutions += (short)displayModes.Width + " x " + (short)displayModes.Height;
                         count++;
                     }
                 }
@@ -581,12 +579,12 @@ namespace DRALETEC.Class
             ComboBox presentIntervalCombo = getComboBox(_dialogID, _ID);
             presentIntervalCombo.Clear();
 
-            Format monitor = (Format)GlobalSettings.AdapterFormat;
-            Format backBuffer = (Format)GlobalSettings.presentParams.BackBufferFormat;
+            Format monitor = GlobalSettings.AdapterFormat;
+            Format backBuffer = GlobalSettings.presentParams.BackBufferFormat;
 
-            EnumDeviceInformation adapterInfo = GetCurrentDeviceInfo();
+            EnumDeviceInformation deviceInfo = GetCurrentDeviceInfo();
 
-            foreach (EnumDeviceSettingsCombo deviceCombo in adapterInfo.deviceSettingsList)
+            foreach (EnumDeviceSettingsCombo deviceCombo in deviceInfo.deviceSettingsList)
             {
                 if (deviceCombo.IsWindowed == GlobalSettings.presentParams.Windowed &&
                     deviceCombo.AdapterFormat == monitor && deviceCombo.BackBufferFormat == backBuffer)
@@ -609,12 +607,12 @@ namespace DRALETEC.Class
             ComboBox vertexCombo = getComboBox(_dialogID, _ID);
             vertexCombo.Clear();
             //----------------------------------------------
-            Format monitorFormat = (Format)GlobalSettings.AdapterFormat;
-            Format backFormat = (Format)GlobalSettings.presentParams.BackBufferFormat;
+            Format monitorFormat = GlobalSettings.AdapterFormat;
+            Format backFormat = GlobalSettings.presentParams.BackBufferFormat;
             //----------------------------------------------
             EnumDeviceInformation deviceInfo = GetCurrentDeviceInfo();
             //----------------------------------------------
-            bool vsPossible = Enumeration.IsSoftwareVertexProcessingPossible;
+            bool vsSoftware = Enumeration.IsSoftwareVertexProcessingPossible;
             bool vsHardware = Enumeration.IsHardwareVertexProcessingPossible;
             bool vsPureHardware = Enumeration.IsPureHardwareVertexProcessingPossible;
             bool vsMixed = Enumeration.IsMixedVertexProcessingPossible;
@@ -631,7 +629,7 @@ namespace DRALETEC.Class
                         AddVertexProcessing(CreateFlags.PureDevice, vertexCombo);
                     if (vsHardware)
                         AddVertexProcessing(CreateFlags.HardwareVertexProcessing, vertexCombo);
-                    if (vsPossible)
+                    if (vsSoftware)
                         AddVertexProcessing(CreateFlags.SoftwareVertexProcessing, vertexCombo);
                     if (vsMixed)
                         AddVertexProcessing(CreateFlags.MixedVertexProcessing, vertexCombo);
@@ -667,12 +665,12 @@ namespace DRALETEC.Class
         //--------------------------------------------------
         public string GetVertexs()
         {
-            Format monitorFormat = (Format)GlobalSettings.AdapterFormat;
-            Format backFormat = (Format)GlobalSettings.presentParams.BackBufferFormat;
+            Format monitorFormat = GlobalSettings.AdapterFormat;
+            Format backFormat = GlobalSettings.presentParams.BackBufferFormat;
 
             EnumDeviceInformation deviceInfo = GetCurrentDeviceInfo();
 
-            bool vsPossible = Enumeration.IsSoftwareVertexProcessingPossible;
+            bool vsSoftware = Enumeration.IsSoftwareVertexProcessingPossible;
             bool vsHardware = Enumeration.IsHardwareVertexProcessingPossible;
             bool vsPureHardware = Enumeration.IsPureHardwareVertexProcessingPossible;
             bool vsMixed = Enumeration.IsMixedVertexProcessingPossible;
@@ -689,7 +687,7 @@ namespace DRALETEC.Class
                             vertexes += "," + (CreateFlags.PureDevice).ToString();
                         if (vsHardware)
                             vertexes += "," + (CreateFlags.HardwareVertexProcessing).ToString();
-                        if (vsPossible)
+                        if (vsSoftware)
                             vertexes += "," + (CreateFlags.SoftwareVertexProcessing).ToString();
                         if (vsMixed)
                             vertexes += "," + (CreateFlags.MixedVertexProcessing).ToString();
@@ -850,8 +848,8 @@ namespace DRALETEC.Class
         //--------------------------------------------------
         public string GetDepthStencils()
         {
-            Format monitorFormat = (Format)GlobalSettings.AdapterFormat;
-            Format backFormat = (Format)GlobalSettings.presentParams.BackBufferFormat;
+            Format monitorFormat = GlobalSettings.AdapterFormat;
+            Format backFormat = GlobalSettings.presentParams.BackBufferFormat;
 
             EnumDeviceInformation deviceInfo = GetCurrentDeviceInfo();
 
@@ -897,8 +895,8 @@ namespace DRALETEC.Class
         //--------------------------------------------------
         public void SetDepthStencil(string _depthStencil)
         {
-            Format monitorFormat = (Format)GlobalSettings.AdapterFormat;
-            Format backFormat = (Format)GlobalSettings.presentParams.BackBufferFormat;
+            Format monitorFormat = GlobalSettings.AdapterFormat;
+            Format backFormat = GlobalSettings.presentParams.BackBufferFormat;
 
             EnumDeviceInformation deviceInfo = GetCurrentDeviceInfo();
 
