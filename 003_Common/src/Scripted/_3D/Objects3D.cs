@@ -345,17 +345,17 @@ namespace Common.Scripted._3D
             return -1;
         }
 
-        Object3D GetChildHatch(Object3D parent, int childID)
+        Object3D GetChild(Object3D parent, int childID)
         {
             return parent.Children[childID];
         }
-        Object3D GetChildHatch(Object3D parent,string childName)
+        Object3D GetChild(Object3D parent,string childName)
         {
             foreach (Object3D child in parent.Children)
             {
                 if (child.name == childName)
                     return child;
-                Object3D c=GetChildHatch(child, childName);
+                Object3D c=GetChild(child, childName);
                 if (c != null) return c;
             }
             return null;
@@ -363,7 +363,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName, float x, float y, float z")]
         public bool MoveChild(int id, string childName, float x, float y, float z)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 obj.Location = obj.Location + new Vector3(x, y, z);
@@ -374,7 +374,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName, float x, float y, float z")]
         public bool SetChildLocation(int id,string childName, float x, float y, float z)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 obj.Location = new Vector3(x, y, z);
@@ -392,7 +392,7 @@ namespace Common.Scripted._3D
                     MessageBox.Show("Object org id out of range. org=" + id);
                     return false;
                 }
-                Object3D obj = GetChildHatch(sys.Object[id], childName);
+                Object3D obj = GetChild(sys.Object[id], childName);
                 if (obj != null)
                     if (mat < obj.Texture.Count)
                     {
@@ -405,7 +405,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName, float val")]
         public bool SetChildLocationX(int id, string childName, float val)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 obj.location.X = val;
@@ -416,7 +416,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName, float val")]
         public bool SetChildLocationY(int id, string childName, float val)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 obj.location.Y = val;
@@ -427,7 +427,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName, float val")]
         public bool SetChildLocationZ(int id, string childName, float val)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 obj.location.Z = val;
@@ -439,7 +439,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName")]
         public string GetChildLocation(int id, string childName)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 return obj.Location.X + "," + obj.Location.Y + "," + obj.Location.Z;
@@ -449,7 +449,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName")]
         public float GetChildLocationX(int id, string childName)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 return obj.Location.X;
@@ -459,7 +459,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName")]
         public float GetChildLocationY(int id, string childName)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 return obj.Location.Y;
@@ -469,7 +469,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName")]
         public float GetChildLocationZ(int id, string childName)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 return obj.Location.Z;
@@ -481,7 +481,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName, float x, float y, float z")]
         public bool SetChildScale(int id, string childName, float x, float y, float z)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 obj.Scale = new Vector3(x, y, z);
@@ -492,7 +492,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName, float val")]
         public bool SetChildScaleX(int id, string childName, float val)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 obj.scale.X = val;
@@ -503,7 +503,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName, float val")]
         public bool SetChildScaleY(int id, string childName, float val)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 obj.scale.Y = val;
@@ -514,7 +514,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName, float val")]
         public bool SetChildScaleZ(int id, string childName, float val)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 obj.scale.Z = val;
@@ -526,7 +526,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName")]
         public string GetChildScale(int id, string childName)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 return obj.Scale.X + "," + obj.Scale.Y + "," + obj.Scale.Z;
@@ -536,7 +536,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName")]
         public float GetChildScaleX(int id, string childName)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 return obj.Scale.X;
@@ -546,7 +546,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName")]
         public float GetChildScaleY(int id, string childName)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 return obj.Scale.Y;
@@ -556,7 +556,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName")]
         public float GetChildScaleZ(int id, string childName)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 return obj.Scale.Z;
@@ -567,7 +567,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName, float x, float y, float z")]
         public bool SetChildRotation(int id, string childName, float x, float y, float z)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 obj.Rotation = new Vector3(x, y, z);
@@ -578,7 +578,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName, float val")]
         public bool SetChildRotationX(int id, string childName, float val)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 obj.rotation.X = val;
@@ -589,7 +589,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName, float val")]
         public bool SetChildRotationY(int id, string childName, float val)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 obj.rotation.Y = val;
@@ -600,7 +600,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName, float val")]
         public bool SetChildRotationZ(int id, string childName, float val)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 obj.rotation.Z = val;
@@ -612,7 +612,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName")]
         public string GetChildRotation(int id, string childName)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 return obj.Rotation.X + "," + obj.Rotation.Y + "," + obj.Rotation.Z;
@@ -622,7 +622,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName")]
         public float GetChildRotationX(int id, string childName)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 return obj.Rotation.X;
@@ -632,7 +632,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName")]
         public float GetChildRotationY(int id, string childName)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 return obj.Rotation.Y;
@@ -642,7 +642,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName")]
         public float GetChildRotationZ(int id, string childName)
         {
-            Object3D obj = GetChildHatch(sys.Object[id], childName);
+            Object3D obj = GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 return obj.Rotation.Z;
@@ -653,7 +653,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName, bool val")]
         public bool SetCollision(int id, string childName,bool val)
         {
-            Object3D obj = string.IsNullOrEmpty(childName) ? sys.Object[id] : GetChildHatch(sys.Object[id], childName);
+            Object3D obj = string.IsNullOrEmpty(childName) ? sys.Object[id] : GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 obj.Collision = val;
@@ -665,7 +665,7 @@ namespace Common.Scripted._3D
         [Public("int id, string childName")]
         public bool GetCollision(int id, string childName)
         {
-            Object3D obj = string.IsNullOrEmpty(childName) ? sys.Object[id] : GetChildHatch(sys.Object[id], childName);
+            Object3D obj = string.IsNullOrEmpty(childName) ? sys.Object[id] : GetChild(sys.Object[id], childName);
             if (obj != null)
             {
                 return obj.Collision;
