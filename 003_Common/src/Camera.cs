@@ -64,11 +64,11 @@ namespace Common
             // Sets the upper-left corner to the point scaled by the current zoom, then moves it
             // back by half the screen divided by _zoom. With point (100,50), Zoom 2, an 800x600
             // back buffer and _zoom 1, it gives (200,100) and then (-200,-200).
-            float pX = _y * PlayScreen.Zoom - PlayScreen.UpperLeft.Y;
-            PlayScreen.UpperLeft.Y += pX;
+            float move = _y * PlayScreen.Zoom - PlayScreen.UpperLeft.Y;
+            PlayScreen.UpperLeft.Y += move;
             
-            pX = _x * PlayScreen.Zoom - PlayScreen.UpperLeft.X;
-            PlayScreen.UpperLeft.X += pX;
+            move = _x * PlayScreen.Zoom - PlayScreen.UpperLeft.X;
+            PlayScreen.UpperLeft.X += move;
             
             if (Framework.DeviceSettings.presentParams.Windowed) {
                 PlayScreen.UpperLeft.X -= (int)(Framework.DeviceSettings.presentParams.BackBufferWidth / _zoom / 2);
