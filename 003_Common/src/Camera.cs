@@ -100,8 +100,8 @@ namespace Common
                 GameBoard.Paths.Refresh(oldZoom, _zoom);
                 
                 // Centres on the player using the full back buffer, not divided by the zoom.
-                PlayScreen.UpperLeft.X -= (int)(Framework.DeviceSettings.presentParams.BackBufferWidth / 2);
-                PlayScreen.UpperLeft.Y -= (int)(Framework.DeviceSettings.presentParams.BackBufferHeight / 2);
+                PlayScreen.UpperLeft.X -= Framework.DeviceSettings.presentParams.BackBufferWidth / 2;
+                PlayScreen.UpperLeft.Y -= Framework.DeviceSettings.presentParams.BackBufferHeight / 2;
 
                 PlayScreen.UpdateVisible();
             }

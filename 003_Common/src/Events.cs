@@ -263,7 +263,7 @@ namespace Common
                 if (Event[_id].Layer == _layer)
                 {
                     // Circle test against the event rectangle; the layer must still match exactly.
-                    if (Engine.Collision.CircleVsRectangle(new PointF(_x, _y), (float)_radius, new RectangleF(Event[_id].Location.X, Event[_id].Location.Y, (float)Event[_id].Size.Width, (float)Event[_id].Size.Height)))
+                    if (Engine.Collision.CircleVsRectangle(new PointF(_x, _y), _radius, new RectangleF(Event[_id].Location.X, Event[_id].Location.Y, Event[_id].Size.Width, Event[_id].Size.Height)))
                     {
                         return Do(_id, _isNpc, _npcID, _allowZoning);
                     }
@@ -375,8 +375,8 @@ namespace Common
                                 // A copy in the temp folder, left by an earlier save, is preferred
                                 // over the project copy. The last LoadMap argument says which one
                                 // was used.
-                                string zonePathTemp = System.IO.Path.Combine((string)Setting.FileLocations.TempFolder, zone.MapName);
-                                string zonePathOrg = System.IO.Path.Combine((string)Setting.FileLocations.ProjectPath, zone.MapName);
+                                string zonePathTemp = System.IO.Path.Combine(Setting.FileLocations.TempFolder, zone.MapName);
+                                string zonePathOrg = System.IO.Path.Combine(Setting.FileLocations.ProjectPath, zone.MapName);
                                 // Saves before MapName is changed, so the current map is stored
                                 // under its own name in the temp folder, where zonePathTemp looks.
                                 if (zone.SaveMap)

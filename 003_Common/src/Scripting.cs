@@ -504,7 +504,7 @@ namespace Common
         /// </summary>
         public LuaInterface.LuaTable ConvertPointToTable(System.Drawing.Point point)
         {
-            return (LuaInterface.LuaTable)((object[])lua.DoString("return {" + point.X + ", " + point.Y + "}"))[0];
+            return (LuaInterface.LuaTable)lua.DoString("return {" + point.X + ", " + point.Y + "}")[0];
         }
 
         public void DoString(string _str)

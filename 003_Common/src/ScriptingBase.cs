@@ -161,7 +161,7 @@ namespace Common
         public LuaInterface.LuaTable CreateTable()
         {
             // Uses the field directly, so the state must already exist.
-            return (LuaInterface.LuaTable)((object[])lua.DoString("return {}"))[0];
+            return (LuaInterface.LuaTable)lua.DoString("return {}")[0];
         }
         #endregion
 

@@ -11,7 +11,7 @@ namespace Common
         #region public object Clone()
         public object Clone()
         {
-            return MemberwiseClone() as Spell;
+            return MemberwiseClone();
         }
         #endregion
         #region public override bool FromString(string _s, int _arrayStartNum, ref List<Object2D> _notused)

@@ -300,7 +300,7 @@ namespace Common
                 if (framework.wndProc != null)
                 {
                     bool noFurtherProcessing = false;
-                    IntPtr result = framework.wndProc(m.HWnd, (NativeMethods.WindowMessage)(uint)m.Msg, m.WParam, m.LParam, ref noFurtherProcessing);
+                    IntPtr result = framework.wndProc(m.HWnd, (NativeMethods.WindowMessage)m.Msg, m.WParam, m.LParam, ref noFurtherProcessing);
                     if (noFurtherProcessing)
                     {
                         m.Result = result;
