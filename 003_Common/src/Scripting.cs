@@ -71,9 +71,7 @@ namespace Common
                 Lua.DoFile(System.IO.Path.Combine(Common.Setting.FileLocations.ScriptsFolder, className));
                 return;
             }
-            string className2 = className.ToLowerInvariant();
-
-            switch (className2)
+            switch (className.ToLowerInvariant())
             {
             case "actors":
                 this.registerActors();

@@ -206,8 +206,7 @@ namespace Common.Class._3D
                 for (int i = 0; i < texture.Count; i++)
                 {
                     device.Material = texture[i].Colors;
-                    Microsoft.DirectX.Direct3D.Texture image = texture[i].Texture;
-                    device.SetTexture(0, image);
+                    device.SetTexture(0, texture[i].Texture);
                     drawn.DrawSubset(i);
                 }
             }
