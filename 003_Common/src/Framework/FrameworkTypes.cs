@@ -55,7 +55,7 @@ namespace Common
     public static class FrameworkTimer
     {
         static readonly Stopwatch watch = Stopwatch.StartNew();
-        static double lastElapsed;
+        static double lastTime;
 
         public static double GetTime()
         {
@@ -66,14 +66,14 @@ namespace Common
         public static double GetElapsedTime()
         {
             double now = GetTime();
-            double elapsed = now - lastElapsed;
-            lastElapsed = now;
+            double elapsed = now - lastTime;
+            lastTime = now;
             return elapsed;
         }
 
         public static void Reset()
         {
-            lastElapsed = 0;
+            lastTime = 0;
             if (watch.IsRunning) watch.Restart(); else watch.Reset();
         }
 

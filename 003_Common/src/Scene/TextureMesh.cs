@@ -18,7 +18,7 @@ namespace Common.Class._3D
         string fileName;
         int colorKey;
         bool isEditor;
-        int texture = -1;
+        int textureIndex = -1;
         int dialogID = -1;
         Size dialogSize;
         Texture dialogTexture;
@@ -51,8 +51,8 @@ namespace Common.Class._3D
             {
                 if (dialogID >= 0)
                     return dialogTexture;
-                if (texture >= 0 && texture < TextureManager.Textures.Count)
-                    return TextureManager.Textures[texture].Texture;
+                if (textureIndex >= 0 && textureIndex < TextureManager.Textures.Count)
+                    return TextureManager.Textures[textureIndex].Texture;
                 return null;
             }
         }
@@ -81,10 +81,10 @@ namespace Common.Class._3D
             else if (fileName.Length > 0)
             {
                 if (Available())
-                    texture = TextureManager.LoadTexture(isEditor, device, fileName, colorKey);
+                    textureIndex = TextureManager.LoadTexture(isEditor, device, fileName, colorKey);
                 else
                 {
-                    texture = -1;
+                    textureIndex = -1;
                     LEError.Catch.Error("Texture [" + fileName + "] of a 3D object is missing; the material is drawn without it.",
                         new FileNotFoundException("Texture file not found.", fileName), false);
                 }
