@@ -71,9 +71,7 @@ namespace Common
                 Lua.DoFile(System.IO.Path.Combine(Common.Setting.FileLocations.ScriptsFolder, className));
                 return;
             }
-            string className2 = className.ToLowerInvariant();
-
-            switch (className2)
+            switch (className.ToLowerInvariant())
             {
             case "actors":
                 this.registerActors();
@@ -504,7 +502,7 @@ namespace Common
         /// </summary>
         public LuaInterface.LuaTable ConvertPointToTable(System.Drawing.Point point)
         {
-            return (LuaInterface.LuaTable)((object[])lua.DoString("return {" + point.X + ", " + point.Y + "}"))[0];
+            return (LuaInterface.LuaTable)lua.DoString("return {" + point.X + ", " + point.Y + "}")[0];
         }
 
         public void DoString(string _str)
