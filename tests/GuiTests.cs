@@ -48,7 +48,7 @@ namespace Tests
             Engine.Scripting.DoString(script);
         }
 
-        static readonly MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
+        static readonly MethodInfo wndProc = typeof(System.Windows.Forms.Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
 
         static void Send(WM msg, int wParam, int x = 0, int y = 0)
         {

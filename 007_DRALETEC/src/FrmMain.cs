@@ -597,7 +597,7 @@ namespace DRALETEC
             #region Bottom Image
             for (int i = 0; i < Engine.Interface.Dialogs.Count; i++)
             {
-                foreach (ControlA control in Engine.Interface.Dialogs[i].controlList)
+                foreach (global::Common.UI.Control control in Engine.Interface.Dialogs[i].controlList)
                 {
                     if (control != null && control.GetType() == typeof(Picture))
                     {
@@ -632,7 +632,7 @@ namespace DRALETEC
                                 {
                                     // Never past the last control that navigation stops at.
                                     uint last = 0;
-                                    foreach (ControlA control in _ourDialog.controlList)
+                                    foreach (global::Common.UI.Control control in _ourDialog.controlList)
                                         if (control != null && !control.NavigationStop && control.NavigationIndex > last)
                                             last = control.NavigationIndex;
                                     if (_ourDialog.SelectedID < last)
@@ -661,7 +661,7 @@ namespace DRALETEC
                             int id = 0;
                             if (Engine.Interface.DialogIndexFromID(Engine.Interface.DialogOnId) >= 0)
                             {
-                                foreach (ControlA control in _ourDialog.controlList)
+                                foreach (global::Common.UI.Control control in _ourDialog.controlList)
                                 {
                                     if (control != null)
                                     {

@@ -43,7 +43,7 @@ namespace Common.UI
             return value ? "true" : "false";
         }
 
-        static string Sender(ControlA sender)
+        static string Sender(Control sender)
         {
             int dialog = sender.Parent != null ? sender.Parent.ID : sender.ID;
             return "ID = " + Number(sender.ID) + ", Name = " + Text(sender.Name) + ", DialogID = " + Number(dialog);
@@ -54,24 +54,24 @@ namespace Common.UI
             return "EventArgs = {" + fields + "}; ";
         }
 
-        public static string Basic(ControlA sender)
+        public static string Basic(Control sender)
         {
             return Table(Sender(sender));
         }
 
-        public static string Mouse(ControlA sender, MouseEventArgs e)
+        public static string Mouse(Control sender, MouseEventArgs e)
         {
             return Table(Sender(sender) + ", X = " + Number(e.X) + ", Y = " + Number(e.Y) + ", Button = " + Text(e.Button.ToString())
                 + ", Clicks = " + Number(e.Clicks) + ", Delta = " + Number(e.Delta));
         }
 
-        public static string Key(ControlA sender, KeyEventArgs e)
+        public static string Key(Control sender, KeyEventArgs e)
         {
             return Table(Sender(sender) + ", Key = " + Text(e.KeyCode.ToString()) + ", KeyValue = " + Number(e.KeyValue)
                 + ", Shift = " + Flag(e.Shift) + ", Control = " + Flag(e.Control) + ", Alt = " + Flag(e.Alt));
         }
 
-        public static string KeyPress(ControlA sender, KeyPressEventArgs e)
+        public static string KeyPress(Control sender, KeyPressEventArgs e)
         {
             return Table(Sender(sender) + ", Char = " + Text(e.KeyChar.ToString()));
         }

@@ -16,7 +16,7 @@ namespace Common.UI
         public const int FaceElement = 0;
 
         /// <summary>The control a mouse button or key holds down; one for every dialog.</summary>
-        public static ControlA isPressed;
+        public static Control isPressed;
 
         protected string textData = string.Empty;
         Size imageBox;

@@ -6,7 +6,7 @@ namespace Common.UI
     /// A control whose value the user changes; a change raises Changed. Changes made from a
     /// script (the setters) raise nothing, so a change script cannot call itself back.
     /// </summary>
-    public class ControlChanged : ControlC
+    public class ControlChanged : HotKeyControl
     {
         public ControlChanged(Dialog parent)
             : base(parent)

@@ -111,7 +111,7 @@ namespace Common.UI
         /// <summary>Enabling or disabling a control; a disabled control loses focus and hover.</summary>
         public void SetControlEnable(int id, bool enable)
         {
-            ControlA control = GetControl(id);
+            Control control = GetControl(id);
             if (control == null)
                 return;
             control.Enabled = enable;
@@ -122,7 +122,7 @@ namespace Common.UI
         /// <summary>Showing or hiding a control; a hidden control loses focus and hover.</summary>
         public void SetControlVisible(int id, bool visible)
         {
-            ControlA control = GetControl(id);
+            Control control = GetControl(id);
             if (control == null)
                 return;
             control.Visible = visible;
@@ -133,11 +133,11 @@ namespace Common.UI
         /// <summary>False also when the dialog has no control with that ID.</summary>
         public bool GetControlVisible(int id)
         {
-            ControlA control = GetControl(id);
+            Control control = GetControl(id);
             return control != null && control.Visible;
         }
 
-        static void Release(ControlA control)
+        static void Release(Control control)
         {
             if (controlFocus == control)
                 ClearFocus();
@@ -155,7 +155,7 @@ namespace Common.UI
         {
             for (int i = 0; i < controlList.Count; i++)
             {
-                ControlA control = controlList[i] as ControlA;
+                Control control = controlList[i] as Control;
                 if (control != null && control.ID == id && control.ControlType == type)
                 {
                     Release(control);
@@ -163,7 +163,7 @@ namespace Common.UI
                     control.Dispose();
                     for (int j = 0; j < controlList.Count; j++)
                     {
-                        ControlA rest = controlList[j] as ControlA;
+                        Control rest = controlList[j] as Control;
                         if (rest != null)
                             rest.index = (uint)j;
                     }
@@ -173,7 +173,7 @@ namespace Common.UI
         }
 
         /// <summary>Gives the control its ID and box, then its place and style in the dialog.</summary>
-        T Place<T>(T control, int id, int x, int y, int width, int height) where T : ControlA
+        T Place<T>(T control, int id, int x, int y, int width, int height) where T : Control
         {
             control.ID = id;
             control.SetLocation(x, y);
@@ -196,9 +196,9 @@ namespace Common.UI
             return GetControl(id) as Button;
         }
 
-        public ControlB GetControlB(int id)
+        public TextControl GetControlB(int id)
         {
-            return GetControl(id) as ControlB;
+            return GetControl(id) as TextControl;
         }
 
         public Label AddStatic(int id, string text, int x, int y, int width, int height)

@@ -22,7 +22,7 @@ namespace Common.UI
     /// state is static and shared by every dialog, so per-dialog code checks controlFocus.Parent ==
     /// this before acting on it.
     /// </summary>
-    public partial class Dialog : Common.UI.ControlA
+    public partial class Dialog : Common.UI.Control
     {
         #region Constants
 
@@ -41,9 +41,9 @@ namespace Common.UI
         /// <summary>
         /// Static, so at most one focused control exists across all dialogs.
         /// </summary>
-        public static Common.UI.ControlA controlFocus;     // The control which has focus
-        public static Common.UI.ControlA controlMouseOver; // The control which is hovered over
-        public static Common.UI.ControlA controlMouseDown;
+        public static Common.UI.Control controlFocus;     // The control which has focus
+        public static Common.UI.Control controlMouseOver; // The control which is hovered over
+        public static Common.UI.Control controlMouseDown;
         /// <summary>
         /// Shared by all dialogs; timeLastRefresh is per dialog.
         /// </summary>
@@ -562,13 +562,13 @@ namespace Common.UI
             //Save control locations
             for (int i = 0; i < controlList.Count; i++)
             {
-                locs.Add((controlList[i] as Common.UI.ControlA).Location);
+                locs.Add((controlList[i] as Common.UI.Control).Location);
             }
             boundingBox.Width = w; boundingBox.Height = h;
             UpdateVertices();
             for (int i = 0; i < controlList.Count; i++)
             {
-                (controlList[i] as Common.UI.ControlA).SetLocation(locs[i].X, locs[i].Y);
+                (controlList[i] as Common.UI.Control).SetLocation(locs[i].X, locs[i].Y);
             }
             if (!App.ISEDITOR)
                 if (EventResize != null && EventResize.Length > 0)
@@ -581,7 +581,7 @@ namespace Common.UI
         {
             // Disposes every control. Focus is cleared only if it belonged here, but the shared
             // hover control is always cleared.
-            foreach (Common.UI.ControlA c in controlList)
+            foreach (Common.UI.Control c in controlList)
             {
                 if (c != null)
                     c.Dispose();
@@ -594,7 +594,7 @@ namespace Common.UI
 
         public void ClearRadioButtonGroup(uint groupIndex)
         {
-            foreach (Common.UI.ControlA c in controlList)
+            foreach (Common.UI.Control c in controlList)
             {
                 if (c.ControlType == ControlType.RadioButton)
                 {
@@ -607,7 +607,7 @@ namespace Common.UI
 
         public void ClearRadioButtonGroupFocus(uint groupIndex)
         {
-            foreach (Common.UI.ControlA c in controlList)
+            foreach (Common.UI.Control c in controlList)
             {
                 if (c.ControlType == ControlType.RadioButton)
                 {
@@ -618,9 +618,9 @@ namespace Common.UI
             }
         }
 
-        public void ClearRadioButtonGroup(uint groupIndex, Common.UI.ControlA notThis)
+        public void ClearRadioButtonGroup(uint groupIndex, Common.UI.Control notThis)
         {
-            foreach (Common.UI.ControlA c in controlList)
+            foreach (Common.UI.Control c in controlList)
             {
                 if (c.ControlType == ControlType.RadioButton)
                 {
@@ -638,7 +638,7 @@ namespace Common.UI
         /// Re-requesting the focused control repeats OnFocusIn with no OnFocusOut. A control that
         /// cannot have focus leaves the current focus in place.
         /// </summary>
-        public static void RequestFocus(Common.UI.ControlA control)
+        public static void RequestFocus(Common.UI.Control control)
         {
             if (controlFocus == control) // Already has focus?
             {
@@ -674,8 +674,8 @@ namespace Common.UI
             if (controlFocus == null || controlFocus.Parent != this)
                 return;
 
-            Common.UI.ControlA originalControlFocus = controlFocus;
-            Common.UI.ControlA candidate = controlFocus;
+            Common.UI.Control originalControlFocus = controlFocus;
+            Common.UI.Control candidate = controlFocus;
             // Upper bound on the walk. Reaching the original control ends the search with focus
             // unchanged. Exhausting all 65535 steps throws InvalidOperationException.
             for (int i = 0; i < 65535; i++)
@@ -707,7 +707,7 @@ namespace Common.UI
         /// The loop always ends, because the ring includes control.Parent, which holds at least
         /// this control.
         /// </summary>
-        static Common.UI.ControlA GetNextControl(Common.UI.ControlA control)
+        static Common.UI.Control GetNextControl(Common.UI.Control control)
         {
             // Example: a control with index 2 in a dialog of 3 controls gives index 3. That is
             // past the end, so the result is nextDialog's control 0. With a one-dialog ring, this
@@ -722,14 +722,14 @@ namespace Common.UI
                 index = 0;
             }
 
-            return dialog.controlList[index] as Common.UI.ControlA;
+            return dialog.controlList[index] as Common.UI.Control;
         }
 
         /// <summary>
         /// Mirror of GetNextControl. Index 0 steps to prevDialog's last control. A null prevDialog
         /// falls back to the control's own dialog, so a lone dialog wraps to its own last control.
         /// </summary>
-        static Common.UI.ControlA GetPreviousControl(Common.UI.ControlA control)
+        static Common.UI.Control GetPreviousControl(Common.UI.Control control)
         {
             int index = (int)control.index - 1;
             Dialog dialog = control.Parent;
@@ -744,7 +744,7 @@ namespace Common.UI
                 index = dialog.controlList.Count - 1;
             }
 
-            return dialog.controlList[index] as Common.UI.ControlA;
+            return dialog.controlList[index] as Common.UI.Control;
         }
 
         /// <summary>
@@ -752,7 +752,7 @@ namespace Common.UI
         /// </summary>
         public void Focus()
         {
-            foreach (Common.UI.ControlA c in controlList)
+            foreach (Common.UI.Control c in controlList)
             {
                 if (!c.CanHaveFocus)
                     continue;
@@ -769,7 +769,7 @@ namespace Common.UI
         /// </summary>
         private void FocusDefaultControl()
         {
-            foreach (Common.UI.ControlA c in controlList)
+            foreach (Common.UI.Control c in controlList)
             {
                 if (c.isDefault)
                 {
@@ -789,7 +789,7 @@ namespace Common.UI
         /// </summary>
         /// <param name="pt"></param>
         /// <returns></returns>
-        public Common.UI.ControlA GetControlAtPoint(Point pt)
+        public Common.UI.Control GetControlAtPoint(Point pt)
         {
             // The focused control has priority, when it is one of this dialog's.
             if (controlFocus != null && controlFocus.Parent == this && controlFocus.ContainsPoint(pt))
@@ -801,7 +801,7 @@ namespace Common.UI
                 // Searched from the end, because later controls are drawn later and so sit on top.
                 if (controlList[i] != null)
                 {
-                    Common.UI.ControlA c = (Common.UI.ControlA)controlList[i];
+                    Common.UI.Control c = (Common.UI.Control)controlList[i];
                     // In the editor, hidden controls can still be picked.
                     if (App.ISEDITOR || c.Visible)
                         if (c.ContainsPoint(pt))
@@ -812,9 +812,9 @@ namespace Common.UI
             return null;
         }
 
-        public Common.UI.ControlA GetControl(int id)
+        public Common.UI.Control GetControl(int id)
         {
-            foreach (Common.UI.ControlA c in controlList)
+            foreach (Common.UI.Control c in controlList)
             {
                 if (c != null && c.ID == id)
                     return c;
@@ -843,7 +843,7 @@ namespace Common.UI
         {
             for (int i = 0; i < controlList.Count; i++)
             {
-                if (controlList[i] != null && (controlList[i] as Common.UI.ControlA).ID == id)
+                if (controlList[i] != null && (controlList[i] as Common.UI.Control).ID == id)
                 {
                     controlList[i] = null;
                     controlList.RemoveAt(i);
@@ -888,7 +888,7 @@ namespace Common.UI
             return DialogResourceManager.GetGlobalInstance().GetTextureNode((int)Elements.textureList[((int)index)]);
         }
 
-        public void InitializeControl(Common.UI.ControlA control)
+        public void InitializeControl(Common.UI.Control control)
         {
             if (control == null)
                 throw new ArgumentNullException("control", "You cannot pass in a null control to initialize");
@@ -916,7 +916,7 @@ namespace Common.UI
         /// Adds a control
         /// </summary>
         /// <param name="control"></param>
-        public void AddControl(Common.UI.ControlA control)
+        public void AddControl(Common.UI.Control control)
         {
             InitializeControl(control);
             controlList.Add(control);
@@ -958,7 +958,7 @@ namespace Common.UI
 
         private bool idIsUsed(int id)
         {
-            foreach (Common.UI.ControlA c in controlList)
+            foreach (Common.UI.Control c in controlList)
             {
                 if (c != null && c.ID == id)
                     return true;
@@ -1136,7 +1136,7 @@ namespace Common.UI
                 //Draw all but the focused control
                 if (controlList[i] != controlFocus && controlList[i] != null)
                 {
-                    (controlList[i] as Common.UI.ControlA).Render(device, elapsedTime);
+                    (controlList[i] as Common.UI.Control).Render(device, elapsedTime);
                 }
             }
 
@@ -1203,7 +1203,7 @@ namespace Common.UI
                 //Draw all but the focused control
                 if (controlList[i] != controlFocus && controlList[i] != null)
                 {
-                    (controlList[i] as Common.UI.ControlA).Render(device, elapsedTime);
+                    (controlList[i] as Common.UI.Control).Render(device, elapsedTime);
                 }
             }
 
@@ -1234,7 +1234,7 @@ namespace Common.UI
             controlMouseDown = null;
             controlMouseOver = null;
             //Refresh all our controls
-            foreach (Common.UI.ControlA c in controlList)
+            foreach (Common.UI.Control c in controlList)
             {
                 c.Refresh();
             }
@@ -1592,17 +1592,17 @@ namespace Common.UI
 
             foreach (object control in controlList)
             {
-                if (control is Common.UI.ControlC)
+                if (control is Common.UI.HotKeyControl)
                 {
-                    Common.UI.ControlC ControlC = control as Common.UI.ControlC;
-                    if (ControlC != null && ControlC.Enabled && ControlC.Visible)
+                    Common.UI.HotKeyControl hotKeyControl = control as Common.UI.HotKeyControl;
+                    if (hotKeyControl != null && hotKeyControl.Enabled && hotKeyControl.Visible)
                     {
                         // Only a hotkey whose press was recorded fires on release. Clearing the
                         // flag lets the next press fire again.
-                        if (ControlC.HotKey == e.KeyCode && ControlC.hotkeypressed)
+                        if (hotKeyControl.HotKey == e.KeyCode && hotKeyControl.hotkeypressed)
                         {
-                            ControlC.hotkeypressed = false;
-                            ControlC.LuaHotKeyUpEvent();
+                            hotKeyControl.hotkeypressed = false;
+                            hotKeyControl.LuaHotKeyUpEvent();
                             break;
                         }
                     }
@@ -1653,17 +1653,17 @@ namespace Common.UI
 
             foreach (object control in controlList)
             {
-                if (control is Common.UI.ControlC)
+                if (control is Common.UI.HotKeyControl)
                 {
-                    Common.UI.ControlC ControlC = control as Common.UI.ControlC;
-                    if (ControlC != null && ControlC.Enabled && ControlC.Visible)
+                    Common.UI.HotKeyControl hotKeyControl = control as Common.UI.HotKeyControl;
+                    if (hotKeyControl != null && hotKeyControl.Enabled && hotKeyControl.Visible)
                     {
                         // A hotkey fires once per press. Key repeat fires it again only when Turbo
                         // is set. Only the first matching control fires.
-                        if (ControlC.HotKey == e.KeyCode && (ControlC.Turbo || !ControlC.hotkeypressed))
+                        if (hotKeyControl.HotKey == e.KeyCode && (hotKeyControl.Turbo || !hotKeyControl.hotkeypressed))
                         {
-                            ControlC.hotkeypressed = true;
-                            ControlC.LuaHotKeyDownEvent();
+                            hotKeyControl.hotkeypressed = true;
+                            hotKeyControl.LuaHotKeyDownEvent();
                             break;
                         }
                     }
@@ -1706,7 +1706,7 @@ namespace Common.UI
         /// </summary>
         private bool declareControl(MouseEventArgs e)
         {
-            Common.UI.ControlA c = GetControlAtPoint(e.Location);
+            Common.UI.Control c = GetControlAtPoint(e.Location);
             if (c != null && c.Enabled)
             {
                 if (controlMouseOver != null && c != controlMouseOver)

@@ -43,7 +43,7 @@ namespace Common.UI
                 cancel.SetBounds(form.ClientSize.Width - 84, form.ClientSize.Height - 34, 76, 26);
                 ok.Anchor = cancel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
 
-                form.Controls.AddRange(new Control[] { box, ok, cancel });
+                form.Controls.AddRange(new System.Windows.Forms.Control[] { box, ok, cancel });
                 form.AcceptButton = multiline ? null : ok;
                 form.CancelButton = cancel;
 

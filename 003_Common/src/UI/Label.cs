@@ -10,7 +10,7 @@ namespace Common.UI
     /// Draws one block of translated text through the parent dialog's font, with alignment and
     /// optional wrapping. It never takes focus.
     /// </summary>
-    public class Label : ControlB
+    public class Label : TextControl
     {
 
         public const int TextElement = 0;

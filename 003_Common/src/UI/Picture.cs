@@ -11,7 +11,7 @@ namespace Common.UI
     /// Draws a texture region, either one static rectangle or the current cell of an animated tile
     /// sheet. It can rotate about Axis.
     /// </summary>
-    public class Picture : ControlC
+    public class Picture : HotKeyControl
     {
         public Rectangle UVW;
 

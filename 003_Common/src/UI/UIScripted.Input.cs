@@ -41,7 +41,7 @@ namespace Common.UI
                     return dialogs[i];
 
             // A focused control may reach out of its dialog (an open combo box list).
-            ControlA focus = Common.UI.Dialog.controlFocus;
+            Control focus = Common.UI.Dialog.controlFocus;
             Common.UI.Dialog owner = focus != null ? focus.Parent : null;
             if (owner != null && TakesMouse(owner) && dialogs.Contains(owner) && !owner.ContainsPoint(location)
                 && focus.ContainsPoint(ToDialog(owner, new MouseEventArgs(MouseButtons.None, 0, location.X, location.Y, 0)).Location))
@@ -69,7 +69,7 @@ namespace Common.UI
                 return true;
             if (d.TopLeftColor.A > 0 || d.TopRightColor.A > 0 || d.BottomLeftColor.A > 0 || d.BottomRightColor.A > 0)
                 return true;
-            ControlA control = d.GetControlAtPoint(local);
+            Control control = d.GetControlAtPoint(local);
             return control != null && control.Enabled;
         }
 
@@ -84,7 +84,7 @@ namespace Common.UI
         /// <summary>The pointer left the hovered control's dialog: that control gets its leave.</summary>
         static void LeaveHover(Common.UI.Dialog target, MouseEventArgs e)
         {
-            ControlA over = Common.UI.Dialog.controlMouseOver;
+            Control over = Common.UI.Dialog.controlMouseOver;
             if (over == null || over.Parent == target)
                 return;
             Common.UI.Dialog.controlMouseOver = null;

@@ -253,9 +253,9 @@ namespace Common.UI
                     {
                         if (p.controlList[i] != null)
                         {
-                            // Every entry in controlList is cast to ControlA, so every control has
+                            // Every entry in controlList is cast to Control, so every control has
                             // to derive from it.
-                            if (((ControlA)p.controlList[i]).Name == _name)
+                            if (((Control)p.controlList[i]).Name == _name)
                                 return true;
                         }
                     }
@@ -1038,7 +1038,7 @@ namespace Common.UI
         /// Hooks only the script strings that are non-null and non-empty, so an empty string leaves
         /// that event unhooked. Setting an event again replaces its script; its handler is hooked once.
         /// </summary>
-        void setCommonEvents(ControlA _control,
+        void setCommonEvents(Control _control,
                  string _luaMouseMove,
                   string _luaMouseDown,
                    string _luaMouseUp    )
@@ -1123,7 +1123,7 @@ namespace Common.UI
             string _luaChanged
             )
         {
-            setCommonEvents((ControlA)_control,//set common events
+            setCommonEvents((Control)_control,//set common events
                       _luaMouseMove,
                       _luaMouseDown,
                       _luaMouseUp,
@@ -1173,7 +1173,7 @@ namespace Common.UI
                     _control.UncheckedEvent += new EventHandler(this.OnUnchecked);
                 }
         }
-        void setCommonEvents(ControlA _control,
+        void setCommonEvents(Control _control,
             string _luaMouseMove,
             string _luaMouseDown,
             string _luaMouseUp,
@@ -1232,7 +1232,7 @@ namespace Common.UI
         /// <summary>
         /// Sets the colour first, then the font. The size is a float in points.
         /// </summary>
-        public void setFont(ControlB _control, string _fontFamily, float _fontSize, bool _bold, bool _italic, int _fontColor)
+        public void setFont(TextControl _control, string _fontFamily, float _fontSize, bool _bold, bool _italic, int _fontColor)
         {
             _control.FontColor = Color.FromArgb(_fontColor);
             FontStyle F;
@@ -1248,7 +1248,7 @@ namespace Common.UI
             }
             _control.Font = new System.Drawing.Font( _fontFamily, _fontSize, F);
         }
-        void setVisualControl(ControlA _control, string _name, int _x, int _y, int vAlign, int hAlign)
+        void setVisualControl(Control _control, string _name, int _x, int _y, int vAlign, int hAlign)
         {
             // The name comes from Names, not from newName, so it follows that class's rules for
             // uniqueness.
@@ -1383,7 +1383,7 @@ namespace Common.UI
             if (AK.Turbo || AK.Pressed == false)
             {
                 AK.Pressed = true;
-                Engine.Scripting.DoString(((ControlA)sender).LuaMouseDown);
+                Engine.Scripting.DoString(((Control)sender).LuaMouseDown);
             }
         }
         void Key_ButtonUp(object sender, EventArgs e)
@@ -1395,7 +1395,7 @@ namespace Common.UI
         }
         void _actionKey_ButtonUp(object sender, EventArgs e)
         {
-            ControlA AK = (ControlA)sender;
+            Control AK = (Control)sender;
             Engine.Scripting.DoString(AK.LuaMouseUp);
         }
         public int AddLabel(
@@ -1533,7 +1533,7 @@ namespace Common.UI
         }
         public string GetControlLocation(int _dialogID, int _objectID)
         {
-            ControlA a = Dialog[this.DialogIndexFromID(_dialogID)].GetControl(_objectID);
+            Control a = Dialog[this.DialogIndexFromID(_dialogID)].GetControl(_objectID);
             return a.Location.X + "," + a.Location.Y;
         }
         public void SetControlSize(int _dialogID, int _controlID, int _width, int _height)
@@ -1542,7 +1542,7 @@ namespace Common.UI
         }
         public string GetControlSize(int _dialogID, int _controlID)
         {
-            ControlA a = Dialog[this.DialogIndexFromID(_dialogID)].GetControl(_controlID);
+            Control a = Dialog[this.DialogIndexFromID(_dialogID)].GetControl(_controlID);
             return a.boundingBox.Width + "," + a.boundingBox.Height;
         }
         public void RemoveCheckBox(int _dialogID, int _id)
@@ -2024,12 +2024,12 @@ namespace Common.UI
         /// </summary>
         void OnMouseDown(object sender, EventArgs e)
         {
-            if (((ControlA)sender).Parent.Visible == true)
-                Engine.Scripting.DoString(((ControlA)sender).LuaMouseDown);
+            if (((Control)sender).Parent.Visible == true)
+                Engine.Scripting.DoString(((Control)sender).LuaMouseDown);
         }
         void OnMouseUp(object sender, EventArgs e)
         {
-            Engine.Scripting.DoString(((ControlA)sender).LuaMouseUp);
+            Engine.Scripting.DoString(((Control)sender).LuaMouseUp);
         }
         void OnChecked(object sender, EventArgs e)
         {
@@ -2042,7 +2042,7 @@ namespace Common.UI
 
         void OnMouseEnterLua(object sender, EventArgs e)
         {
-            Engine.Scripting.DoString(((ControlA)sender).LuaMouseMove);
+            Engine.Scripting.DoString(((Control)sender).LuaMouseMove);
         }
 
         void OnLuaChanged(object sender, EventArgs e)
@@ -2123,7 +2123,7 @@ namespace Common.UI
                     {
                         if (p.controlList[i] != null)
                         {
-                            if (((ControlA)p.controlList[i]).Name == _name)
+                            if (((Control)p.controlList[i]).Name == _name)
                                 return p.controlList[i];
                         }
                     }

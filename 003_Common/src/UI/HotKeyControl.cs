@@ -5,12 +5,12 @@ namespace Common.UI
     /// <summary>
     /// A control worked by its hot key: the key's scripts, turbo repeat and the button-up event.
     /// </summary>
-    public class ControlC : ControlB
+    public class HotKeyControl : TextControl
     {
         /// <summary>Set while the hot key is held, so a held key fires once (unless Turbo).</summary>
         public bool hotkeypressed;
 
-        public ControlC(Dialog parent)
+        public HotKeyControl(Dialog parent)
             : base(parent)
         {
         }
@@ -46,7 +46,7 @@ namespace Common.UI
         /// Raises ButtonUp for a user action, or for any action when the dialog takes non-user
         /// events.
         /// </summary>
-        public void RaiseUpEvent(ControlA sender, bool byUser)
+        public void RaiseUpEvent(Control sender, bool byUser)
         {
             if (ButtonUp == null)
                 return;

@@ -13,7 +13,7 @@ namespace Common.UI
     /// control's bounds are in its dialog's content coordinates: (0, 0) is the top-left corner
     /// below the caption.
     /// </summary>
-    public class ControlA : IDisposable
+    public class Control : IDisposable
     {
         protected Dialog parentDialog;
         protected ControlType controlType;
@@ -29,7 +29,7 @@ namespace Common.UI
         /// <summary>Tab on a dialog with no focused control focuses the first default control.</summary>
         public bool isDefault;
 
-        public ControlA()
+        public Control()
         {
             Enabled = true;
             Visible = true;
@@ -37,7 +37,7 @@ namespace Common.UI
             EventKeyboardKey = Keys.Space;
         }
 
-        public ControlA(Dialog parent)
+        public Control(Dialog parent)
             : this()
         {
             parentDialog = parent;

@@ -8,7 +8,7 @@ namespace Common.UI
     /// <summary>
     /// A control with text: its font, its text colour and a hot key.
     /// </summary>
-    public class ControlB : ControlA
+    public class TextControl : Control
     {
         /// <summary>Text colour as ARGB.</summary>
         protected int fontColor = Color.Black.ToArgb();
@@ -17,7 +17,7 @@ namespace Common.UI
         bool textFontNodeSet;
         System.Drawing.Font font;
 
-        public ControlB(Dialog parent)
+        public TextControl(Dialog parent)
             : base(parent)
         {
         }
