@@ -3,7 +3,7 @@ using System.Drawing;
 namespace Common.UI
 {
     /// <summary>Hit tests for the pointer.</summary>
-    public class CollisionA
+    public class MouseCollision
     {
         /// <summary>True when the point lies in the rectangle (right and bottom edges excluded).</summary>
         public bool MouseHit(Point mouse, Rectangle area)

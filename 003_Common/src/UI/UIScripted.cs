@@ -404,12 +404,12 @@ namespace Common.UI
         /// </summary>
         public int DialogFromLocation(Point _mouseLoc)
         {
-            CollisionA ColA = new CollisionA();
+            MouseCollision collision = new MouseCollision();
 
             for (int i = Dialog.Count - 1; i > -1; i--)
             {
                 // Hidden and disabled dialogs are still hit-tested.
-                if (ColA.MouseHit(_mouseLoc, new Rectangle(Dialog[i].Location.X, Dialog[i].Location.Y, Dialog[i].Size.Width, Dialog[i].Size.Height)))
+                if (collision.MouseHit(_mouseLoc, new Rectangle(Dialog[i].Location.X, Dialog[i].Location.Y, Dialog[i].Size.Width, Dialog[i].Size.Height)))
                 {
                     return Dialog[i].ID;
                 }
