@@ -71,8 +71,8 @@ namespace Common.UI
 
         public override bool OnMouseDown(MouseEventArgs e)
         {
-            // An EventMouseButton of 0 accepts any mouse button.
-            if (EventMouseButton == 0 || e.Button == EventMouseButton)
+            // An EventMouseButton of None accepts any mouse button.
+            if (EventMouseButton == MouseButtons.None || e.Button == EventMouseButton)
             {
                 Button.isPressed = this;
                 Parent.Framework.Window.Capture = true;
@@ -93,7 +93,7 @@ namespace Common.UI
             // A release with a different button leaves the press pending.
             if (Button.isPressed == this)
             {
-                if (EventMouseButton == 0 || e.Button == EventMouseButton)
+                if (EventMouseButton == MouseButtons.None || e.Button == EventMouseButton)
                 {
                     Button.isPressed = null;
                     Parent.Framework.Window.Capture = false;
