@@ -1123,7 +1123,7 @@ namespace Common.UI
             string _luaChanged
             )
         {
-            setCommonEvents((Control)_control,//set common events
+            setCommonEvents(_control,//set common events
                       _luaMouseMove,
                       _luaMouseDown,
                       _luaMouseUp,
@@ -1150,7 +1150,7 @@ namespace Common.UI
         string _unchecked
             )
         {
-            setCommonEvents((ControlChanged)_control,//set common events
+            setCommonEvents(_control,//set common events
                       _luaMouseMove,
                       _luaMouseDown,
                       _luaMouseUp,
