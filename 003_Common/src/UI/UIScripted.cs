@@ -126,8 +126,7 @@ namespace Common.UI
             // unknown name gives whatever Color.FromName returns for it.
             if (_colorName.Length > 0)
             {
-                Color A = Color.FromName(_colorName);
-                return A.ToArgb();
+                return Color.FromName(_colorName).ToArgb();
             }
             // Example: a=255, r=255, g=0, b=0 packs to 0xFFFF0000, which is -65536 as a signed
             // int.
@@ -769,16 +768,14 @@ namespace Common.UI
         {
             float xx = ThumbLeftX();
             float yy = ThumbLeftY();
-            float rads = (float)System.Math.Atan2(xx, yy);
-            return rads;
+            return (float)System.Math.Atan2(xx, yy);
         }
 
         public float ThumbRightRad()
         {
             float xx = ThumbRightX();
             float yy = ThumbRightY();
-            float rads = (float)System.Math.Atan2(xx, yy);
-            return rads;
+            return (float)System.Math.Atan2(xx, yy);
         }
 
         public float ThumbRightLenght()
@@ -1876,9 +1873,7 @@ namespace Common.UI
 
             // Picture files are resolved under the project media folder; _filename is appended
             // with no separator added.
-            string _path = Engine.ProjectPathMediaSafe;
-
-            string PathFinal = _path + _filename;
+            string PathFinal = Engine.ProjectPathMediaSafe + _filename;
 
             // The texture rectangle, frame count, start cell and advance time set up animation;
             // the colour key is a packed ARGB int.
@@ -1950,9 +1945,7 @@ namespace Common.UI
             bool _animated
             )
         {
-            string _path = Engine.ProjectPathMediaSafe;
-
-            string PathFinal = _path + _filename;
+            string PathFinal = Engine.ProjectPathMediaSafe + _filename;
 
             Animated InnerTexture = new Animated(Engine.Framework.Device, PathFinal, _colorKey, _wTex, _hTex, _xTex, _yTex, _frameCount, _startCell, _advTime, _animated,false);
             Dialog[this.DialogIndexFromID(_dialogID)].GetPictureArea(_pictureID).Texture = InnerTexture;
