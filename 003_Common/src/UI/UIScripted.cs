@@ -1193,8 +1193,8 @@ namespace Common.UI
                 if (_luaMouseMove.Length > 0)
                 {
                     _control.LuaMouseMove = _luaMouseMove;
-                    _control.MouseMove -= new EventHandler(this.OnMouseEnterLua);
-                    _control.MouseMove += new EventHandler(this.OnMouseEnterLua);
+                    _control.MouseMove -= new EventHandler(this.OnMouseMoveLua);
+                    _control.MouseMove += new EventHandler(this.OnMouseMoveLua);
                 }
             }
 
@@ -1355,7 +1355,7 @@ namespace Common.UI
             // The down script runs through OnMouseDown, which checks that the parent dialog is
             // visible; the up script runs without that check.
             A.Click += new EventHandler(this.OnMouseDown);
-            A.ButtonUp += new EventHandler(_actionKey_ButtonUp);
+            A.ButtonUp += new EventHandler(Controller_ButtonUp);
             return id;
         }
         public void SetActionControllerButtonUpEvent(int _dialogID, int _id, string _event)
@@ -1390,10 +1390,10 @@ namespace Common.UI
             // The up script runs before Pressed clears.
             AK.Pressed = false;
         }
-        void _actionKey_ButtonUp(object sender, EventArgs e)
+        void Controller_ButtonUp(object sender, EventArgs e)
         {
-            Control AK = (Control)sender;
-            Engine.Scripting.DoString(AK.LuaMouseUp);
+            Control controller = (Control)sender;
+            Engine.Scripting.DoString(controller.LuaMouseUp);
         }
         public int AddLabel(
             string _name,
@@ -1670,8 +1670,8 @@ namespace Common.UI
         public void SetTextBoxChangedEvent(int _dialogID, int _id, string _luaChangeEvent)
         {
             Dialog[this.DialogIndexFromID(_dialogID)].GetTextBox(_id).LuaChangedEvent = _luaChangeEvent;
-            Dialog[this.DialogIndexFromID(_dialogID)].GetTextBox(_id).Changed -= new EventHandler(this.OnLuaChanged2);
-            Dialog[this.DialogIndexFromID(_dialogID)].GetTextBox(_id).Changed += new EventHandler(this.OnLuaChanged2);
+            Dialog[this.DialogIndexFromID(_dialogID)].GetTextBox(_id).Changed -= new EventHandler(this.OnTextBoxChanged);
+            Dialog[this.DialogIndexFromID(_dialogID)].GetTextBox(_id).Changed += new EventHandler(this.OnTextBoxChanged);
         }
         public void SetTextBoxKeyPressedEvent(int _dialogID, int _id, string _luaKeyPressedEvent)
         {
@@ -2033,7 +2033,7 @@ namespace Common.UI
             Engine.Scripting.DoString(((Checkbox)sender).LuaUncheckedEvent);
         }
 
-        void OnMouseEnterLua(object sender, EventArgs e)
+        void OnMouseMoveLua(object sender, EventArgs e)
         {
             Engine.Scripting.DoString(((Control)sender).LuaMouseMove);
         }
@@ -2042,7 +2042,7 @@ namespace Common.UI
         {
             Engine.Scripting.DoString(((ControlChanged)sender).LuaChangedEvent);
         }
-        void OnLuaChanged2(object sender, EventArgs e)
+        void OnTextBoxChanged(object sender, EventArgs e)
         {
             Engine.Scripting.DoString(((Textbox)sender).LuaChangedEvent);
         }
