@@ -126,8 +126,7 @@ namespace Common.UI
             // unknown name gives whatever Color.FromName returns for it.
             if (_colorName.Length > 0)
             {
-                Color A = Color.FromName(_colorName);
-                return A.ToArgb();
+                return Color.FromName(_colorName).ToArgb();
             }
             // Example: a=255, r=255, g=0, b=0 packs to 0xFFFF0000, which is -65536 as a signed
             // int.
@@ -253,9 +252,9 @@ namespace Common.UI
                     {
                         if (p.controlList[i] != null)
                         {
-                            // Every entry in controlList is cast to ControlA, so every control has
+                            // Every entry in controlList is cast to Control, so every control has
                             // to derive from it.
-                            if (((ControlA)p.controlList[i]).Name == _name)
+                            if (((Control)p.controlList[i]).Name == _name)
                                 return true;
                         }
                     }
@@ -404,12 +403,12 @@ namespace Common.UI
         /// </summary>
         public int DialogFromLocation(Point _mouseLoc)
         {
-            CollisionA ColA = new CollisionA();
+            MouseCollision collision = new MouseCollision();
 
             for (int i = Dialog.Count - 1; i > -1; i--)
             {
                 // Hidden and disabled dialogs are still hit-tested.
-                if (ColA.MouseHit(_mouseLoc, new Rectangle(Dialog[i].Location.X, Dialog[i].Location.Y, Dialog[i].Size.Width, Dialog[i].Size.Height)))
+                if (collision.MouseHit(_mouseLoc, new Rectangle(Dialog[i].Location.X, Dialog[i].Location.Y, Dialog[i].Size.Width, Dialog[i].Size.Height)))
                 {
                     return Dialog[i].ID;
                 }
@@ -769,16 +768,14 @@ namespace Common.UI
         {
             float xx = ThumbLeftX();
             float yy = ThumbLeftY();
-            float rads = (float)System.Math.Atan2(xx, yy);
-            return rads;
+            return (float)System.Math.Atan2(xx, yy);
         }
 
         public float ThumbRightRad()
         {
             float xx = ThumbRightX();
             float yy = ThumbRightY();
-            float rads = (float)System.Math.Atan2(xx, yy);
-            return rads;
+            return (float)System.Math.Atan2(xx, yy);
         }
 
         public float ThumbRightLenght()
@@ -1038,7 +1035,7 @@ namespace Common.UI
         /// Hooks only the script strings that are non-null and non-empty, so an empty string leaves
         /// that event unhooked. Setting an event again replaces its script; its handler is hooked once.
         /// </summary>
-        void setCommonEvents(ControlA _control,
+        void setCommonEvents(Control _control,
                  string _luaMouseMove,
                   string _luaMouseDown,
                    string _luaMouseUp    )
@@ -1123,7 +1120,7 @@ namespace Common.UI
             string _luaChanged
             )
         {
-            setCommonEvents((ControlA)_control,//set common events
+            setCommonEvents(_control,//set common events
                       _luaMouseMove,
                       _luaMouseDown,
                       _luaMouseUp,
@@ -1150,7 +1147,7 @@ namespace Common.UI
         string _unchecked
             )
         {
-            setCommonEvents((ControlChanged)_control,//set common events
+            setCommonEvents(_control,//set common events
                       _luaMouseMove,
                       _luaMouseDown,
                       _luaMouseUp,
@@ -1173,7 +1170,7 @@ namespace Common.UI
                     _control.UncheckedEvent += new EventHandler(this.OnUnchecked);
                 }
         }
-        void setCommonEvents(ControlA _control,
+        void setCommonEvents(Control _control,
             string _luaMouseMove,
             string _luaMouseDown,
             string _luaMouseUp,
@@ -1196,8 +1193,8 @@ namespace Common.UI
                 if (_luaMouseMove.Length > 0)
                 {
                     _control.LuaMouseMove = _luaMouseMove;
-                    _control.MouseMove -= new EventHandler(this.OnMouseEnterLua);
-                    _control.MouseMove += new EventHandler(this.OnMouseEnterLua);
+                    _control.MouseMove -= new EventHandler(this.OnMouseMoveLua);
+                    _control.MouseMove += new EventHandler(this.OnMouseMoveLua);
                 }
             }
 
@@ -1232,7 +1229,7 @@ namespace Common.UI
         /// <summary>
         /// Sets the colour first, then the font. The size is a float in points.
         /// </summary>
-        public void setFont(ControlB _control, string _fontFamily, float _fontSize, bool _bold, bool _italic, int _fontColor)
+        public void setFont(TextControl _control, string _fontFamily, float _fontSize, bool _bold, bool _italic, int _fontColor)
         {
             _control.FontColor = Color.FromArgb(_fontColor);
             FontStyle F;
@@ -1248,7 +1245,7 @@ namespace Common.UI
             }
             _control.Font = new System.Drawing.Font( _fontFamily, _fontSize, F);
         }
-        void setVisualControl(ControlA _control, string _name, int _x, int _y, int vAlign, int hAlign)
+        void setVisualControl(Control _control, string _name, int _x, int _y, int vAlign, int hAlign)
         {
             // The name comes from Names, not from newName, so it follows that class's rules for
             // uniqueness.
@@ -1358,7 +1355,7 @@ namespace Common.UI
             // The down script runs through OnMouseDown, which checks that the parent dialog is
             // visible; the up script runs without that check.
             A.Click += new EventHandler(this.OnMouseDown);
-            A.ButtonUp += new EventHandler(_actionKey_ButtonUp);
+            A.ButtonUp += new EventHandler(Controller_ButtonUp);
             return id;
         }
         public void SetActionControllerButtonUpEvent(int _dialogID, int _id, string _event)
@@ -1383,7 +1380,7 @@ namespace Common.UI
             if (AK.Turbo || AK.Pressed == false)
             {
                 AK.Pressed = true;
-                Engine.Scripting.DoString(((ControlA)sender).LuaMouseDown);
+                Engine.Scripting.DoString(((Control)sender).LuaMouseDown);
             }
         }
         void Key_ButtonUp(object sender, EventArgs e)
@@ -1393,10 +1390,10 @@ namespace Common.UI
             // The up script runs before Pressed clears.
             AK.Pressed = false;
         }
-        void _actionKey_ButtonUp(object sender, EventArgs e)
+        void Controller_ButtonUp(object sender, EventArgs e)
         {
-            ControlA AK = (ControlA)sender;
-            Engine.Scripting.DoString(AK.LuaMouseUp);
+            Control controller = (Control)sender;
+            Engine.Scripting.DoString(controller.LuaMouseUp);
         }
         public int AddLabel(
             string _name,
@@ -1533,7 +1530,7 @@ namespace Common.UI
         }
         public string GetControlLocation(int _dialogID, int _objectID)
         {
-            ControlA a = Dialog[this.DialogIndexFromID(_dialogID)].GetControl(_objectID);
+            Control a = Dialog[this.DialogIndexFromID(_dialogID)].GetControl(_objectID);
             return a.Location.X + "," + a.Location.Y;
         }
         public void SetControlSize(int _dialogID, int _controlID, int _width, int _height)
@@ -1542,7 +1539,7 @@ namespace Common.UI
         }
         public string GetControlSize(int _dialogID, int _controlID)
         {
-            ControlA a = Dialog[this.DialogIndexFromID(_dialogID)].GetControl(_controlID);
+            Control a = Dialog[this.DialogIndexFromID(_dialogID)].GetControl(_controlID);
             return a.boundingBox.Width + "," + a.boundingBox.Height;
         }
         public void RemoveCheckBox(int _dialogID, int _id)
@@ -1673,8 +1670,8 @@ namespace Common.UI
         public void SetTextBoxChangedEvent(int _dialogID, int _id, string _luaChangeEvent)
         {
             Dialog[this.DialogIndexFromID(_dialogID)].GetTextBox(_id).LuaChangedEvent = _luaChangeEvent;
-            Dialog[this.DialogIndexFromID(_dialogID)].GetTextBox(_id).Changed -= new EventHandler(this.OnLuaChanged2);
-            Dialog[this.DialogIndexFromID(_dialogID)].GetTextBox(_id).Changed += new EventHandler(this.OnLuaChanged2);
+            Dialog[this.DialogIndexFromID(_dialogID)].GetTextBox(_id).Changed -= new EventHandler(this.OnTextBoxChanged);
+            Dialog[this.DialogIndexFromID(_dialogID)].GetTextBox(_id).Changed += new EventHandler(this.OnTextBoxChanged);
         }
         public void SetTextBoxKeyPressedEvent(int _dialogID, int _id, string _luaKeyPressedEvent)
         {
@@ -1876,9 +1873,7 @@ namespace Common.UI
 
             // Picture files are resolved under the project media folder; _filename is appended
             // with no separator added.
-            string _path = Engine.ProjectPathMediaSafe;
-
-            string PathFinal = _path + _filename;
+            string PathFinal = Engine.ProjectPathMediaSafe + _filename;
 
             // The texture rectangle, frame count, start cell and advance time set up animation;
             // the colour key is a packed ARGB int.
@@ -1950,9 +1945,7 @@ namespace Common.UI
             bool _animated
             )
         {
-            string _path = Engine.ProjectPathMediaSafe;
-
-            string PathFinal = _path + _filename;
+            string PathFinal = Engine.ProjectPathMediaSafe + _filename;
 
             Animated InnerTexture = new Animated(Engine.Framework.Device, PathFinal, _colorKey, _wTex, _hTex, _xTex, _yTex, _frameCount, _startCell, _advTime, _animated,false);
             Dialog[this.DialogIndexFromID(_dialogID)].GetPictureArea(_pictureID).Texture = InnerTexture;
@@ -2024,12 +2017,12 @@ namespace Common.UI
         /// </summary>
         void OnMouseDown(object sender, EventArgs e)
         {
-            if (((ControlA)sender).Parent.Visible == true)
-                Engine.Scripting.DoString(((ControlA)sender).LuaMouseDown);
+            if (((Control)sender).Parent.Visible == true)
+                Engine.Scripting.DoString(((Control)sender).LuaMouseDown);
         }
         void OnMouseUp(object sender, EventArgs e)
         {
-            Engine.Scripting.DoString(((ControlA)sender).LuaMouseUp);
+            Engine.Scripting.DoString(((Control)sender).LuaMouseUp);
         }
         void OnChecked(object sender, EventArgs e)
         {
@@ -2040,16 +2033,16 @@ namespace Common.UI
             Engine.Scripting.DoString(((Checkbox)sender).LuaUncheckedEvent);
         }
 
-        void OnMouseEnterLua(object sender, EventArgs e)
+        void OnMouseMoveLua(object sender, EventArgs e)
         {
-            Engine.Scripting.DoString(((ControlA)sender).LuaMouseMove);
+            Engine.Scripting.DoString(((Control)sender).LuaMouseMove);
         }
 
         void OnLuaChanged(object sender, EventArgs e)
         {
             Engine.Scripting.DoString(((ControlChanged)sender).LuaChangedEvent);
         }
-        void OnLuaChanged2(object sender, EventArgs e)
+        void OnTextBoxChanged(object sender, EventArgs e)
         {
             Engine.Scripting.DoString(((Textbox)sender).LuaChangedEvent);
         }
@@ -2123,7 +2116,7 @@ namespace Common.UI
                     {
                         if (p.controlList[i] != null)
                         {
-                            if (((ControlA)p.controlList[i]).Name == _name)
+                            if (((Control)p.controlList[i]).Name == _name)
                                 return p.controlList[i];
                         }
                     }
