@@ -196,7 +196,7 @@ namespace Common.UI
             return GetControl(id) as Button;
         }
 
-        public TextControl GetControlB(int id)
+        public TextControl GetTextControl(int id)
         {
             return GetControl(id) as TextControl;
         }

@@ -1022,7 +1022,7 @@ namespace Common.UI
 
         public void SetHotKey(int _dialogID, int objectID, int _key)
         {
-            this.Dialog[this.DialogIndexFromID(_dialogID)].GetControlB(objectID).Hotkey = (Keys)_key;
+            this.Dialog[this.DialogIndexFromID(_dialogID)].GetTextControl(objectID).Hotkey = (Keys)_key;
         }
         public void DialogSetShowHotKeys(int _dialogID, bool _show)
         {
